@@ -1,0 +1,83 @@
+using evdaro.Communication.Timing.Raceresult;
+using evdaro.Wpf.Extensions;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace evdaro.RaceResult.Wpf.Ubidium
+{
+	/// <summary>
+	/// Interaction logic for UbidiumSettingsControl.xaml
+	/// </summary>
+	public partial class UbidiumSettingsControl : UserControl
+	{
+		#region public flag Property(s)
+		public bool ShowEnabled
+		{
+			get; set;
+		} = true;
+
+		public bool ShowDescription
+		{
+			get; set;
+		} = true;
+		#endregion
+
+		#region ctor
+		public UbidiumSettingsControl()
+		{
+			this.InitializeComponent();
+		}
+		#endregion
+
+		#region event handling fields
+		private void Control_Initialized(object sender, EventArgs e)
+		{
+		}
+
+		private void Control_Loaded(object sender, RoutedEventArgs e)
+		{
+			// ShowEnabled takes effect only at Loaded, so changing it after the control has loaded
+			// does not hide or show the checkbox.
+			IsEnabledCheckBox.Visibility = this.ShowEnabled ? Visibility.Visible : Visibility.Collapsed;
+		}
+
+		private void HostnameSettingsButton_Click(object sender, RoutedEventArgs e)
+		{
+			// The control works on whatever settings object is its DataContext; any other type
+			// makes both buttons do nothing.
+			RaceresultUbidiumTimingSettings rrclient = this.DataContext as RaceresultUbidiumTimingSettings;
+			if (rrclient == null)
+			{
+				return;
+			}
+
+			var wnd = rrclient.GetSettingsWindow(Localization.Strings.Settings, null);
+			wnd.ShowDialog();
+		}
+
+		private void HostnameSelectButton_Click(object sender, RoutedEventArgs e)
+		{
+			RaceresultUbidiumTimingSettings rrclient = this.DataContext as RaceresultUbidiumTimingSettings;
+			if (rrclient == null)
+			{
+				return;
+			}
+
+			var settings = new evdaro.Wpf.Windows.HostnamesWindowSettings()
+			{
+				ShowLocalhost = false,
+
+				SelectedHost = rrclient.Hostname
+			};
+			// The hostname is written back only on OK; Cancel or closing leaves the current
+			// hostname as it was.
+			var result = evdaro.Wpf.Windows.HostnamesWindow.ShowDialog(settings, this.FindVisualParent<Window>());
+			if (result == true)
+			{
+				rrclient.Hostname = settings.SelectedHost;
+			}
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,138 @@
+using evdaro.Competition;
+using System.Collections.ObjectModel;
+using evdaro.CameraCapture;
+using evdaro.CameraCapture.CameraSettings;
+using evdaro.Extensions;
+using evdaro.Wpf.Extensions;
+
+namespace IDCamPro.Cameras;
+
+public class CameraDispatcher
+{
+	private App app;
+
+	public ObservableCollection<Camera> Cameras { get; set; } = [ ];
+
+	private Dictionary<string, string> serials = new();
+
+	public CameraDispatcher()
+	{
+		app = System.Windows.Application.Current as App;
+		evdaro.CameraCapture.Discovery.DeviceDiscovery.Instance.DeviceDiscovered += this.OnDeviceDiscovered;
+		evdaro.CameraCapture.Discovery.DeviceDiscovery.Instance.SearchFinished += this.OnSearchFinished;
+	}
+
+	internal async Task LoadCamerasAsync()
+	{
+		// Reloading first stops and removes every existing camera so the configuration is not
+		// added twice.
+		await this.StopAllAsync();
+
+		foreach (var settings in app.Helper.Config.Value.Cameras.Select(a => new Camera(a)))
+		{
+			Cameras.Add(settings);
+		}
+	}
+
+	private void OnSearchFinished(object? sender, evdaro.CameraCapture.Discovery.SearchFinishedEventArgs? e)
+	{
+	}
+
+	private void OnDeviceDiscovered(object sender, evdaro.CameraCapture.Discovery.DeviceDiscoveredEventArgs e)
+	{
+		// Later discoveries of the same IP address overwrite the earlier MAC address, so each
+		// address keeps the last one reported.
+		this.serials[e.Device.IpAddress] = e.Device.MacAddress;
+		// Every discovery rescans all cameras on a pool thread, so cameras added after a device
+		// was found still get its serial on the next discovery.
+		Task.Run(AssignSerialNumbersInBackground);
+	}
+
+	/// <summary>
+	/// Matches each camera's configured host against discovered IP addresses; cameras of other
+	/// types or with an empty host keep their serial unchanged.
+	/// </summary>
+	internal void AssignSerialNumbers()
+	{
+		var found = false;
+		foreach (var cameraSettings in this.Cameras)
+		{
+			switch (cameraSettings.Value)
+			{
+				case evdaro.CameraCapture.Mjpeg.MjpegCamera cam:
+				{
+					if (cam.MjpegCameraSettings.Host.IsNotNullOrEmpty()
+					    && this.serials.TryGetValue(cam.MjpegCameraSettings.Host, out var serial))
+					{
+						cameraSettings.Value.Serialnumber = serial;
+						found = true;
+					}
+
+					break;
+				}
+				case evdaro.CameraCapture.H264.H264Camera cam2:
+				{
+					if (cam2.H264CameraSettings.Host.IsNotNullOrEmpty()
+					    && this.serials.TryGetValue(cam2.H264CameraSettings.Host, out var serial))
+					{
+						cameraSettings.Value.Serialnumber = serial;
+						found = true;
+					}
+
+					break;
+				}
+			}
+		}
+
+		// The property-change notice is raised only once per pass and only when at least one
+		// serial was assigned.
+		if (found)
+		{
+			app.ExtraState.OnPropertyChanged();
+		}
+	}
+
+	public async Task StartAsync()
+	{
+		// Discovery begins only after every camera has finished starting.
+		await Task.WhenAll(this.Cameras.Select(a => a.Value.StartAsync()));
+		evdaro.CameraCapture.Discovery.DeviceDiscovery.Instance.BeginSearch();
+	}
+
+	internal async Task StopAllAsync()
+	{
+		// Iterates over a copy because RemoveCameraAsync removes from Cameras while the loop runs.
+		foreach (var cameraSettings in this.Cameras.ToList())
+		{
+			await this.RemoveCameraAsync(cameraSettings);
+		}
+	}
+
+	internal async Task AddCameraAsync(CameraSettings settings)
+	{
+		var camera = new Camera(settings);
+		this.Cameras.Add(camera);
+		await camera.Value.StartAsync();
+	}
+
+	internal async Task RemoveCameraAsync(Camera camera)
+	{
+		// The camera is stopped before it leaves the collection.
+		await camera.Value.StopAsync();
+
+		this.Cameras.Remove(camera);
+	}
+
+	internal void SyncFrameMarkers()
+	{
+		if (this.app?.CompetitionDispatcher?.Competition is not null)
+		{
+			this.app.CompetitionDispatcher.Competition.SyncCameraFrameMarkers();
+		}
+	}
+
+	private void AssignSerialNumbersInBackground()
+	{
+		AssignSerialNumbers();
+	}
+}

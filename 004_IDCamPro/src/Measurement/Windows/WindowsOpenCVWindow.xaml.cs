@@ -1,0 +1,82 @@
+using evdaro.Common.Settings;
+using evdaro.Wpf;
+using evdaro.Wpf.Extensions;
+using IDCamPro.Cameras;
+using IDCamPro.Competition;
+using IDCamPro.Measurement.UserControls;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+
+namespace IDCamPro.Measurement.Windows;
+
+/// <summary>
+/// Interaction logic for OpenCVTest.xaml
+/// </summary>
+public partial class OpenCvWindow : Window
+{
+    private PointUserControl? _measurementPointUc;
+    private PointUserControl? _centerPointUc;
+
+    /// <summary>
+    /// Only one window is kept at a time; Show does nothing while this is set, and Closing clears
+    /// it.
+    /// </summary>
+    internal static OpenCvWindow? Instance = null;
+
+    /// <summary>
+    /// Creates and shows the OpenCv window unless an instance is already open.
+    /// </summary>
+    public static void Show(IReference measurementControlMeasurement)
+    {
+        if (Instance != null)
+        {
+            return;
+        }
+
+        Instance = new OpenCvWindow(measurementControlMeasurement);
+
+        Instance.Show();
+    }
+
+    private OpenCvWindow(IReference reference)
+    {
+        InitializeComponent();
+        // The handler is never unsubscribed, so the reference keeps this window reachable and
+        // keeps updating it after it closes.
+        reference.NewOpenCvImage += Reference_NewOpenCvImage;
+        Instance = this;
+    }
+
+    private void OpenCvWindow_Closing(object sender, CancelEventArgs e)
+    {
+        Instance = null;
+    }
+
+    private void Reference_NewOpenCvImage(object? sender, OpenCvTestEventArgs e)
+    {
+        // Sizing the image control to the bitmap keeps image pixels and canvas coordinates the
+        // same, so the markers line up.
+        OpenCvImage.Width = e.BitmapSource.Width;
+        OpenCvImage.Height = e.BitmapSource.Height;
+
+        OpenCvImage.Source = e.BitmapSource;
+
+        // Markers from the previous image are removed first so that each new image shows only one
+        // measurement point and one centre point.
+        if (_measurementPointUc != null)
+        {
+            OpenCvTestCanvas.Children.Remove(_measurementPointUc);
+        }
+
+        if (_centerPointUc != null)
+        {
+            OpenCvTestCanvas.Children.Remove(_centerPointUc);
+        }
+
+        _measurementPointUc = new PointUserControl(OpenCvTestCanvas, e.MeaurementPoint, "Biggest", new SolidColorBrush(Colors.Transparent), new SolidColorBrush(Colors.Red));
+        _centerPointUc = new PointUserControl(OpenCvTestCanvas, e.CenterPoint, "Center", new SolidColorBrush(Colors.Transparent), new SolidColorBrush(Colors.Green));
+    }
+}
