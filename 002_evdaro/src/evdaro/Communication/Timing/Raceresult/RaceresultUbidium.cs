@@ -8,7 +8,7 @@ using static RaceResult.Ubidium.TimingSystem;
 
 namespace evdaro.Communication.Timing.Raceresult;
 
-public class RaceresultUbidium : Timing.ITiming
+public class RaceresultUbidium : ITiming
 {
     public bool SupportsFlanke => false;
 
@@ -286,7 +286,7 @@ public class RaceresultUbidium : Timing.ITiming
 
             if(!isReconnect)
             {
-                OnConnectionStateChanged(ConnectionState.NotConnected);
+                OnConnectionStateChanged(ConnectionState.Disconnected);
             }
         }
     }

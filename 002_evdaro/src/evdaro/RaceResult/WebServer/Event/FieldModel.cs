@@ -77,7 +77,7 @@ public class FieldModel : NotifyPropertyChanged
 		return defaultValue;
 	}
 
-	public string GetString(string fieldName, string defaultValue)
+	public string GetString(string fieldName, string defaultValue = "")
 	{
 		if (Fields.TryGetValue(fieldName.ToLower(), out object value))
 		{

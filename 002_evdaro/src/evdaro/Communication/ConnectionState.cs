@@ -1,0 +1,8 @@
+namespace evdaro.Communication;
+
+public enum ConnectionState
+{
+    Disconnected,
+    Connecting,
+    Connected
+}

@@ -1,0 +1,70 @@
+using System.Reflection;
+
+namespace evdaro.Communication.Timing;
+
+/// <summary>
+/// Settings of one timing device.
+/// </summary>
+public interface ITimingSettings
+{
+    bool Enabled { get; set; }
+
+    string DisplayName { get; }
+
+    /// <summary>
+    /// The concrete timing settings types in the given assemblies.
+    /// </summary>
+    static List<Type> GetAllTimingSettingsTypes(params Assembly[] assemblies) =>
+        assemblies.SelectMany(a => a.GetTypes())
+                  .Where(t => typeof(ITimingSettings).IsAssignableFrom(t) && t is { IsAbstract: false, IsInterface: false })
+                  .Distinct()
+                  .ToList();
+}
+
+/// <summary>
+/// A timing device: a link that raises impulses, passings and the device's other results.
+/// </summary>
+public interface ITiming : ICommunication
+{
+    /// <summary>
+    /// True when the device reports pressed and released edges of an impulse.
+    /// </summary>
+    bool SupportsFlanke { get; }
+
+    event EventHandler<HeartbeatEventArgs>? HeartbeatReceived;
+    event EventHandler<ChannelStatesEventArgs>? ChannelStatesReceived;
+    event EventHandler<ImpulseEventArgs>? ImpulseReceived;
+    event EventHandler<StageEventArgs>? StageReceived;
+    event EventHandler<PassingEventArgs>? PassingReceived;
+    event EventHandler<RuntimeEventArgs>? RuntimeReceived;
+    event EventHandler<TotaltimeEventArgs>? TotaltimeReceived;
+    event EventHandler<SpeedEventArgs>? SpeedReceived;
+
+    void OnHeartbeatReceived(HeartbeatEventArgs e);
+    void OnChannelStatesReceived(ChannelStatesEventArgs e);
+    void OnImpulseReceived(ImpulseEventArgs e);
+    void OnStageReceived(StageEventArgs e);
+    void OnPassingReceived(PassingEventArgs e);
+    void OnRuntimeReceived(RuntimeEventArgs e);
+    void OnTotaltimeReceived(TotaltimeEventArgs e);
+    void OnSpeedReceived(SpeedEventArgs e);
+
+    /// <summary>
+    /// The concrete timing types in the given assemblies.
+    /// </summary>
+    static List<Type> GetAllTimingTypes(params Assembly[] assemblies) =>
+        assemblies.SelectMany(a => a.GetTypes())
+                  .Where(t => typeof(ITiming).IsAssignableFrom(t) && t is { IsAbstract: false, IsInterface: false })
+                  .Distinct()
+                  .ToList();
+
+    /// <summary>
+    /// Creates the timing whose constructor takes the type of <paramref name="settings"/>.
+    /// </summary>
+    static ITiming Create(ITimingSettings settings, List<Type> timingTypes)
+    {
+        var type = timingTypes.FirstOrDefault(t => t.GetConstructor([settings.GetType()]) != null)
+                   ?? throw new NotSupportedException($"No timing takes {settings.GetType().Name}.");
+        return (ITiming)Activator.CreateInstance(type, settings)!;
+    }
+}
