@@ -52,20 +52,25 @@ public partial class App : System.Windows.Application
     public FrameRecorder FrameRecorder { get; set; }
     public KeyboardBindings CommandBindings { get; set; }
     public TimingDispatcher TimingDispatcher { get; set; }
-    public Exchange Exchange { get; set; }
+    public Communication.Exchange Exchange { get; set; }
     public DockingManager DockingManager { get; set; }
     public Mapper Mapper { get; set; }
     internal Rawmotion MotionSource { get; set; }
     internal System.Windows.SplashScreen startupSplash;
     internal LicenseMenuController ExtraState { get; set; }
     public TransponderMappingHolder TransponderMapping { get; set; }
-    public RaceResult RaceResult { get; set; }
+    public Communication.RaceResult RaceResult { get; set; }
     public CameraExchange CameraExchange { get; set; }
 
     public string DatePattern { get; internal set; }
     public string TimePattern { get; internal set; }
 
     public Splashscreen SplashScreen { get; internal set; }
+
+    /// <summary>
+    /// The program's product information (version of the program's assembly).
+    /// </summary>
+    public (string Name, System.Diagnostics.FileVersionInfo ProductInfo) Configuration { get; } = (Settings.ApplicationName, System.Diagnostics.FileVersionInfo.GetVersionInfo(typeof(App).Assembly.Location));
 
     protected override void OnStartup(StartupEventArgs e)
     {
@@ -83,7 +88,7 @@ public partial class App : System.Windows.Application
         //Set known settings types
         SupportedTimingSettingsTypes = ITimingSettings.GetAllTimingSettingsTypes
         (
-            typeof(TimingSettings).Assembly,
+            typeof(evdaro.Communication.Timing.TimingSettings).Assembly,
             typeof(evdaro.Communication.Timing.Raceresult.RaceresultUbidiumTimingSettings).Assembly,
             typeof(evdaro.Communication.Timing.Alge.AlgeTimyUsbTimingSettings).Assembly
         );
@@ -136,10 +141,10 @@ public partial class App : System.Windows.Application
         // Depends on LocalRaceResultWebServer, so it must be created after it.
         RemoteRedirect = new(Helper.Config.Value.RemoteRedirect, LocalRaceResultWebServer);
         TimingDispatcher = new TimingDispatcher();
-        Exchange = new Exchange();
+        Exchange = new Communication.Exchange();
         CameraExchange = new CameraExchange();
         CommandBindings = new KeyboardBindings();
-        RaceResult = new RaceResult();
+        RaceResult = new Communication.RaceResult();
 
         var config = new MapperConfiguration(cfg => cfg.AddProfile<MapperProfile>());
         // A failed mapping validation is swallowed, so startup continues even when the mapping

@@ -479,7 +479,7 @@ public partial class MainWindow
             App.TransponderMapping.LoadFile(App.Helper.Config.Value.LastLoadedTransponderMappingFilename);
         }
 
-        App.MotionSource.Initialize();
+        App.MotionSource.LoadSettings();
 
         App.Exchange.Initialize();
 
@@ -487,7 +487,7 @@ public partial class MainWindow
 
         App.TimingDispatcher.Initialize();
 
-        await App.CameraDispatcher.InitializeAsync();
+        await App.CameraDispatcher.LoadCamerasAsync();
 
         App.RaceResult.Initialize(App.Helper.Config.Value.RaceResultSettings, App.Helper.Config.Value.RaceResultSettings);
     }
@@ -521,7 +521,7 @@ public partial class MainWindow
 
             App.TimingDispatcher.Disconnect(false);
 
-            await App.CameraDispatcher.StopAsync();
+            await App.CameraDispatcher.StopAllAsync();
 
             App.Shutdown();
         }

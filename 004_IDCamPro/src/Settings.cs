@@ -23,6 +23,11 @@ namespace IDCamPro
     [Serializable]
     public class Settings : NotifyPropertyChanged, ISettingsWithConfig
     {
+        /// <summary>
+        /// The program's name, also the base name of its settings file and folders.
+        /// </summary>
+        public const string ApplicationName = "IDCamPro";
+
         [ReadOnly(true)]
         public string LastLoadedConfigFilename { get; set; }
 

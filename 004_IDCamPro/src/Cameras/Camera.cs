@@ -6,7 +6,6 @@ using evdaro.Logging;
 using IDCamPro.Entities;
 using evdaro.Communication;
 using evdaro.CameraCapture.Discovery;
-using IDCamPro.Wpf.NativeFrameHost;
 using evdaro.Wpf;
 
 namespace IDCamPro.Cameras
@@ -96,7 +95,7 @@ namespace IDCamPro.Cameras
                 // The camera's index in the dispatcher's list is stored with the frame. It is -1
                 // if this camera is not in that list.
                 var camFrame = new CameraFrame(this, e.Frame, App.CameraDispatcher.Cameras.IndexOf(this));
-                App.FrameBuffer.BufferFrame(camFrame);
+                App.FrameBuffer.AddFrame(camFrame);
                 LastFrame = camFrame;
             }
         }

@@ -36,7 +36,7 @@ public class CompetitionDispatcher : NotifyPropertyChanged
         var after = Competition.LoadOrCreate(filename);
         // Frame buffer and recorder are bound to the new competition before it is published and
         // Loaded is raised, so listeners see a fully wired competition.
-        _app.FrameBuffer.SetBroadcastReceiver(after);
+        _app.FrameBuffer.ClearFramesOnCompetition(after);
         _app.FrameRecorder.SetCompetition(after);
         _app.Helper.Config.Value.LastUsedCompetition = filename;
 
@@ -54,7 +54,7 @@ public class CompetitionDispatcher : NotifyPropertyChanged
         if (before == null)
             return;
 
-        _app.FrameBuffer.SetBroadcastReceiver(null);
+        _app.FrameBuffer.ClearFramesOnCompetition(null);
         _app.FrameRecorder.SetCompetition(null);
         before.Close();
         Competition = null;

@@ -133,7 +133,7 @@ public partial class AddBibMarkerDialog : Window
 			{
 				// A failed push only shows a message; the marker stays added and the dialog still
 				// closes.
-				await _app.RaceResult.SendBibMarkerAsync(bibMarker);
+				await _app.RaceResult.PushTimeAsync(bibMarker);
 			}
 			catch (Exception ex)
 			{
@@ -141,7 +141,7 @@ public partial class AddBibMarkerDialog : Window
 			}
 		}
 
-		_app.Exchange.HandleBibMarker(bibMarker);
+		_app.Exchange.SendBibMarkerIfEnabled(bibMarker);
 
 		List<RecordMarkerViewModel> matchingRecordMarkers;
 		// The list is copied under its own lock so the second lock is taken per marker, never both

@@ -118,7 +118,7 @@ namespace IDCamPro.UserControls
         private void CameraUserControl_Initialized(object sender, EventArgs e)
         {
             // Both setup menu items are hidden when no measurement mode is configured.
-            this.SetupMeasurementMenuItem.Visibility = this.app.Helper.Config.Value.MeasurementMode != MeasurementMode.None
+            this.SetupMeasurementMenuItem.Visibility = this.app.Helper.Config.Value.MeasurementMode != MeasurementModes.None
                 ? Visibility.Visible
                 : Visibility.Collapsed;
 

@@ -126,7 +126,7 @@ namespace IDCamPro.UserControls
                     _app.CompetitionDispatcher.Competition.AddMeasurement(measurement);
 
                 // The send is not awaited. Its result and any exception are not observed here.
-                _ = _app.Exchange.SendMeasurement(measurement);
+                _app.Exchange.SendMeasurement(measurement);
                 // Advances to the next measurement with no timestamp yet, or null if there is
                 // none.
                 _app.CompetitionDispatcher.Competition.NextMeasurement = _app.CompetitionDispatcher.Competition.Measurements.NextOrNull(measurement, m => m.TimestampToUse == (DateTime?)null);

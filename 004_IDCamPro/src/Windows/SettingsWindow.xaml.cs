@@ -174,7 +174,7 @@ public partial class SettingsWindow
 
         // The camera is added to the dispatcher first, then to the config list that gets
         // serialized on close.
-        await this.App!.CameraDispatcher.AddAsync(settings);
+        await this.App!.CameraDispatcher.AddCameraAsync(settings);
 
         this.App!.Helper.Config.Value.Cameras.Add(settings);
 	}
@@ -183,7 +183,7 @@ public partial class SettingsWindow
     {
 		// The camera is removed from the running dispatcher and from the saved config, so it does
 		// not come back on the next start.
-		await this.App!.CameraDispatcher.RemoveAsync(camera!);
+		await this.App!.CameraDispatcher.RemoveCameraAsync(camera!);
 		this.App!.Helper.Config.Value.Cameras.Remove(camera!.Settings);
 	}
 

@@ -29,7 +29,7 @@ public partial class SetupDestortingWindow : Window
 
     private DistortionEntity _settingsEntity;
 
-    private CameraFrame _cameraFrame;
+    private evdaro.CameraCapture.CameraFrame _cameraFrame;
 
     private AutoResetEvent _targetImageProcessEvent = new(false);
 

@@ -1,0 +1,9 @@
+namespace IDCamPro.Measurement.Distortion;
+
+public enum ChessboardDetectionStatus
+{
+    None,
+    Detecting,
+    Found,
+    NotFound
+}
