@@ -133,15 +133,15 @@ public partial class DetailsView : UserControl, evdaro.Wpf.Docking.IDockingView
     // Open the dialog window for adding a new bib
     private void AddBibMenuItem_Click(object sender, RoutedEventArgs e)
     {
-        // Without a record marker behind the clicked item, no dialog opens.
-        var recordMarkerViewModel = (sender as FrameworkElement)!.DataContext as RecordMarkerViewModel;
+        // The clicked item is the frame shown in that slot; without one, no dialog opens.
+        var frameViewModel = (sender as FrameworkElement)!.DataContext as FrameViewModel;
 
-        if (recordMarkerViewModel is null)
+        if (frameViewModel is null)
         {
             return;
         }
 
-        (app.MainWindow as MainWindow)!.ShowAddBibMarkerDialog(recordMarkerViewModel.TimestampToUse);
+        (app.MainWindow as MainWindow)!.ShowAddBibMarkerDialog(frameViewModel.TimestampToUse);
     }
 
     /// <summary>
