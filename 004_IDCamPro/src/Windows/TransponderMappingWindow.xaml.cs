@@ -104,7 +104,7 @@ public partial class TransponderMappingWindow : Window
     private async void SpecificRaceMapping_Click(object sender, RoutedEventArgs e)
     {
         // Does nothing at all when no timing event is connected; no message is shown.
-        if (app.RaceResult.IsConnected())
+        if (app.RaceResult.IsConnected)
         {
             if (app.TransponderMapping.Filename.IsNullOrEmpty())
             {

@@ -77,15 +77,17 @@ public class RaceResultClient
     }
 
     /// <summary>
-    /// A started client for the account's event list; it is kept while the credentials stay
-    /// equal. A failed login throws, for the caller to show.
+    /// A started client for the account's event list; it is kept while the credentials and the
+    /// linked account (the login signs in as it) stay equal. A failed login throws, for the caller
+    /// to show.
     /// </summary>
     public async Task<EventsClient> GetEventsClientAsync(bool forceNew = false)
     {
         await _lock.WaitAsync();
         try
         {
-            if (!forceNew && _eventsClient != null && IRaceResultClientSettings.Equals(_eventsClient.ClientSettings, ClientSettings))
+            if (!forceNew && _eventsClient != null && IRaceResultClientSettings.Equals(_eventsClient.ClientSettings, ClientSettings)
+                && _eventsClient.EventSettings.LinkedAccountId == EventSettings.LinkedAccountId)
                 return _eventsClient;
 
             _eventsClient?.Dispose();

@@ -400,6 +400,7 @@ public class EventClient : IEquatable<EventClient>, IDisposable
         {
             var data = JsonSerializer.Deserialize<List<T>>(content);
             result.Entries = data;
+            result.IsSuccess = true;
             return result;
         }
 
