@@ -78,7 +78,7 @@ namespace IDCamPro.Communication
             App.Dispatcher.Invoke(() =>
             {
                 var txt = $"⏱ {e.TimingPoint} ({e.Bib}) @ {e.Time}";
-                var sev = LogTypes.INFORMATION;
+                var sev = LogTypes.Information;
 
                 // an den timing stream aussenden
                 var args = new PassingEventArgs(e.Bib.ToString(), e.Time)
@@ -93,7 +93,7 @@ namespace IDCamPro.Communication
                 // use a fixed 1 second.
                 if (!e.Time.FallsWithin(Clock.Now, App.Helper.Settings.Value.OutOfSyncWarningSeconds))
                 {
-                    sev = LogTypes.WARNING;
+                    sev = LogTypes.Warning;
                     txt += " ⚠ Out of Sync";
                 }
 
@@ -150,7 +150,7 @@ namespace IDCamPro.Communication
                     txt += " (x)";
                     if (App.Helper.Config.Value.ShowUnconfiguredChannelsAsWarning)
                     {
-                        sev = LogTypes.WARNING;
+                        sev = LogTypes.Warning;
                     }
                 }
                 App.Log.Log(sev, txt);
@@ -233,11 +233,11 @@ namespace IDCamPro.Communication
             userControl?.OnImpulseOrPassingReceived(e.Timestamp);
 
             var txt = $"⮕ {e.Channel} ({e.Bib}) @ {e.Timestamp}";
-            var sev = LogTypes.INFORMATION;
+            var sev = LogTypes.Information;
             // Warns when the device time is more than 1 second away from the local clock.
             if (!e.Timestamp.FallsWithin(Clock.Now, 1))
             {
-                sev = LogTypes.WARNING;
+                sev = LogTypes.Warning;
                 txt += " ⚠ Verzögert";
             }
 
@@ -279,7 +279,7 @@ namespace IDCamPro.Communication
                     {
                         txt += " X";
                         // No space goes before "nicht", so the number runs into the word.
-                        App.Log.Log(LogTypes.WARNING, "Transpondernummer " + e.Bib + "nicht gefunden!");
+                        App.Log.Log(LogTypes.Warning, "Transpondernummer " + e.Bib + "nicht gefunden!");
                     }
                 }
 
@@ -304,7 +304,7 @@ namespace IDCamPro.Communication
                 txt += " ❔";
                 // Unlike impulses, an unused passing is always a warning, whatever the config
                 // says.
-                sev = LogTypes.WARNING;
+                sev = LogTypes.Warning;
             }
             App.Log.Log(sev, txt);
         }
@@ -315,10 +315,10 @@ namespace IDCamPro.Communication
             userControl?.OnImpulseOrPassingReceived(e.Timestamp);
 
             var txt = $"⇨ {e.Channel} ({e.Bib}) @ {e.Timestamp}";
-            var sev = LogTypes.INFORMATION;
+            var sev = LogTypes.Information;
             if (!e.Timestamp.FallsWithin(Clock.Now, 1))
             {
-                sev = LogTypes.WARNING;
+                sev = LogTypes.Warning;
                 txt += " ⚠ Verzögert";
             }
 
@@ -396,7 +396,7 @@ namespace IDCamPro.Communication
                 txt += " ❔";
                 if (App.Helper.Config.Value.ShowUnconfiguredChannelsAsWarning)
                 {
-                    sev = LogTypes.WARNING;
+                    sev = LogTypes.Warning;
                 }
             }
 

@@ -85,6 +85,16 @@ public class Time : IComparable<Time>
     /// </summary>
     public bool FallsWithin(Time other, double seconds) => Math.Abs((ToDateTime() - other.ToDateTime()).TotalSeconds) <= seconds;
 
+    /// <summary>
+    /// "hh:mm:ss" followed by as many digits of the fraction as <paramref name="precision"/> asks
+    /// for; the digits are cut, not rounded, so the text never shows a later time.
+    /// </summary>
+    public string ToTimeOfDayString(Precision precision)
+    {
+        var text = ToTimeSpan().ToString(@"hh\:mm\:ss", CultureInfo.InvariantCulture);
+        return precision == Precision.Seconds ? text : text + "." + (Value % TicksPerSecond).ToString("0000", CultureInfo.InvariantCulture)[..(int)precision];
+    }
+
     public Time Clone() => new Time(Value, Date);
 
     public int CompareTo(Time? other) => other is null ? 1 : ToDateTime().CompareTo(other.ToDateTime());

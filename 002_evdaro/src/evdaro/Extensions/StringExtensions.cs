@@ -1,3 +1,5 @@
+using System.Globalization;
+
 namespace evdaro.Extensions;
 
 public static class StringExtensions
@@ -14,4 +16,15 @@ public static class StringExtensions
         value ??= "";
         return value.EndsWith(ending, StringComparison.Ordinal) ? value : value + ending;
     }
+
+    /// <summary>
+    /// <see cref="string.Format(IFormatProvider, string, object[])"/> in the current culture, with
+    /// the text as the format.
+    /// </summary>
+    public static string Format(this string format, params object[] args) => string.Format(CultureInfo.CurrentCulture, format, args);
+
+    /// <summary>
+    /// Opens the address in the user's default browser.
+    /// </summary>
+    public static void StartBrowser(this string url) => ProcessExtensions.StartProcess(url);
 }
