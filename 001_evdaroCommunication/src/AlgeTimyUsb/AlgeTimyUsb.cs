@@ -97,7 +97,6 @@ namespace evdaro.Communication.AlgeTimyUsb {
 				OnConnectionStateChanged(ConnectionState.Disconnected);
 			}
 
-			OnConnectionStateChanged(ConnectionState.Disconnected);
 			DeviceConnectionStateChanged?.Invoke(this, new DeviceChangedEventArgs());
 		}
 
@@ -189,7 +188,7 @@ namespace evdaro.Communication.AlgeTimyUsb {
 		}
 
 		private void TimyUsb_DeviceNeedsToBeDisconnected(object? sender, Alge.DeviceNeedsToBeDisconnectedEventArgs e) {
-			MessageBox.Show(Communication.AlgeTimyUsb.Localization.Strings.ReattachTimy, Localization.Strings.Warning, MessageBoxButton.OK, MessageBoxImage.Warning);
+			MessageBox.Show(global::evdaro.Communication.AlgeTimyUsb.Localization.Strings.ReattachTimy, Localization.Strings.Warning, MessageBoxButton.OK, MessageBoxImage.Warning);
 		}
 
 		/// <summary>
@@ -243,8 +242,10 @@ namespace evdaro.Communication.AlgeTimyUsb {
 			TotaltimeReceived?.Invoke(this, e);
 		}
 		public void OnPassingReceived(PassingEventArgs e) {
+			PassingReceived?.Invoke(this, e);
 		}
 		public void OnSpeedReceived(SpeedEventArgs e) {
+			SpeedReceived?.Invoke(this, e);
 		}
 
 		public object GetSettings() {

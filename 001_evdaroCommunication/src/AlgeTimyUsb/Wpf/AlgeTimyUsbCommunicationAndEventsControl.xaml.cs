@@ -17,7 +17,7 @@ namespace evdaro.Communication.AlgeTimyUsb.Wpf {
 		/// DataContext holds then, so the two must be the same instance.
 		/// </summary>
 		private void UserControl_Loaded(object sender, RoutedEventArgs e) {
-			if (DataContext is not Communication.AlgeTimyUsb.AlgeTimyUsb comm) { return; }
+			if (DataContext is not global::evdaro.Communication.AlgeTimyUsb.AlgeTimyUsb comm) { return; }
 
 			comm.DeviceConnectionStateChanged += Comm_DeviceConnectionStateChanged;
 			comm.BytesReceived += Comm_BytesReceived;
@@ -70,7 +70,7 @@ namespace evdaro.Communication.AlgeTimyUsb.Wpf {
 		}
 
 		private void UserControl_Unloaded(object sender, RoutedEventArgs e) {
-			if (DataContext is not Communication.AlgeTimyUsb.AlgeTimyUsb comm) return;
+			if (DataContext is not global::evdaro.Communication.AlgeTimyUsb.AlgeTimyUsb comm) return;
 
 			comm.DeviceConnectionStateChanged -= Comm_DeviceConnectionStateChanged;
 			comm.BytesReceived -= Comm_BytesReceived;

@@ -2,6 +2,7 @@ using evdaro.Extensions;
 using evdaro.Localization;
 using evdaro.Wpf;
 using System.Text.Json.Serialization;
+using Strings = evdaro.Communication.AlgeTimyUsb.Localization.Strings;
 
 namespace evdaro.Communication.Timing.Alge {
 	/// <summary>
@@ -32,7 +33,7 @@ namespace evdaro.Communication.Timing.Alge {
 		/// enabled one shows only the name.
 		/// </summary>
 		public override string ToString() {
-			return (Enabled ? "" : "(" + Communication.AlgeTimyUsb.Localization.Strings.Disabled + ") ") + Program.ToLocalizedString(Strings.ResourceManager);
+			return (Enabled ? "" : "(" + global::evdaro.Communication.AlgeTimyUsb.Localization.Strings.Disabled + ") ") + Program.ToLocalizedString(Strings.ResourceManager);
 		}
 	}
 }
