@@ -8,6 +8,7 @@ namespace IDCamPro.Tests;
 /// <summary>
 /// Jobs C1-C3: the local RaceResult web server (one class, since Webserver.Instance is shared).
 /// </summary>
+[Collection(nameof(Webserver))]
 public class WebserverTests
 {
     private static (Webserver server, HttpClient client) Start(bool enabled = true)

@@ -80,9 +80,9 @@ public class RaceresultUbidium : ITiming
 
             GrpcChannel channel = GrpcChannel.ForAddress(url, new GrpcChannelOptions { HttpHandler = httpHandler });
             var client = new TimingSystemClient(channel);
-            _passingStream = client.OpenPassingStream();
-            _statusStream = client.OpenStatusStream();
-            _cancellationTokenSource = new CancellationTokenSource();
+            var passingStream = _passingStream = client.OpenPassingStream();
+            var statusStream = _statusStream = client.OpenStatusStream();
+            var cancellationTokenSource = _cancellationTokenSource = new CancellationTokenSource();
             _cancellationToken = _cancellationTokenSource.Token;
 
             _statusStream.RequestStream.WriteAsync(new StatusRequest
@@ -103,8 +103,8 @@ public class RaceresultUbidium : ITiming
                 }
             });
 
-            Task.Run(() => ReceivePassingsAsync());
-            Task.Run(() => ReceiveStatusAsync());
+            Task.Run(() => ReceivePassingsAsync(passingStream, cancellationTokenSource.Token));
+            Task.Run(() => ReceiveStatusAsync(statusStream, cancellationTokenSource.Token));
         }
         catch(Exception ex)
         {
@@ -128,18 +128,18 @@ public class RaceresultUbidium : ITiming
         UbidiumStatusReceived?.Invoke(this, new UbidiumStatusEventArgs { Status = status });
     }
 
-    private async Task ReceivePassingsAsync()
+    private async Task ReceivePassingsAsync(AsyncDuplexStreamingCall<PassingRequest, PassingResponse> passingStream, CancellationToken cancellationToken)
     {
         try
         {
             string deviceId = "";
 
-            while(!_cancellationToken.IsCancellationRequested)
+            while(!cancellationToken.IsCancellationRequested)
             {
-                if(!await _passingStream.ResponseStream.MoveNext(_cancellationToken))
-                    continue;
+                if(!await passingStream.ResponseStream.MoveNext(cancellationToken))
+                    throw new EndOfStreamException("The device ended the passing stream");
 
-                if(_cancellationToken.IsCancellationRequested)
+                if(cancellationToken.IsCancellationRequested)
                 {
                     break;
                 }
@@ -149,11 +149,11 @@ public class RaceresultUbidium : ITiming
                     OnConnectionStateChanged(ConnectionState.Connected);
                 }
 
-                global::RaceResult.Ubidium.PassingResponse response = _passingStream.ResponseStream.Current;
+                global::RaceResult.Ubidium.PassingResponse response = passingStream.ResponseStream.Current;
 
                 if(string.IsNullOrEmpty(deviceId))
                 {
-                    var headers = await _passingStream.ResponseHeadersAsync;
+                    var headers = await passingStream.ResponseHeadersAsync;
                     deviceId = headers?.Get("device-id")?.Value;
                 }
 
@@ -199,25 +199,25 @@ public class RaceresultUbidium : ITiming
         }
         catch(Exception)
         {
-            if(_cancellationTokenSource is { IsCancellationRequested: false })
+            if(!cancellationToken.IsCancellationRequested)
             {
                 Disconnect();
             }
         }
     }
 
-    private async Task ReceiveStatusAsync()
+    private async Task ReceiveStatusAsync(AsyncDuplexStreamingCall<StatusRequest, StatusResponse> statusStream, CancellationToken cancellationToken)
     {
         try
         {
             string deviceId = "";
 
-            while(!_cancellationToken.IsCancellationRequested)
+            while(!cancellationToken.IsCancellationRequested)
             {
-                if(!await _statusStream.ResponseStream.MoveNext(_cancellationToken))
-                    continue;
+                if(!await statusStream.ResponseStream.MoveNext(cancellationToken))
+                    throw new EndOfStreamException("The device ended the status stream");
 
-                if(_cancellationToken.IsCancellationRequested)
+                if(cancellationToken.IsCancellationRequested)
                 {
                     break;
                 }
@@ -227,11 +227,11 @@ public class RaceresultUbidium : ITiming
                     OnConnectionStateChanged(ConnectionState.Connected);
                 }
 
-                global::RaceResult.Ubidium.StatusResponse response = _statusStream.ResponseStream.Current;
+                global::RaceResult.Ubidium.StatusResponse response = statusStream.ResponseStream.Current;
 
                 if(string.IsNullOrEmpty(deviceId))
                 {
-                    var headers = await _statusStream.ResponseHeadersAsync;
+                    var headers = await statusStream.ResponseHeadersAsync;
                     deviceId = headers?.Get("device-id")?.Value;
                 }
 
@@ -240,7 +240,7 @@ public class RaceresultUbidium : ITiming
         }
         catch(Exception)
         {
-            if(_cancellationTokenSource is { IsCancellationRequested: false })
+            if(!cancellationToken.IsCancellationRequested)
             {
                 Disconnect();
             }
@@ -467,7 +467,8 @@ public class RaceresultUbidium : ITiming
                             case global::RaceResult.Ubidium.Passing.DataOneofCase.Passive:
                                 var pe = new PassingEventArgs(response.Passing.Transponder.Id, GetTime(response.Passing.Time))
                                          {
-                                             Channel = "F"
+                                             Channel = "F",
+                                             IsStoredDetection = true
                                          };
 
                                 OnPassingReceived(pe);
@@ -476,7 +477,7 @@ public class RaceresultUbidium : ITiming
                             case global::RaceResult.Ubidium.Passing.DataOneofCase.Active:
                                 var pe2 = new PassingEventArgs(response.Passing.Transponder.Id, GetTime(response.Passing.Time))
                                           {
-                                              IsStoredDetection = false,
+                                              IsStoredDetection = true,
                                           };
 
                                 pe2.Channel = RaceResult.GetPassingsChannel(response.Passing.Active.Channel.ToString(), response.Passing.Active.LoopId.ToString(), Settings.DefaultPassingChannel);

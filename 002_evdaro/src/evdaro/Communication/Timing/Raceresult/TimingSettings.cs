@@ -36,8 +36,8 @@ namespace evdaro.Communication.Timing.Raceresult
     
 
     /// <summary>
-    /// Timing settings for one Ubidium device. Only setting Hostname raises PropertyChanged;
-    /// changes to Enabled or the channels raise no notification.
+    /// Timing settings for one Ubidium device. Setting Enabled or Hostname raises PropertyChanged;
+    /// changes to the channels raise no notification.
     /// </summary>
     public class RaceresultUbidiumTimingSettings : ITimingSettings, INotifyPropertyChanged
     {
@@ -63,6 +63,7 @@ namespace evdaro.Communication.Timing.Raceresult
             set
             {
                 _enabled = value;
+                OnPropertyChanged();
             }
         }
 
