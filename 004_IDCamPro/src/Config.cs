@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using evdaro.Common;
 using evdaro.RaceResult;
 using evdaro.Settings;
 using evdaro.Wpf;

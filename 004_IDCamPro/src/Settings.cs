@@ -7,12 +7,11 @@ using evdaro.Wpf.Themes;
 using evdaro.Wpf.Settings;
 using System.Diagnostics.CodeAnalysis;
 using evdaro.Wpf.Extensions;
-using evdaro.IO.FileLocation;
 using evdaro.RaceResult.WebServer;
 using IDCamPro.Competition;
 using Syncfusion.Data.Extensions;
-using evdaro.Wpf.Settings.Converter;
 using evdaro.Extensions;
+using evdaro.Licensing.Xml.Online;
 
 namespace IDCamPro
 {

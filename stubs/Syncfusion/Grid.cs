@@ -115,6 +115,10 @@ namespace Syncfusion.UI.Xaml.Grid
                 Binding = new Binding(value);
             }
         }
+
+        public string HeaderText { get => Header as string ?? ""; set => Header = value; }
+
+        public bool AllowEditing { get => !IsReadOnly; set => IsReadOnly = !value; }
     }
 
     /// <summary>A date-time column shown in CustomPattern (a .NET date-time format).</summary>

@@ -1,7 +1,7 @@
 using System;
 using evdaro.Competition;
 using evdaro.CameraCapture;
-using evdaro.AnalogIo;
+using IDCamPro.Competition;
 using evdaro.Logging;
 using IDCamPro.Entities;
 using evdaro.Communication;

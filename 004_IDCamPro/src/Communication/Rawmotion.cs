@@ -1,5 +1,4 @@
 using IDCamPro.Entities;
-using IDCamPro.Shared;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;

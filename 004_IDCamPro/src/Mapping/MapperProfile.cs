@@ -1,7 +1,6 @@
 using AutoMapper;
 using IDCamPro.Entities;
 using IDCamPro.Competition;
-using IDCamPro.Rating;
 
 namespace IDCamPro.Mapping
 {

@@ -1,4 +1,3 @@
-using evdaro.Core;
 using evdaro.Extensions;
 using IDCamPro.Competition;
 using Syncfusion.XlsIO.Implementation.Drawing;

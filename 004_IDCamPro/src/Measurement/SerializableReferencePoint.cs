@@ -1,4 +1,3 @@
-using evdaro.Common;
 using System.ComponentModel;
 using System.Windows;
 using Point = System.Windows.Point;

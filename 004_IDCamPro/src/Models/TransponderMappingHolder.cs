@@ -4,7 +4,6 @@ using evdaro;
 using evdaro.Extensions;
 using evdaro.Wpf;
 using evdaro.Wpf.Extensions;
-using IDCamPro.CompetitionData;
 using System;
 using System.Collections.Generic;
 using System.IO;

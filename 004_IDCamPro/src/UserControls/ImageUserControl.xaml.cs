@@ -1,8 +1,6 @@
 using IDCamPro;
 using IDCamPro.Competition;
-using IDCamPro.CompetitionData;
 using IDCamPro.Exchange;
-using IDCamPro.DatabaseContext;
 using IDCamPro.Measurement.Windows;
 using System;
 using System.Threading;
@@ -14,8 +12,6 @@ using System.Windows.Threading;
 using AutoMapper;
 using evdaro.Extensions;
 using evdaro.Wpf.Extensions;
-using evdaro.Wpf.Mvvm.Base;
-using IDCamPro.DatabaseContext.Entities;
 using IDCamPro.Windows;
 using Microsoft.Win32;
 using Wpf.Controls.PanAndZoom;

@@ -1,5 +1,4 @@
 using evdaro.Extensions;
-using evdaro.Wpf.Comparer;
 using evdaro.Wpf.Extensions;
 using IDCamPro.Competition;
 using Syncfusion.Data.Extensions;

@@ -1,7 +1,6 @@
 using evdaro.Extensions;
 using evdaro.Wpf.Extensions;
 using evdaro.Wpf.Settings;
-using IDCamPro.Helpers;
 using IDCamPro.Localization;
 using System;
 using System.Collections.Specialized;

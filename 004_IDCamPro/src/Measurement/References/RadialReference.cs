@@ -1,9 +1,9 @@
+using IDCamPro.Competition;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Media;
 using IDCamPro.Measurement.TransformationPlaneMeasurement;
 using IDCamPro.Measurement.UserControls;
-using evdaro.Common.Extensions;
 using evdaro.Wpf.Extensions;
 
 

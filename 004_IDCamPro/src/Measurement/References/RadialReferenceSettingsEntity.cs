@@ -1,4 +1,3 @@
-using evdaro.Common;
 using LiteDB;
 
 namespace IDCamPro.Measurement.References;

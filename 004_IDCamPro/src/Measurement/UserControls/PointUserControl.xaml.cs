@@ -2,13 +2,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using IDCamPro.Measurement.References;
-using evdaro.Common.Extensions;
 using evdaro.Wpf.Extensions;
 using Color = System.Windows.Media.Color;
 using Colors = System.Windows.Media.Colors;
 using Pen = System.Windows.Media.Pen;
 using SolidColorBrush = System.Windows.Media.SolidColorBrush;
-using static evdaro.Common.Constants.ColorConstants;
 using Brushes = System.Windows.Media.Brushes;
 using Brush = System.Windows.Media.Brush;
 

@@ -1,4 +1,3 @@
-using evdaro.Common.Settings;
 using evdaro.Wpf;
 using evdaro.Wpf.Extensions;
 using IDCamPro.Cameras;

@@ -2,7 +2,6 @@ using evdaro.Wpf.Extensions;
 using evdaro.Wpf.Settings;
 using IDCamPro.Cameras;
 using IDCamPro.Competition;
-using IDCamPro.Database;
 using IDCamPro.Exchange;
 using IDCamPro.Measurement.UserControls;
 using LiteDB;
