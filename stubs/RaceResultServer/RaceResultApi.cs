@@ -1,6 +1,6 @@
 // Stand-in for a local RaceResult server's web API, written from its caller EventClient: the
-// endpoints it calls under /_{EventId}/api/ (local session, pw=0) and the exporter status, start
-// and stop of the timing host. Every request reads or changes the one RaceResultEvent it serves.
+// endpoints it calls under /_{EventId}/api/ (local session, pw=0), the login (EventsClient's
+// linked accounts) and the exporter status, start and stop of the timing host. Every request reads or changes the one RaceResultEvent it serves.
 
 using System.Globalization;
 using System.Net;
@@ -47,6 +47,14 @@ public static class RaceResultApi
                 await ctx.Response.WriteAsync(e.Message);
             }
             finally { gate.Release(); }
+        });
+
+        // Login: a login linked to several accounts answers 300 with them until it signs in as one.
+        app.MapPost("/api/public/login", async (HttpRequest req) =>
+        {
+            var signInAs = (await req.ReadFormAsync())["signinas"].ToString();
+            return ev.LinkedAccounts.Count > 0 && !ev.LinkedAccounts.Any(a => a.ID.ToString(Inv) == signInAs)
+                ? Results.Json(ev.LinkedAccounts, statusCode: 300) : Results.Text("0");
         });
 
         var api = app.MapGroup($"/_{ev.Id}/api");

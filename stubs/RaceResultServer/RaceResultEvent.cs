@@ -40,6 +40,11 @@ public class RaceResultEvent
 
     public List<Webhook> Webhooks { get; set; } = [];
 
+    /// <summary>
+    /// The accounts the login is linked to; with any, a login must sign in as one of them.
+    /// </summary>
+    public List<Account> LinkedAccounts { get; set; } = [];
+
     internal Dictionary<string, JsonNode?>? Participant(int bib) =>
         Participants.Find(p => p.GetValueOrDefault("Bib")?.ToString() == bib.ToString(CultureInfo.InvariantCulture));
 }
@@ -67,5 +72,7 @@ public class Exporter
     public int TriggerRead { get; set; }
     public int TriggerWritten { get; set; }
 }
+
+public record Account(int ID, string Name);
 
 public record Webhook(int ID, bool Disabled, int Type, string Name, string URL, string[] Fields);

@@ -37,9 +37,10 @@ namespace evdaro.RaceResult.Wpf.Ubidium
 
 		private void Control_Loaded(object sender, RoutedEventArgs e)
 		{
-			// ShowEnabled takes effect only at Loaded, so changing it after the control has loaded
-			// does not hide or show the checkbox.
+			// ShowEnabled and ShowDescription take effect only at Loaded, so changing them after the
+			// control has loaded does not hide or show their parts.
 			IsEnabledCheckBox.Visibility = this.ShowEnabled ? Visibility.Visible : Visibility.Collapsed;
+			DescriptionTextBlock.Visibility = DescriptionTextBox.Visibility = this.ShowDescription ? Visibility.Visible : Visibility.Collapsed;
 		}
 
 		private void HostnameSettingsButton_Click(object sender, RoutedEventArgs e)
