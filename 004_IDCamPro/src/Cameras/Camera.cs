@@ -1,12 +1,10 @@
 using System;
 using evdaro.Competition;
 using evdaro.CameraCapture;
-using evdaro.AnalogIo;
 using evdaro.Logging;
 using IDCamPro.Entities;
 using evdaro.Communication;
 using evdaro.CameraCapture.Discovery;
-using IDCamPro.Wpf.NativeFrameHost;
 using evdaro.Wpf;
 
 namespace IDCamPro.Cameras

@@ -1,7 +1,6 @@
 using evdaro.Competition;
 using System.Collections.ObjectModel;
 using evdaro.CameraCapture;
-using evdaro.CameraCapture.CameraSettings;
 using evdaro.Extensions;
 using evdaro.Wpf.Extensions;
 

@@ -15,7 +15,7 @@ namespace IDCamPro.Communication
         #region Constructors
         public ExchangeSettings()
         {
-            Layer = Layer.Tcp;
+            Layer = Layer.TcpServer;
 
             TcpServer.LocalPort = 8886;
 
