@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Sockets;
 using evdaro.Communication;
 using evdaro.Communication.Timing;
+using evdaro.Communication.Timing.Alge;
 using evdaro.Communication.Timing.Fds;
 using evdaro.Communication.Timing.Microgate;
 using evdaro.Communication.Timing.Raceresult;
@@ -121,6 +122,8 @@ public class CommunicationTests
     [InlineData(typeof(MicrogateRei2ProtocolTimingSettings), "RUN 0023 01 09:00:01.2345", null, null, null)]
     [InlineData(typeof(FdsProtocolTimingSettings), "0;5;12:00:00.001", "C0", "5", "12:00:00.0010")]
     [InlineData(typeof(FdsProtocolTimingSettings), "1;5;--:--", null, null, null)]
+    [InlineData(typeof(AlgeTimyPcTimerTimingSettings), " 0012 C1M 12:34:56.7890 00", "C1M", "12", "12:34:56.7890")]
+    [InlineData(typeof(AlgeMt1TimingSettings), " 0000 C0  08:00:00.0000 00", "C0", "", "08:00:00.0000")]
     [InlineData(typeof(RaceresultRawDataExporterTimingSettings), "12;Finish;117;3600.25", "Finish", "117", "01:00:00.2500")]
     [InlineData(typeof(RaceresultRawDataExporterTimingSettings), "12;Finish;117", null, null, null)]
     public void DeviceLinesBecomeImpulsesOrPassings(Type settingsType, string line, string? channel, string? bib, string? time)

@@ -53,11 +53,11 @@ public abstract class Timing : Communication, ITiming
     public override void OnLineReceived(LineReceivedEventArgs e)
     {
         base.OnLineReceived(e);
-        ParseLine(e.Line.Trim());
+        ParseLine(e.Line);
     }
 
     /// <summary>
-    /// Reads one line of the device's protocol.
+    /// Reads one line of the device's protocol (as received, without the line end).
     /// </summary>
     protected abstract void ParseLine(string line);
 

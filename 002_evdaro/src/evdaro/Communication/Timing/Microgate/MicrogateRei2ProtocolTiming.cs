@@ -33,7 +33,7 @@ public class MicrogateRei2ProtocolTiming : Timing
 
     protected override void ParseLine(string line)
     {
-        var fields = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        var fields = line.Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries);
         if (fields.Length < 4 || !int.TryParse(fields[0], out _) || !Time.TryParseTimeOfDay(fields[3], out var time))
             return;
 

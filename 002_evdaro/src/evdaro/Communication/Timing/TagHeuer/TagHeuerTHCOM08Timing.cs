@@ -32,7 +32,7 @@ public class TagHeuerTHCOM08Timing : Timing
 
     protected override void ParseLine(string line)
     {
-        var fields = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        var fields = line.Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries);
         if (fields.Length < 5 || fields[0] != "TN" || !Time.TryParseTimeOfDay(fields[4], out var time))
             return;
 
