@@ -175,8 +175,13 @@ public class Communication : NotifyPropertyChanged, ICommunication
 
     #region Receiving
 
+    /// <summary>
+    /// Opens and reads the connection again and again; a failure is logged once until the
+    /// connection is open again.
+    /// </summary>
     private async Task KeepOpenAsync(Func<Task<Stream>> open, CancellationToken token)
     {
+        var logged = false;
         while (!token.IsCancellationRequested)
         {
             try
@@ -185,7 +190,9 @@ public class Communication : NotifyPropertyChanged, ICommunication
             }
             catch (Exception ex) when (!token.IsCancellationRequested)
             {
-                Logging.Logging.Default?.Log(LogTypes.Warning, InfoString + ": " + ex.Message);
+                if (!logged || ConnectionState == ConnectionState.Connected)
+                    Logging.Logging.Default?.Log(LogTypes.Warning, InfoString + ": " + ex.Message);
+                logged = true;
             }
             catch
             {

@@ -2,7 +2,7 @@ using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-//TMP using evdaro.Wpf.Extensions;
+using evdaro.Wpf.Extensions;
 
 namespace evdaro.Communication.Extensions;
 
@@ -57,7 +57,7 @@ public static class CommunicationExtensions
         Add("Disconnect", () => communication.Disconnect());
         Add("Settings…", () =>
         {
-//TMP            communication.GetSettings().ShowSettingsWindow(communication.InfoString);
+            communication.GetSettings().ShowSettingsWindow(communication.InfoString);
             communication.Reconnect();
         });
         return menu;

@@ -2,6 +2,24 @@ using System.Reflection;
 
 namespace evdaro.Communication.Timing;
 
+internal static class TypeScan
+{
+    /// <summary>
+    /// The assembly's types, leaving out those that cannot load (e.g. WPF types where WPF is missing).
+    /// </summary>
+    public static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+    {
+        try
+        {
+            return assembly.GetTypes();
+        }
+        catch (ReflectionTypeLoadException e)
+        {
+            return e.Types.OfType<Type>();
+        }
+    }
+}
+
 /// <summary>
 /// Settings of one timing device.
 /// </summary>
@@ -15,7 +33,7 @@ public interface ITimingSettings
     /// The concrete timing settings types in the given assemblies.
     /// </summary>
     static List<Type> GetAllTimingSettingsTypes(params Assembly[] assemblies) =>
-        assemblies.SelectMany(a => a.GetTypes())
+        assemblies.SelectMany(TypeScan.GetLoadableTypes)
                   .Where(t => typeof(ITimingSettings).IsAssignableFrom(t) && t is { IsAbstract: false, IsInterface: false })
                   .Distinct()
                   .ToList();
@@ -53,7 +71,7 @@ public interface ITiming : ICommunication
     /// The concrete timing types in the given assemblies.
     /// </summary>
     static List<Type> GetAllTimingTypes(params Assembly[] assemblies) =>
-        assemblies.SelectMany(a => a.GetTypes())
+        assemblies.SelectMany(TypeScan.GetLoadableTypes)
                   .Where(t => typeof(ITiming).IsAssignableFrom(t) && t is { IsAbstract: false, IsInterface: false })
                   .Distinct()
                   .ToList();
