@@ -230,6 +230,42 @@ namespace IDCamPro.Models
             return (newMapping, mappingChanged);
         }
 
+        /// <summary>
+        /// Adds RaceResult's code and bib pairs as ImportEntries does: rowsAffected counts the
+        /// mappings added or changed, rowsNotFound the codes that had no mapping here yet.
+        /// </summary>
+        internal (int rowsAffected, int rowsNotFound) AddMany(List<KeyValuePair<string, int>> transponders)
+        {
+            var (added, changed) = ImportEntries(transponders);
+            return (added + changed, added);
+        }
+
+        /// <summary>
+        /// Writes the mapping as "code;bib" lines to a file the user picks.
+        /// </summary>
+        internal void ExportFile()
+        {
+            var dialog = new Microsoft.Win32.SaveFileDialog { Filter = "CSV|*.csv|Text|*.txt" };
+            if (dialog.ShowDialog() != true)
+                return;
+
+            using (_ = syncLock.EnterScope())
+            {
+                File.WriteAllLines(dialog.FileName, Mapping.Select(m => m.Code + ";" + m.Bib));
+            }
+        }
+
+        /// <summary>
+        /// Bibs that more than one code maps to.
+        /// </summary>
+        internal List<IGrouping<string, TransponderMapping>> GetDuplicatedBibsKeys()
+        {
+            using (_ = syncLock.EnterScope())
+            {
+                return Mapping.GroupBy(m => m.Bib).Where(g => g.Count() > 1).ToList();
+            }
+        }
+
         internal List<IGrouping<string, TransponderMapping>> GetDuplicateGroups()
         {
             using (_ = syncLock.EnterScope())

@@ -10,6 +10,7 @@ using System.Windows.Input;
 
 using evdaro.Wpf.Docking;
 using evdaro.Extensions;
+using evdaro.Wpf.Extensions;
 
 using IDCamPro;
 using IDCamPro.Competition;

@@ -1,3 +1,5 @@
+using evdaro.Extensions;
+using evdaro.Wpf.Extensions;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -155,7 +157,7 @@ public partial class TransponderMappingWindow : Window
 
                     if (duplicateKeys.Any())
                     {
-                        MessageBox.Show($"{duplicateKeysString}\nAttenzione, ci sono chiavi (transponder) ripetute in RaceResult che hanno mappature differenti. Non è stata mappata nessuna delle seguenti chiavi:\n\n{string.Join("\n\n", duplicateKeys.Select(x => $"{x.Key}: {string.Join(", ", x.Select(y => y.Value))}"))}", "Avviso", MessageBoxButton.OK, MessageBoxImage.Warning);
+                        MessageBox.Show($"{duplicateKeysString}\nAttenzione, ci sono chiavi (transponder) ripetute in RaceResult che hanno mappature differenti. Per le seguenti chiavi vale l'ultima mappatura:\n\n{string.Join("\n\n", duplicateKeys.Select(x => $"{x.Key}: {string.Join(", ", x.Select(y => y.Value))}"))}", "Avviso", MessageBoxButton.OK, MessageBoxImage.Warning);
                     }
                     else
                     {
@@ -178,7 +180,7 @@ public partial class TransponderMappingWindow : Window
 
         if (results.Any())
         {
-            MessageBox.Show($"Ci sono mappature in cui più chiavi sono uguali ad uno stesso pettorale:\n{string.Join("\n\n", results.Select(x => $"{x.Key}: {string.Join(", ", x.Select(y => y.Bib))}"))}", "Avviso", MessageBoxButton.OK, MessageBoxImage.Warning);
+            MessageBox.Show($"Ci sono mappature in cui più chiavi sono uguali ad uno stesso pettorale:\n{string.Join("\n\n", results.Select(x => $"{x.Key}: {string.Join(", ", x.Select(y => y.Code))}"))}", "Avviso", MessageBoxButton.OK, MessageBoxImage.Warning);
         }
         else
         {
