@@ -151,7 +151,7 @@ internal sealed class LicenseMenuController : evdaro.Licensing.Wpf.Windows.Licen
             {
 
                 case ActivationState.Dongle:
-                    s = T.LicensedToDongle + Dongle.js + "-" + T.LicenseWindowInformationValid;
+                    s = T.LicensedToDongle + Dongle.Licensee + "-" + T.LicenseWindowInformationValid;
                     licenseMenuItem.Background = new SolidColorBrush(Colors.Green);
                     break;
 
@@ -387,7 +387,7 @@ internal sealed class LicenseMenuController : evdaro.Licensing.Wpf.Windows.Licen
 
     }
 
-    internal async Task ShowLicenseInfoAsync()
+    internal override async Task ShowLicenseInfoAsync()
     {
 
         // Opens the shared licence window on this view model, modal and owned by the main window.

@@ -104,7 +104,7 @@ namespace IDCamPro.UserControls
 
                         // Runs on a worker thread so the dispatcher call does not block the UI
                         // thread that is handling the state change.
-                        Task.Run(() => { this.app.CameraDispatcher.cao(); });
+                        Task.Run(() => { this.app.CameraDispatcher.AssignSerialNumbers(); });
                         break;
                     }
                 }
@@ -354,7 +354,7 @@ namespace IDCamPro.UserControls
 
                     // The detected serial number is stored on the camera before this call and
                     // before the success message.
-                    await this.app.ExtraState.__n8881a555b0ec7ff63507524b();
+                    await this.app.ExtraState.UpdateAsync();
 
                     MessageBox.Show("Serial number successfully detected" + ": " + serialnumber);
 
