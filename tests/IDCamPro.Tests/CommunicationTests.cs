@@ -38,8 +38,8 @@ public class CommunicationTests
     public void TcpServerLinkCarriesLinesAndObjectsBothWays(Serialization serialization)
     {
         var port = Ports.GetFreePort();
-        var server = new Communication(new CommunicationSettings { Layer = Layer.TcpServer, TcpServer = { LocalPort = port }, Serialization = serialization, LineEnd = [0x0A] });
-        var client = new Communication(new CommunicationSettings { Layer = Layer.Tcp, Tcp = { Host = "127.0.0.1", Port = port }, Serialization = serialization, LineEnd = [0x0A] });
+        var server = new evdaro.Communication.Communication(new CommunicationSettings { Layer = Layer.TcpServer, TcpServer = { LocalPort = port }, Serialization = serialization, LineEnd = [0x0A] });
+        var client = new evdaro.Communication.Communication(new CommunicationSettings { Layer = Layer.Tcp, Tcp = { Host = "127.0.0.1", Port = port }, Serialization = serialization, LineEnd = [0x0A] });
         var serverLine = new TaskCompletionSource<string>();
         var clientLine = new TaskCompletionSource<string>();
         var serverObject = new TaskCompletionSource<object>();
@@ -133,7 +133,7 @@ public class CommunicationTests
         timing.ImpulseReceived += (_, e) => result = e;
         timing.PassingReceived += (_, e) => result = e;
 
-        ((Communication)timing).OnLineReceived(new LineReceivedEventArgs { Line = line });
+        ((evdaro.Communication.Communication)timing).OnLineReceived(new LineReceivedEventArgs { Line = line });
 
         Assert.Equal((channel, bib, time), (result?.Channel, result?.Bib, result?.Timestamp.ToString()));
     }

@@ -1,6 +1,5 @@
 using evdaro.RaceResult.WebServer.Events;
 using RaceResultServer;
-using Settings = IDCamPro.Tests.RaceResultApiTests.Settings;
 
 namespace IDCamPro.Tests;
 
@@ -18,7 +17,7 @@ public class RaceResultWpfTests
         var port = Ports.GetFreePort();
         var ev = new RaceResultEvent { LinkedAccounts = linked ? [new(12, "Club A"), new(34, "Club B")] : [] };
         await using var server = await RaceResultApi.StartAsync(ev, port);
-        var settings = new Settings { Username = "u", Password = "p", LocalWebServerPort = port, LinkedAccountId = 34 };
+        var settings = new RaceResultApiTests.Settings { Username = "u", Password = "p", LocalWebServerPort = port, LinkedAccountId = 34 };
 
         var accounts = await EventsClient.GetLinkedAccountsAsync(settings, settings);
 
@@ -30,7 +29,7 @@ public class RaceResultWpfTests
     [InlineData("u", "", "Username or password is empty, please enter both in File - Settings first.")]
     public async Task E2_LinkedAccountsNeedAKeyOrBothCredentials(string user, string password, string message)
     {
-        var settings = new Settings { Username = user, Password = password, LocalWebServerPort = Ports.GetFreePort() };
+        var settings = new RaceResultApiTests.Settings { Username = user, Password = password, LocalWebServerPort = Ports.GetFreePort() };
 
         Assert.Equal(message, (await Assert.ThrowsAsync<Exception>(() => EventsClient.GetLinkedAccountsAsync(settings, settings))).Message);
     }
