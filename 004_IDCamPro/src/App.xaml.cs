@@ -179,7 +179,7 @@ public partial class App : System.Windows.Application
     /// </summary>
     protected override void OnExit(ExitEventArgs e)
     {
-        Helper.Close();
+        Helper?.Close();
         VisioForgeCameraCaptureBase.DestroySdk();
 
         base.OnExit(e);

@@ -41,12 +41,13 @@ namespace IDCamPro
     }
 
     /// <summary>
-    /// The camera settings of the configuration, with their concrete camera kind.
+    /// The camera settings of the configuration, with their concrete camera kind (one of the kinds
+    /// the settings window offers).
     /// </summary>
     public class JsonCameraSettingsConverter : JsonTypedConverter<ICameraCaptureSettings>
     {
         public JsonCameraSettingsConverter()
-            : base(typeof(ICameraCaptureSettings).Assembly.GetTypes().Where(t => typeof(ICameraCaptureSettings).IsAssignableFrom(t) && t is { IsAbstract: false, IsInterface: false }))
+            : base(ICameraCaptureSettings.VisibleCameraSettingsTypes)
         {
         }
     }
