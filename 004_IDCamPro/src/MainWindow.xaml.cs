@@ -797,8 +797,6 @@ public partial class MainWindow
         if (res == null)
             return;
 
-        var time = evdaro.Competition.Time.ParseTimeOfDay(res);
-
         // Empty input clears the schedule. Any other input schedules recording from the parsed
         // time.
         if (StringExtensions.IsNullOrEmpty(res))
@@ -807,7 +805,7 @@ public partial class MainWindow
         }
         else
         {
-            App.FrameRecorder.ScheduleAllowRecordingAt(time);
+            App.FrameRecorder.ScheduleAllowRecordingAt(evdaro.Competition.Time.ParseTimeOfDay(res));
         }
     }
 }

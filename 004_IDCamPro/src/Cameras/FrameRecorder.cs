@@ -109,8 +109,9 @@ public class FrameRecorder : NotifyPropertyChanged
 			return viewModel;
 		}
 
+		// The recording is active before the pre-trigger frames are stored, so the frames that
+		// arrive meanwhile go to the recorder and not back into the buffer.
 		var frames = this.app.FrameBuffer.TakeFrames();
-		this.Store(target, frames);
 		using (this.recordingsLock.EnterScope())
 		{
 			this.activeRecordings.Add(new ActiveRecording
@@ -123,11 +124,13 @@ public class FrameRecorder : NotifyPropertyChanged
 		}
 
 		this.OnPropertyChanged(nameof(this.IsRecording));
+		this.Store(target, frames);
 		return viewModel;
 	}
 
 	/// <summary>
-	/// Ends the recording that the marker started, at the current time.
+	/// Ends the recording that the marker started, at the marker's End (set by the caller) or
+	/// else now, and stores the marker's End.
 	/// </summary>
 	public void EnqueueStopRecording(RecordMarkerViewModel marker)
 	{
@@ -137,13 +140,14 @@ public class FrameRecorder : NotifyPropertyChanged
 			recording = this.activeRecordings.FirstOrDefault(r => r.Marker == marker);
 			if (recording != null)
 			{
-				recording.End = Clock.Now;
+				recording.End = marker.End ?? Clock.Now;
 			}
 		}
 
 		if (recording != null)
 		{
-			this.FinishEnded(recording.End!);
+			this.competition?.UpdateRecord(marker);
+			this.FinishEnded(Clock.Now);
 		}
 	}
 

@@ -158,7 +158,7 @@ namespace IDCamPro.Communication
         {
             if (e.Line.StartsWith("LEN"))
             {
-                OnNewMeasurement(e.Line);
+                app.Dispatcher.Invoke(() => OnNewMeasurement(e.Line));
             }
 
             base.OnLineReceived(e);

@@ -40,6 +40,9 @@ namespace IDCamPro.UserControls
 
         private void CameraUserControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            // A camera removed from the dispatcher leaves its view without a camera.
+            if (this.CurrentCamera == null) return;
+
             this.CurrentCamera.Value.FrameReceived += this.Camera_FrameReceived;
             this.CurrentCamera.Value.ConnectionStateChanged += this.Camera_ConnectionStateChanged;
 
