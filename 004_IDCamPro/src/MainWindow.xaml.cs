@@ -490,6 +490,13 @@ public partial class MainWindow
         await App.CameraDispatcher.LoadCamerasAsync();
 
         App.RaceResult.Initialize(App.Helper.Config.Value.RaceResultSettings, App.Helper.Config.Value.RaceResultSettings);
+
+        // The event client is started in the background, so the bib push and the race mapping
+        // (both asking IsConnected) find it connected.
+        if (App.RaceResult.IsEventEnabled)
+        {
+            _ = App.RaceResult.GetEventClientAsync();
+        }
     }
 
     private void CompetitionDispatcher_OnLoaded(object? sender, LoadedEventArgs e)
@@ -555,7 +562,13 @@ public partial class MainWindow
 
         if (dlg.ShowDialog() == true)
         {
-            // Loading a new file name is how the competition is saved under another name.
+            // The open competition is closed, copied to the new name, and the copy is loaded.
+            var source = App.CompetitionDispatcher.Competition?.Filename;
+            App.CompetitionDispatcher.Close();
+            if (source is not null && Path.GetFullPath(source) != Path.GetFullPath(dlg.FileName))
+            {
+                File.Copy(source, dlg.FileName, true);
+            }
             App.CompetitionDispatcher.Load(dlg.FileName);
         }
     }
@@ -691,11 +704,11 @@ public partial class MainWindow
         if (!time.HasValue)
             return;
 
-        // Holding left Shift moves the marker to a matching impulse marker chosen by its
-        // difference from the given time.
+        // Holding left Shift moves the marker to the matching impulse marker nearest to the given
+        // time.
         if (System.Windows.Input.Keyboard.IsKeyDown(Key.LeftShift))
         {
-            var start = App.CompetitionDispatcher.Competition.MatchingImpulseMarkers.MinBy(m => time.Value - m.TimestampToUse)?.TimestampToUse;
+            var start = App.CompetitionDispatcher.Competition.MatchingImpulseMarkers.MinBy(m => (time.Value - m.TimestampToUse).Duration())?.TimestampToUse;
 
             if (start.HasValue)
             {

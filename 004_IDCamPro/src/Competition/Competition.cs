@@ -144,10 +144,10 @@ namespace IDCamPro.Competition
 
         private void SyncCamerasAndFrames()
         {
-            // Slot count is the larger of the live camera count and the highest stored camera
-            // index. SelectedFrames is indexed by camera index, so it is padded with nulls or
+            // Slot count is the larger of the live camera count and the highest stored camera index
+            // plus one. SelectedFrames is indexed by camera index, so it is padded with nulls or
             // trimmed from the front to exactly CountCameras entries.
-            CountCameras = Math.Max(((App)Application.Current).CameraDispatcher.Cameras.Count, Frames.Any() ? Frames.Max(f => f.CameraIndex) : 0);
+            CountCameras = Math.Max(((App)Application.Current).CameraDispatcher.Cameras.Count, Frames.Any() ? Frames.Max(f => f.CameraIndex) + 1 : 0);
             while (SelectedFrames.Count > CountCameras)
             {
                 SelectedFrames.RemoveAt(0);
@@ -361,12 +361,12 @@ namespace IDCamPro.Competition
             {
                 lock (_recordMarkersLock)
                 {
-                    // A marker matches when its time falls within MatchingBibMarkerIntervalSeconds
+                    // A marker matches when its time falls within its kind's matching interval
                     // of the selection. Recordings match only when the selection lies between
                     // their begin and end, inclusive.
                     MatchingImpulseMarkers = RecordMarkers
                     .Where(m => time is not null &&
-                        m.TimestampToUse.FallsWithin(time.Value, _app.Helper.Config.Value.MatchingBibMarkerIntervalSeconds))
+                        m.TimestampToUse.FallsWithin(time.Value, _app.Helper.Config.Value.MatchingImpulseMarkerIntervalSeconds))
                     .ToList();
                 }
                 lock (_bibMarkersLock)
@@ -727,10 +727,14 @@ namespace IDCamPro.Competition
                 {
                     if (!bibMarkers.Any(b => b.Timestamp.FallsWithin(recordMarker.Timestamp, _app.Helper.Config.Value.MatchingBibMarkerIntervalSeconds)))
                     {
-                        lock (_emptyRecordMarkersLock)
+                        // The list is bound to the warnings grid, so it is changed on the UI thread.
+                        Application.Current.Dispatcher.Invoke(() =>
                         {
-                            EmptyRecordMarkers.Add(recordMarker);
-                        }
+                            lock (_emptyRecordMarkersLock)
+                            {
+                                EmptyRecordMarkers.Add(recordMarker);
+                            }
+                        });
                     }
                     if ((count % 100) == 0)
                     {

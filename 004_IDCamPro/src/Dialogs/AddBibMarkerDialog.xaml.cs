@@ -112,9 +112,11 @@ public partial class AddBibMarkerDialog : Window
 
 		_loaded = true;
 
-		// The time box is editable; if the text no longer matches this exact format the parse
-		// fails and the marker gets DateTime.MinValue rather than an error.
-		DateTime.TryParseExact(TimeTextBox.Text, "HH:mm:ss.fff", null, DateTimeStyles.None, out var time);
+		// The time box is editable and gives the time of day on the evaluated frame's date; if the
+		// text no longer matches this exact format the parse fails and the marker gets
+		// DateTime.MinValue rather than an error.
+		var time = DateTime.TryParseExact(TimeTextBox.Text, "HH:mm:ss.fff", null, DateTimeStyles.None, out var timeOfDay)
+			? _evaluationTime.Date + timeOfDay.TimeOfDay : DateTime.MinValue;
 
 		var channel = _app.Helper.Config.Value.ManualBibChannel;
 

@@ -184,7 +184,9 @@ namespace IDCamPro.UserControls
 
         private void GotoNextFrame(bool next, bool selectedFramesOnly)
         {
-            _app.CompetitionDispatcher.Competition.GotoNextFrame(next, selectedFramesOnly);
+            // Competition's second parameter is the 10-frame step, not a frame filter: both wheel
+            // modes step one frame.
+            _app.CompetitionDispatcher.Competition.GotoNextFrame(next);
         }
         private void AddBibMarkerClick(object? sender, RoutedEventArgs e)
         {

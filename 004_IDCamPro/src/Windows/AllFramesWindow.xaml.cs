@@ -108,20 +108,16 @@ namespace IDCamPro.Windows
 
                 foreach(var frame in frames)
                 {
-                    // One file per configured camera for each frame, so 10 frames with 2 cameras
-                    // give 20 files and a count of 20.
-                    for(int q = 0; q < app.Helper.Config.Value.Cameras.Count; q++)
-                    {
-                        var imageData = frame.GetFramePayload();
+                    // One file per frame, named for the frame's camera.
+                    var imageData = frame.GetFramePayload();
 
-                        // Millisecond timestamp and a 1-based camera suffix, for example
-                        // 2024-05-01-10-00-00-123_C1.jpg.
-                        var filename = $"{ frame.TimestampToUse:yyyy-MM-dd-HH-mm-ss-fff}_C{q+1}.jpg";
-                        filename = Path.Combine(app.Helper.Config.Value.ExportImagesDirectory, filename);
+                    // Millisecond timestamp and a 1-based camera suffix, for example
+                    // 2024-05-01-10-00-00-123_C1.jpg.
+                    var filename = $"{ frame.TimestampToUse:yyyy-MM-dd-HH-mm-ss-fff}_C{frame.CameraIndex + 1}.jpg";
+                    filename = Path.Combine(app.Helper.Config.Value.ExportImagesDirectory, filename);
 
-                        File.WriteAllBytes(filename, imageData.JpegBytes);
-                        framesSaved++;
-                    }
+                    File.WriteAllBytes(filename, imageData.JpegBytes);
+                    framesSaved++;
 
                     frameToUpdateBitmap++;
                     // Progress counts frames rather than files, to match Maximum set to the frame
