@@ -149,6 +149,9 @@ public class UbidiumTests : IAsyncLifetime
         ubidium.Settings.Enabled = true;
 
         connected.Wait();
+        // Connected can come from the status stream before the device has the passing request,
+        // and a passing given before that request is not live for it.
+        Thread.Sleep(500);
         Detect("T1");
         Assert.Equal("T1", Take(_passings).Bib);
         ubidium.Disconnect();
