@@ -24,8 +24,14 @@ namespace IDCamPro.Cameras
             {
                 _lastFrame = value;
                 OnPropertyChanged("LastFrame");
+                OnPropertyChanged("Screenshot");
             }
         }
+
+        /// <summary>
+        /// The latest frame's picture, decoded when it is read.
+        /// </summary>
+        public System.Windows.Media.Imaging.BitmapSource? Screenshot => LastFrame?.Frame.GetImage();
 
         RecordMarkerViewModel? _motionMarkers;
 

@@ -26,11 +26,11 @@ namespace IDCamPro.Measurement
         {
             _settings = settings;
             ClickedPoint = clickedPoint;
-            // Each distance is truncated to whole centimetres, then the offset is added. 12.347 m
-            // with offset 0.05 gives 12.39.
-            MeasurementRadialMeters = ((int)(measurementRadialMeters * 100) / 100.0) + settings.OffsetRadial;
-            MeasurementXMeters = ((int)(measurementXMeters * 100) / 100.0) + settings.OffsetX;
-            MeasurementYMeters = ((int)(measurementYMeters * 100) / 100.0) + settings.OffsetY;
+            // Each distance is truncated to whole centimetres (after rounding away the binary noise
+            // that would turn 0.29 into 0.28), then the offset is added.
+            MeasurementRadialMeters = ((int)Math.Round(measurementRadialMeters * 100, 6) / 100.0) + settings.OffsetRadial;
+            MeasurementXMeters = ((int)Math.Round(measurementXMeters * 100, 6) / 100.0) + settings.OffsetX;
+            MeasurementYMeters = ((int)Math.Round(measurementYMeters * 100, 6) / 100.0) + settings.OffsetY;
             double valueToConvert;
             // The configured direction picks which component is reported. Any other direction
             // throws.
@@ -61,9 +61,9 @@ namespace IDCamPro.Measurement
             switch (_settings.Precision)
             {
                 case MeasurementPrecisions.Centimeters:
-                    return ((int)(valueToConvert * 100) / 100.0);
+                    return ((int)Math.Round(valueToConvert * 100, 6) / 100.0);
                 case MeasurementPrecisions.Decimeters:
-                    return ((int)(valueToConvert * 10) / 10.0);
+                    return ((int)Math.Round(valueToConvert * 10, 6) / 10.0);
                 case MeasurementPrecisions.Meters:
                     return ((int)(valueToConvert));
                 case MeasurementPrecisions.Feet:
@@ -82,12 +82,12 @@ namespace IDCamPro.Measurement
             {
                 case MeasurementPrecisions.Centimeters:
                 {
-                    var value = ((int)(valueToConvert * 100) / 100.0);
+                    var value = ((int)Math.Round(valueToConvert * 100, 6) / 100.0);
                     return $"{value}m";
                 }
                 case MeasurementPrecisions.Decimeters:
                 {
-                    var value = ((int)(valueToConvert * 10) / 10.0);
+                    var value = ((int)Math.Round(valueToConvert * 10, 6) / 10.0);
                     return $"{value}m";
                 }
                 case MeasurementPrecisions.Meters:
@@ -110,7 +110,7 @@ namespace IDCamPro.Measurement
         /// 10 m gives 1000/2.54 = 393.7, floored to 393 inches. That is 32 feet and 9 inches, shown
         /// as "32´9".
         /// </summary>
-        private int ToInches(double value) => (int)Math.Floor(value * 100 / 2.54);
+        private int ToInches(double value) => (int)Math.Floor(Math.Round(value * 100 / 2.54, 6));
         private int Feet => ToFeet(MeasurementValue);
         private int ToFeet(double value) => ToInches(value) / 12;
         private int InchOnly => ToInchOnly(MeasurementValue);

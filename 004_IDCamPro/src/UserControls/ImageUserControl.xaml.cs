@@ -96,7 +96,7 @@ namespace IDCamPro.UserControls
             // Maps control coordinates to image pixels using the width only, so X and Y share one
             // scale. A 2000 px image shown 500 wide gives ratio 4, and a click at (100,50) becomes
             // (400,200).
-            var ratio = frame.Image!.PixelWidth / image.ActualWidth;
+            var ratio = ((System.Windows.Media.Imaging.BitmapSource)image.Source).PixelWidth / image.ActualWidth;
             clickPoint = new Point(clickPoint.X * ratio, clickPoint.Y * ratio);
             // Takes the pending next measurement, or a new one stamped with this frame's
             // timestamp.
@@ -109,6 +109,7 @@ namespace IDCamPro.UserControls
             mappedMeasurement.Frame = frame;
             mappedMeasurement.Timestamp = frame.TimestampToUse;
             mappedMeasurement.ClickedPoint = clickPoint;
+            frame.LoadImage();
             var performMeasurementDialog = new PerformMeasurementWindow(mappedMeasurement);
             var success = performMeasurementDialog.ShowDialog();
             if (success == true)
@@ -123,9 +124,9 @@ namespace IDCamPro.UserControls
 
                 // The send is not awaited. Its result and any exception are not observed here.
                 _app.Exchange.SendMeasurement(measurement);
-                // Advances to the next measurement with no timestamp yet, or null if there is
-                // none.
-                _app.CompetitionDispatcher.Competition.NextMeasurement = _app.CompetitionDispatcher.Competition.Measurements.NextOrNull(measurement, m => m.TimestampToUse == (DateTime?)null);
+                // Advances to the next measurement with no timestamp yet (imports carry
+                // DateTime.MinValue), or null if there is none.
+                _app.CompetitionDispatcher.Competition.NextMeasurement = _app.CompetitionDispatcher.Competition.Measurements.NextOrNull(measurement, m => m.TimestampToUse == DateTime.MinValue);
             }
         }
 

@@ -101,6 +101,10 @@ public partial class MeasurementsView : UserControl, IDockingView
 
             App.CompetitionDispatcher.Competition.AddMeasurement(measurement);
         }
+
+        // Unless one is pending, the first dive not yet measured becomes the pending measurement;
+        // each Shift-click measurement then passes on to the next one.
+        App.CompetitionDispatcher.Competition.NextMeasurement ??= App.CompetitionDispatcher.Competition.Measurements.FirstOrDefault(m => m.TimestampToUse == DateTime.MinValue);
     }
 
     private void MeasurementsDataGrid_RecordDeleting(object sender, RecordDeletingEventArgs e)

@@ -142,7 +142,7 @@ public partial class MeasurementEvaluationWindow
                 sheet[r, c++].Value = "Lauf";
                 sheet[r, c++].Value = "Höhe";
                 sheet[r, c++].Value = "Code";
-                sheet[r, c++].Value = "Athlet";
+                sheet[r, c++].Value = "Sprung";
                 sheet[r, c++].Value = "Schwierigkeit";
                 sheet[r, c++].Value = "Richtung";
                 sheet[r, c++].Value = "Position";
@@ -216,9 +216,8 @@ public partial class MeasurementEvaluationWindow
                 m.MeasurementMeters.HasValue).ToList())
             {
                 string directory = folderBrowserDialogNew.SelectedPath;
-                // One file per measurement, named by its sortable timestamp. Two measurements in
-                // the same second map to the same file name.
-                string filename = Path.Combine(directory, $"{measurement.TimestampToUse:s}.result.txt");
+                // One PNG per measurement, named by its timestamp to the millisecond.
+                string filename = Path.Combine(directory, $"{measurement.GetExportImageFilename()}.png");
                 measurement.Export(filename);
             }
         }

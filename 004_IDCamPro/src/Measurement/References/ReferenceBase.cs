@@ -60,6 +60,11 @@ public abstract class ReferenceBase : IReference
             Name = "ReferencePoint",
         };
 
+        // Outside the setup window the reference handles stay where they are; only the
+        // measurement point (added last) can be dragged.
+        if (!_isSetup)
+            foreach (var handle in _canvas.Children.OfType<UIElement>().SkipLast(1).ToList()) { _canvas.Remove(handle); _canvas.Add(handle, false); }
+
         // Raising the change here also runs a first measurement, so subclasses must have their
         // state ready before calling base.
         OnReferenceChanged();
@@ -104,6 +109,27 @@ public abstract class ReferenceBase : IReference
     public void OnMeasurementPointChanged()
     {
         Measure();
+        OnNewOpenCvImage();
+    }
+
+    /// <summary>
+    /// While the OpenCV window listens: the picture measured on (the frame, else the camera's
+    /// latest) with its biggest contour drawn, the contour's point nearest the measurement point
+    /// and the contour's centre.
+    /// </summary>
+    private void OnNewOpenCvImage()
+    {
+        if (NewOpenCvImage == null)
+            return;
+        var image = _measurementViewModel.Frame?.Image ?? (Application.Current as App)!.CameraDispatcher.Cameras[_measurementViewModel.CameraIndex].Screenshot;
+        if (image == null)
+            return;
+        using var mat = OpenCvSharp.WpfExtensions.BitmapSourceConverter.ToMat(image);
+        if (!MeasurementDriver.FindBiggestContour(mat, new((float)_measurementPoint.X, (float)_measurementPoint.Y), out var biggest, out var center))
+            return;
+        var bitmap = OpenCvSharp.WpfExtensions.BitmapSourceConverter.ToBitmapSource(mat);
+        bitmap.Freeze();
+        NewOpenCvImage(this, new OpenCvTestEventArgs { BitmapSource = bitmap, MeaurementPoint = new(biggest.X, biggest.Y), CenterPoint = new(center.X, center.Y) });
     }
 
     protected virtual void OnMeasurementChanged(MeasurementModel measurement)

@@ -35,6 +35,8 @@ public partial class SetupDestortingWindow : Window
 
     private DateTime _lastImageApplied = DateTime.MinValue;
 
+    private volatile bool _paused;
+
     public SetupDestortingWindow(int cameraIndex)
     {
         _cameraIndex = cameraIndex;
@@ -162,7 +164,7 @@ public partial class SetupDestortingWindow : Window
         _cameraFrame = e.Frame;
         // Frames are throttled to one every FrameLoadInterval seconds; those between are stored
         // but not displayed.
-        if (DateTime.Now.Subtract(_lastImageApplied).TotalSeconds > _app.Helper.Settings.Value.FrameLoadInterval)
+        if (!_paused && DateTime.Now.Subtract(_lastImageApplied).TotalSeconds > _app.Helper.Settings.Value.FrameLoadInterval)
         {
             _lastImageApplied = DateTime.Now;
             _targetImageProcessEvent.Set();
@@ -199,5 +201,7 @@ public partial class SetupDestortingWindow : Window
 
     private void LiveModeCheckBox_Checked(object sender, RoutedEventArgs e)
     {
+        // Unchecked pauses the live preview on the last frame shown; checked resumes it.
+        _paused = ((System.Windows.Controls.CheckBox)sender).IsChecked != true;
     }
 }
