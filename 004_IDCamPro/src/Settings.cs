@@ -9,7 +9,6 @@ using System.Diagnostics.CodeAnalysis;
 using evdaro.Wpf.Extensions;
 using evdaro.RaceResult.WebServer;
 using IDCamPro.Competition;
-using Syncfusion.Data.Extensions;
 using evdaro.Extensions;
 using evdaro.Licensing.Xml.Online;
 

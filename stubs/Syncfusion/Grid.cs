@@ -24,7 +24,8 @@ namespace Syncfusion.UI.Xaml.Grid
 
         public bool AllowEditing { get => !IsReadOnly; set => IsReadOnly = !value; }
 
-        public bool AllowDeleting { get => CanUserDeleteRows; set => CanUserDeleteRows = value; }
+        /// <summary>The Delete key removes the selected records (the grid is read-only for WPF's own delete).</summary>
+        public bool AllowDeleting { get; set; }
 
         /// <summary>Comparers for columns, by the column's SortMemberPath.</summary>
         public Collection<SortComparer> SortComparers { get; } = [];
@@ -64,12 +65,22 @@ namespace Syncfusion.UI.Xaml.Grid
             Dispatcher.InvokeAsync(() => CurrentCellEndEdit?.Invoke(this, new CurrentCellEndEditEventArgs(index)));
         }
 
-        protected override void OnExecutedDelete(ExecutedRoutedEventArgs e)
+        protected override void OnPreviewKeyDown(KeyEventArgs e)
         {
-            var args = new RecordDeletingEventArgs(SelectedItems.Cast<object>().ToList());
+            if (!AllowDeleting || e.Key != Key.Delete || SelectedItems.Count == 0 || e.OriginalSource is TextBox)
+            {
+                base.OnPreviewKeyDown(e);
+                return;
+            }
+
+            // The handler may remove the records from the source itself; what is left is removed here.
+            var items = SelectedItems.Cast<object>().ToList();
+            var args = new RecordDeletingEventArgs(items);
             RecordDeleting?.Invoke(this, args);
-            if (!args.Cancel)
-                base.OnExecutedDelete(e);
+            if (!args.Cancel && ItemsSource is IList source)
+                foreach (var item in items.Where(source.Contains))
+                    source.Remove(item);
+            e.Handled = true;
         }
 
         protected override void OnSorting(DataGridSortingEventArgs e)

@@ -115,9 +115,3 @@ namespace Syncfusion.XlsIO.Implementation
         public string? GetString() => Cell.IsEmpty() ? null : Cell.GetFormattedString();
     }
 }
-
-namespace Syncfusion.XlsIO.Implementation.Drawing
-{
-    /// <summary>Nothing is drawn here; the type only keeps the namespace that MeasurementModel.cs imports.</summary>
-    internal static class NamespaceMarker;
-}

@@ -78,6 +78,29 @@ public class CommunicationTests
     }
 
     [Fact]
+    public void TcpServerLinkListensOnceItsPortIsFreed()
+    {
+        var port = Ports.GetFreePort();
+        var holder = new TcpListener(IPAddress.Any, port);
+        holder.Start();
+        var server = new evdaro.Communication.Communication(new CommunicationSettings { Layer = Layer.TcpServer, TcpServer = { LocalPort = port } });
+        try
+        {
+            server.Connect();
+            Thread.Sleep(500);
+            Assert.Equal(ConnectionState.Connecting, server.ConnectionState);
+
+            holder.Stop();
+            WaitFor(() => server.ConnectionState == ConnectionState.Connected);
+        }
+        finally
+        {
+            holder.Stop();
+            server.Disconnect();
+        }
+    }
+
+    [Fact]
     public void RaceresultDecoderPushesPassingsOverTcp()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);

@@ -16,7 +16,7 @@ public class FrameRecorder : NotifyPropertyChanged
 	private sealed class ActiveRecording
 	{
 		public required RecordMarkerViewModel Marker { get; init; }
-		public required Time Begin { get; init; }
+		public required Time Begin { get; set; }
 		public Time? End { get; set; }
 		public Time? LastFrame { get; set; }
 	}
@@ -88,7 +88,7 @@ public class FrameRecorder : NotifyPropertyChanged
 
 	/// <summary>
 	/// Stores the marker and starts recording, unless recording waits for its scheduled restart
-	/// or the disk is below the stop threshold; the marker is stored in every case.
+	/// or the disk is below the stop threshold; the marker is stored whenever a competition is open.
 	/// </summary>
 	public RecordMarkerViewModel EnqueueStartRecording(RecordMarkerEntity marker)
 	{
@@ -109,18 +109,22 @@ public class FrameRecorder : NotifyPropertyChanged
 			return viewModel;
 		}
 
-		// The recording is active before the pre-trigger frames are stored, so the frames that
+		// The recording is active before the pre-trigger frames are taken, so the frames that
 		// arrive meanwhile go to the recorder and not back into the buffer.
-		var frames = this.app.FrameBuffer.TakeFrames();
+		var recording = new ActiveRecording { Marker = viewModel, Begin = Time.FromDateTime(marker.Timestamp), End = marker.End };
 		using (this.recordingsLock.EnterScope())
 		{
-			this.activeRecordings.Add(new ActiveRecording
+			this.activeRecordings.Add(recording);
+		}
+
+		var frames = this.app.FrameBuffer.TakeFrames();
+		if (frames.Count > 0)
+		{
+			using (this.recordingsLock.EnterScope())
 			{
-				Marker = viewModel,
-				Begin = frames.Count > 0 ? frames.Min(f => f.Timestamp)! : Time.FromDateTime(marker.Timestamp),
-				End = marker.End,
-				LastFrame = frames.Count > 0 ? frames.Max(f => f.Timestamp) : null
-			});
+				recording.Begin = frames.Min(f => f.Timestamp)!;
+				recording.LastFrame ??= frames.Max(f => f.Timestamp);
+			}
 		}
 
 		this.OnPropertyChanged(nameof(this.IsRecording));

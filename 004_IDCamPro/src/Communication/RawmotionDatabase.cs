@@ -84,7 +84,7 @@ namespace IDCamPro.Communication
                 "where startlist.bib=@bib and contestparticipant.contestpartid=@contestpartid";
 
             SqlDataReader reader = Command.ExecuteReader();
-            // Only the first row is read; further participants in the same run are ignored.
+            // Only the first row is read; further rows for the same bib are ignored.
             if (reader.HasRows)
             {
                 reader.Read();

@@ -1,5 +1,3 @@
-using Syncfusion.Windows.Shared;
-using Syncfusion.XlsIO.Implementation;
 using System;
 using System.Linq;
 using evdaro.Communication.Timing;

@@ -1,6 +1,5 @@
 using evdaro.Extensions;
 using IDCamPro.Competition;
-using Syncfusion.XlsIO.Implementation.Drawing;
 using System;
 using System.Windows;
 
@@ -65,7 +64,7 @@ namespace IDCamPro.Measurement
                 case MeasurementPrecisions.Decimeters:
                     return ((int)Math.Round(valueToConvert * 10, 6) / 10.0);
                 case MeasurementPrecisions.Meters:
-                    return ((int)(valueToConvert));
+                    return ((int)Math.Round(valueToConvert, 6));
                 case MeasurementPrecisions.Feet:
                     return ToFeet(valueToConvert);
                 case MeasurementPrecisions.Inches:
@@ -92,7 +91,7 @@ namespace IDCamPro.Measurement
                 }
                 case MeasurementPrecisions.Meters:
                 {
-                    var value = ((int)(valueToConvert));
+                    var value = ((int)Math.Round(valueToConvert, 6));
                     return $"{value}m";
                 }
                 case MeasurementPrecisions.Feet:

@@ -122,7 +122,6 @@ namespace IDCamPro.UserControls
                 else
                     _app.CompetitionDispatcher.Competition.AddMeasurement(measurement);
 
-                // The send is not awaited. Its result and any exception are not observed here.
                 _app.Exchange.SendMeasurement(measurement);
                 // Advances to the next measurement with no timestamp yet (imports carry
                 // DateTime.MinValue), or null if there is none.
@@ -169,8 +168,8 @@ namespace IDCamPro.UserControls
 
         private void ImageUserControl_OnPreviewMouseWheel(object sender, MouseWheelEventArgs e)
         {
-            // Ctrl+wheel steps through all frames, Shift+wheel only through selected ones. Wheel
-            // up (positive delta) means next. Handled stops the zoom border from zooming.
+            // Ctrl+wheel and Shift+wheel step one frame (the competition has no filter for selected
+            // frames). Wheel up (positive delta) means next. Handled stops the zoom border from zooming.
             if (Keyboard.IsKeyDown(Key.LeftCtrl))
             {
                 GotoNextFrame(next: e.Delta > 0, selectedFramesOnly: false);

@@ -238,16 +238,30 @@ public class Communication : NotifyPropertyChanged, ICommunication
 
     private async Task ListenAsync(int port, CancellationToken token)
     {
+        // A port still held (e.g. by the listener a reconnect just stopped) is tried again, as the
+        // other layers retry their connection; the failure is logged once.
         var listener = new TcpListener(IPAddress.Any, port);
-        try
+        for (var logged = false; ; logged = true)
         {
-            listener.Start();
-        }
-        catch (Exception ex)
-        {
-            Logging.Logging.Default?.Log(ex, InfoString + ": cannot listen");
-            SetConnectionState(ConnectionState.Disconnected);
-            return;
+            try
+            {
+                listener.Start();
+                break;
+            }
+            catch (Exception ex)
+            {
+                if (!logged)
+                    Logging.Logging.Default?.Log(ex, InfoString + ": cannot listen");
+            }
+
+            try
+            {
+                await Task.Delay(RetryDelay, token);
+            }
+            catch (OperationCanceledException)
+            {
+                return;
+            }
         }
 
         SetConnectionState(ConnectionState.Connected);

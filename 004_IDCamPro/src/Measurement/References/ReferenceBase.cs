@@ -61,9 +61,12 @@ public abstract class ReferenceBase : IReference
         };
 
         // Outside the setup window the reference handles stay where they are; only the
-        // measurement point (added last) can be dragged.
+        // measurement point (added last, kept on top of the handles) can be dragged.
         if (!_isSetup)
+        {
             foreach (var handle in _canvas.Children.OfType<UIElement>().SkipLast(1).ToList()) { _canvas.Remove(handle); _canvas.Add(handle, false); }
+            Panel.SetZIndex(_canvas.Children.OfType<PointUserControl>().First(p => p.Name == "ReferencePoint"), 1);
+        }
 
         // Raising the change here also runs a first measurement, so subclasses must have their
         // state ready before calling base.
