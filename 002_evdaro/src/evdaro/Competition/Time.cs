@@ -27,10 +27,6 @@ public class Time : IComparable<Time>
         Date = date.Date;
     }
 
-    public static Time MinValue => new Time(0, DateTime.MinValue);
-
-    public static Time MaxValue => new Time(TicksPerSecond * 86400 - 1, DateTime.MaxValue.Date);
-
     public decimal TotalSeconds => (decimal)Value / TicksPerSecond;
 
     public static Time FromSeconds(decimal seconds) => new Time((long)Math.Round(seconds * TicksPerSecond, MidpointRounding.AwayFromZero));
@@ -94,8 +90,6 @@ public class Time : IComparable<Time>
         var text = ToTimeSpan().ToString(@"hh\:mm\:ss", CultureInfo.InvariantCulture);
         return precision == Precision.Seconds ? text : text + "." + (Value % TicksPerSecond).ToString("0000", CultureInfo.InvariantCulture)[..(int)precision];
     }
-
-    public Time Clone() => new Time(Value, Date);
 
     public int CompareTo(Time? other) => other is null ? 1 : ToDateTime().CompareTo(other.ToDateTime());
 

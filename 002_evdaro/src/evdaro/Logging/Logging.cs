@@ -70,7 +70,7 @@ public class Logging
                     Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(Filename))!);
                     File.AppendAllText(Filename, entry + System.Environment.NewLine);
                 }
-                catch (IOException) { }
+                catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
             }
         }
         EntryAdded?.Invoke(this, entry);
