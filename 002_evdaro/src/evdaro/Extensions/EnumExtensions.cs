@@ -15,5 +15,5 @@ public static class EnumExtensions
     /// The text under the key, or the key itself when the resources have none.
     /// </summary>
     public static string ToLocalizedString(this string key, ResourceManager resourceManager) =>
-        resourceManager.GetString(key) ?? key;
+        resourceManager.GetStringOrPlaceholder(key);
 }
