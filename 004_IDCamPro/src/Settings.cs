@@ -9,6 +9,7 @@ using System.Diagnostics.CodeAnalysis;
 using evdaro.Wpf.Extensions;
 using evdaro.RaceResult.WebServer;
 using IDCamPro.Competition;
+using Syncfusion.Data.Extensions;
 using evdaro.Extensions;
 using evdaro.Licensing.Xml.Online;
 

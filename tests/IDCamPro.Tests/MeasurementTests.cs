@@ -189,8 +189,9 @@ public class MeasurementTests
     }
 
     /// <summary>
-    /// J27 on the local MariaDB (socket, root): the plainest tables the Rawmotion queries read, with
-    /// ids that differ between participants, their contest entries and their performances.
+    /// J27 on the local MariaDB (socket, root): the plainest tables the given Rawmotion queries read;
+    /// a participant is looked up by its run, and a dive's participant is the one whose id is the
+    /// performance's id.
     /// </summary>
     [Fact]
     public void Rawmotion_LooksUpParticipantsDivesAndTheContest()
@@ -206,7 +207,7 @@ public class MeasurementTests
             CREATE TABLE participant (id INT, LNAME VARCHAR(50), FNAME VARCHAR(50), nation_id INT, riderrefidDAN INT);
             CREATE TABLE contestparticipant (id INT, participantid INT, contestpartid INT);
             CREATE TABLE startlist (contestparticipantid INT, bib INT);
-            CREATE TABLE contestparticipant_performance (id INT, contestparticipantid INT, run INT, startposition INT, divecode VARCHAR(10), driver INT);
+            CREATE TABLE contestparticipant_performance (id INT, contestparticipantid INT, contestpartid INT, run INT, startposition INT, divecode VARCHAR(10), driver INT);
             CREATE TABLE divecode (divecode VARCHAR(10), degree DOUBLE, name VARCHAR(50), positioncode VARCHAR(5), direction VARCHAR(20));
             INSERT INTO contest VALUES (7, 'Cliff Series');
             INSERT INTO contestpart VALUES (3, 'Women', 7, 21), (4, 'Men', 7, 27);
@@ -214,7 +215,8 @@ public class MeasurementTests
             INSERT INTO participant VALUES (10, 'Berg', 'Ada', 1, 501), (11, 'Lake', 'Bea', 2, 502);
             INSERT INTO contestparticipant VALUES (100, 10, 3), (101, 11, 3), (102, 11, 4);
             INSERT INTO startlist VALUES (100, 7), (101, 12), (102, 40);
-            INSERT INTO contestparticipant_performance VALUES (1000, 100, 1, 2, '101A', 999), (1001, 101, 1, 1, '201B', 999), (1002, 100, 2, 1, '201B', 999), (1003, 102, 1, 1, '101A', 999);
+            INSERT INTO contestparticipant_performance VALUES (11, 101, 3, 1, 1, '201B', 999), (1003, 102, 4, 1, 1, '101A', 999),
+                (10, 100, 3, 2, 1, '101A', 999), (1002, 101, 3, 2, 2, '201B', 999), (1004, 100, 3, 3, 1, '101A', 1);
             INSERT INTO divecode VALUES ('101A', 1.4, 'Forward dive', 'A', 'forward'), ('201B', 1.7, 'Back dive', 'B', 'back');", admin).ExecuteNonQuery();
         try
         {
@@ -226,16 +228,14 @@ public class MeasurementTests
 
             Assert.Equal(new Contest { ContestId = 7, ContestName = "Cliff Series", ContestPartName = "Women", Height = 21 }, rawmotion.GetContest());
 
-            var bea = rawmotion.FindParticipant(12);
-            Assert.Equal(new Participant { ParticipantId = 11, Bib = 12, RiderIdDan = 502, Lastname = "Lake", Firstname = "Bea", Nation = "CAN" }, bea);
-            Assert.Null(rawmotion.FindParticipant(40)); // another contest part
-            Assert.Null(rawmotion.FindParticipant(1));
+            // Run 1 of contest part 3 is Bea's; Bea's run 1 in part 4 is not read.
+            Assert.Equal(new Participant { ParticipantId = 11, Bib = 12, RiderIdDan = 502, Lastname = "Lake", Firstname = "Bea", Nation = "CAN" }, rawmotion.FindParticipant(1));
+            Assert.Null(rawmotion.FindParticipant(5));
 
-            var dives = rawmotion.GetDives(1)!;
-            Assert.Equal([(7, 2, "101A", 1.4, "Forward dive"), (12, 1, "201B", 1.7, "Back dive")],
-                dives.Select(d => (d.Participant.Bib, d.Startposition, d.DiveCode, d.DiveDegree!.Value, d.DiveName)));
-            Assert.Equal(bea, dives[1].Participant);
-            Assert.Equal(3, rawmotion.GetDives()!.Count);
+            var dives = rawmotion.GetDives(2)!;
+            Assert.Equal([(7, 1, "101A", 1.4, "Forward dive"), (null, 2, "201B", 1.7, "Back dive")],
+                dives.Select(d => (d.Participant?.Bib, d.Startposition, d.DiveCode, d.DiveDegree!.Value, d.DiveName)));
+            Assert.Equal(3, rawmotion.GetDives()!.Count); // not driver 1's nor part 4's
 
             Assert.Equal(new Dive { DiveCode = "201B", DiveDegree = 1.7, DiveName = "Back dive", DivePosition = "B", DiveDirection = "back" }, rawmotion.FindDive("201B"));
             Assert.Equal(new Dive(), rawmotion.FindDive("999X"));

@@ -65,15 +65,15 @@ namespace IDCamPro.Communication
         }
 
         /// <summary>
-        /// Returns the participant of the first row for the given bib in the configured contest
+        /// Returns the participant of the first row for the given run in the configured contest
         /// part, or null when there is no such row.
         /// </summary>
-        internal Participant LoadParticipant(int bib)
+        internal Participant LoadParticipant(int run)
         {
             Participant participant = null;
 
             Command.Parameters.Clear();
-            Command.Parameters.AddWithValue("@bib", bib);
+            Command.Parameters.AddWithValue("@run", run);
             Command.Parameters.AddWithValue("@contestpartid", Settings.ContestPartId);
 
             Command.CommandText = "SELECT participant.id,startlist.bib,riderrefidDAN,participant.LNAME LASTNAME,participant.FNAME FIRSTNAME,participant_nation.`CODE` NATION FROM contestparticipant_performance " +
@@ -81,10 +81,10 @@ namespace IDCamPro.Communication
                 "join participant on contestparticipant.participantid = participant.id " +
                 "join participant_nation on participant.nation_id = participant_nation.id " +
                 "join startlist on contestparticipant.id = startlist.contestparticipantid " +
-                "where startlist.bib=@bib and contestparticipant.contestpartid=@contestpartid";
+                "where contestparticipant_performance.run=@run and contestparticipant.contestpartid=@contestpartid";
 
             SqlDataReader reader = Command.ExecuteReader();
-            // Only the first row is read; further rows for the same bib are ignored.
+            // Only the first row is read; further participants in the same run are ignored.
             if (reader.HasRows)
             {
                 reader.Read();
@@ -119,7 +119,7 @@ namespace IDCamPro.Communication
             Command.Parameters.Clear();
             Command.Parameters.AddWithValue("@contestpartid", Settings.ContestPartId);
 
-            Command.CommandText = @"select c.participantid id,p.run,p.startposition,d.diveCode,d.degree,d.name,d.positioncode,d.direction from contestparticipant_performance p join contestparticipant c on p.contestparticipantid=c.id left join divecode d on p.divecode=d.divecode where driver=999 and c.contestpartid = @contestpartid;";
+            Command.CommandText = @"select p.id,p.run,p.startposition,d.diveCode,d.degree,d.name,d.positioncode,d.direction from contestparticipant_performance p left join divecode d on p.divecode=d.divecode where driver=999 and contestpartid = @contestpartid;";
 
             SqlDataReader reader = Command.ExecuteReader();
             while (reader.Read())

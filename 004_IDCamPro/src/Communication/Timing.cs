@@ -1,3 +1,5 @@
+using Syncfusion.Windows.Shared;
+using Syncfusion.XlsIO.Implementation;
 using System;
 using System.Linq;
 using evdaro.Communication.Timing;
