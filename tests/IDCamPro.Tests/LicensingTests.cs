@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using Babel.Licensing;
 using evdaro.Licensing.Xml;
 using evdaro.Licensing.Xml.Online;
@@ -86,5 +87,7 @@ public class LicensingTests
         Assert.Contains("refused", activation.Message);
         Assert.Equal(LicensingStates.NoLicenseFilePresent, activation.State);
         Assert.False(File.Exists(filename));
+        // Help → Settings can open its server and key.
+        Assert.True(TypeDescriptor.GetConverter(typeof(OnlineActivationSettings)).GetPropertiesSupported());
     }
 }

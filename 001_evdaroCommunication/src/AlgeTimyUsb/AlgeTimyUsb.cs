@@ -265,12 +265,12 @@ namespace evdaro.Communication.AlgeTimyUsb {
 		public void Dispose() { }
 
 		/// <summary>
-		/// Resolves any requested assembly whose name contains "AlgeTimyUsb" to the
-		/// platform-specific file in the application folder. Returning null leaves the load failing
-		/// as usual.
+		/// Resolves the requested assembly whose simple name is "AlgeTimyUsb" (not this library's
+		/// own resources) to the platform-specific file in the application folder. Returning null
+		/// leaves the load failing as usual.
 		/// </summary>
 		public static Assembly ResolveAssembly(object? sender, ResolveEventArgs args) {
-			if (args.Name.Contains("AlgeTimyUsb")) {
+			if (new AssemblyName(args.Name).Name == "AlgeTimyUsb") {
 				var location = @"AlgeTimyUsb." + (Environment.IsX64 ? "x64" : "x86") + ".dll";
 				location = Path.Combine(AppContext.BaseDirectory, location);
 

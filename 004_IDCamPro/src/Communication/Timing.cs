@@ -37,9 +37,7 @@ namespace IDCamPro.Communication
         }
 
         /// <summary>
-        /// Rebuilds the port list from config, so it can be called again after settings change. The
-        /// web-server subscription is added again on every call, so a second call makes each
-        /// web-server passing handled twice.
+        /// Rebuilds the port list from config, so it can be called again after settings change.
         /// </summary>
         public void Initialize()
         {
@@ -62,6 +60,7 @@ namespace IDCamPro.Communication
             }
             Reconnect();
 
+            App.LocalRaceResultWebServer.NewRawDataReceived -= LocalRaceResultWebServer_NewRawDataReceived;
             App.LocalRaceResultWebServer.NewRawDataReceived += LocalRaceResultWebServer_NewRawDataReceived;
         }
 

@@ -31,7 +31,16 @@ public class MeasurementViewModel : MarkerViewModel
     private FrameViewModel? _frame;
 
     public Point ClickedPoint { get; set; }
-    public string? MeasurementString { get; set; }
+    public string? MeasurementString
+    {
+        get => _measurementString;
+        set
+        {
+            _measurementString = value;
+            OnPropertyChanged(nameof(MeasurementString));
+        }
+    }
+    private string? _measurementString;
     public double? MeasurementMeters 
     {
         get => _measurementMeters;
@@ -41,8 +50,26 @@ public class MeasurementViewModel : MarkerViewModel
             OnPropertyChanged(nameof(MeasurementMeters));
         }
     }
-    public double? MeasurementXMeters { get; set; }
-    public double? MeasurementYMeters { get; set; }
+    public double? MeasurementXMeters
+    {
+        get => _measurementXMeters;
+        set
+        {
+            _measurementXMeters = value;
+            OnPropertyChanged(nameof(MeasurementXMeters));
+        }
+    }
+    private double? _measurementXMeters;
+    public double? MeasurementYMeters
+    {
+        get => _measurementYMeters;
+        set
+        {
+            _measurementYMeters = value;
+            OnPropertyChanged(nameof(MeasurementYMeters));
+        }
+    }
+    private double? _measurementYMeters;
     /// <summary>
     /// Two decimals here, one in InfoString and export.
     /// </summary>
@@ -58,9 +85,10 @@ public class MeasurementViewModel : MarkerViewModel
         $"{TimestampString}, {MeasurementMeters:###0.0}m (x={MeasurementXMeters:##0.0}m/y={MeasurementYMeters:##0.0}m)";
 
     /// <summary>
-    /// Truncates toward zero, e.g. 12.345 m gives 1234; throws when MeasurementMeters is null.
+    /// MeasurementMeters in whole centimetres, the binary noise rounded away before the cast (8.04 m
+    /// gives 804, not 803); throws when MeasurementMeters is null.
     /// </summary>
-    public int MeasurementCentimeters => (int)((MeasurementMeters * 100)!);
+    public int MeasurementCentimeters => (int)Math.Round((MeasurementMeters * 100)!.Value, 6);
     private double? _measurementMeters;
 
     /// <summary>

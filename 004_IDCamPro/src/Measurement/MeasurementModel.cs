@@ -25,11 +25,12 @@ namespace IDCamPro.Measurement
         {
             _settings = settings;
             ClickedPoint = clickedPoint;
-            // Each distance is truncated to whole centimetres (after rounding away the binary noise
-            // that would turn 0.29 into 0.28), then the offset is added.
-            MeasurementRadialMeters = ((int)Math.Round(measurementRadialMeters * 100, 6) / 100.0) + settings.OffsetRadial;
-            MeasurementXMeters = ((int)Math.Round(measurementXMeters * 100, 6) / 100.0) + settings.OffsetX;
-            MeasurementYMeters = ((int)Math.Round(measurementYMeters * 100, 6) / 100.0) + settings.OffsetY;
+            // Each distance is truncated to whole centimetres, then the offset is added. It is first
+            // rounded to 2 decimals of a centimetre, so the single-precision noise of the transform
+            // does not turn 0.29 into 0.28.
+            MeasurementRadialMeters = ((int)Math.Round(measurementRadialMeters * 100, 2) / 100.0) + settings.OffsetRadial;
+            MeasurementXMeters = ((int)Math.Round(measurementXMeters * 100, 2) / 100.0) + settings.OffsetX;
+            MeasurementYMeters = ((int)Math.Round(measurementYMeters * 100, 2) / 100.0) + settings.OffsetY;
             double valueToConvert;
             // The configured direction picks which component is reported. Any other direction
             // throws.

@@ -64,8 +64,13 @@ public abstract class ReferenceBase : IReference
         // measurement point (added last, kept on top of the handles) can be dragged.
         if (!_isSetup)
         {
-            foreach (var handle in _canvas.Children.OfType<UIElement>().SkipLast(1).ToList()) { _canvas.Remove(handle); _canvas.Add(handle, false); }
-            Panel.SetZIndex(_canvas.Children.OfType<PointUserControl>().First(p => p.Name == "ReferencePoint"), 1);
+            foreach (var handle in _canvas.Children.OfType<UIElement>().SkipLast(1).ToList())
+            {
+                _canvas.Remove(handle);
+                _canvas.Add(handle, false);
+            }
+            // Every PointUserControl sets itself to 500.
+            Panel.SetZIndex(_canvas.Children.OfType<PointUserControl>().First(p => p.Name == "ReferencePoint"), 501);
         }
 
         // Raising the change here also runs a first measurement, so subclasses must have their

@@ -103,7 +103,8 @@ public class ApplicationHelper<TSettings, TConfig>
     }
 
     /// <summary>
-    /// Asks for a configuration file and loads it, after saving the current one.
+    /// Asks for a configuration file and loads it, after saving the current one. A file that
+    /// cannot be loaded leaves the current one and its name in place.
     /// </summary>
     public bool PromptForLoadConfig()
     {
@@ -111,8 +112,17 @@ public class ApplicationHelper<TSettings, TConfig>
         if (filename == null)
             return false;
         Config.Serialize();
+        var current = Config.Filename;
         Config.Filename = filename;
-        Config.Load();
+        try
+        {
+            Config.Load();
+        }
+        catch
+        {
+            Config.Filename = current;
+            throw;
+        }
         RememberConfig();
         return true;
     }
