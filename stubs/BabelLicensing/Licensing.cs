@@ -21,11 +21,7 @@ public class LicenseValidationException(LicenseStatus status, string message, Ex
 /// <summary>The keys a licence's signature is checked with.</summary>
 public sealed class RsaSignatureProvider
 {
-    private RsaSignatureProvider(string keys) => Keys = keys;
-
-    public string Keys { get; }
-
-    public static RsaSignatureProvider FromKeys(string keys) => new(keys);
+    public static RsaSignatureProvider FromKeys(string keys) => new();
 }
 
 public sealed class ValidationSettings

@@ -7,12 +7,7 @@ namespace GenHTTP.Api.Protocol;
 public enum RequestMethod
 {
     GET,
-    HEAD,
-    POST,
-    PUT,
-    PATCH,
-    DELETE,
-    OPTIONS
+    POST
 }
 
 /// <summary>The request being handled; passed to service methods that declare an <see cref="IRequest"/> parameter.</summary>

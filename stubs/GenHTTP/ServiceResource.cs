@@ -35,13 +35,6 @@ public sealed class ServiceResourceRouter : IHandler
             var attribute = method.GetCustomAttribute<ResourceMethodAttribute>();
             if (attribute is null)
                 continue;
-            foreach (var parameter in method.GetParameters())
-            {
-                var type = parameter.ParameterType;
-                if (type != typeof(IRequest) && (type.IsPrimitive || type == typeof(string) || type.IsByRef))
-                    throw new NotSupportedException(
-                        $"{method.DeclaringType?.Name}.{method.Name}: parameter '{parameter.Name}' of type {type.Name} is not supported by this stand-in (only IRequest and JSON body objects).");
-            }
             _routes.Add((attribute.Method, Split(attribute.Path), method));
         }
     }

@@ -8,19 +8,15 @@ namespace SoftwareUpdate;
 /// <summary>Where the updates of an application are looked up.</summary>
 public sealed class SoftwareUpdateServiceSettings
 {
-    private readonly string _appId;
-
-    private SoftwareUpdateServiceSettings(string appId) => _appId = appId;
-
-    public static SoftwareUpdateServiceSettings ForEvdaroAppService(string appId) => new(appId);
+    public static SoftwareUpdateServiceSettings ForEvdaroAppService(string appId) => new();
 }
 
 /// <summary>Checks for updates of the application; this stand-in finds none.</summary>
 public sealed class SoftwareUpdateService
 {
-    private readonly SoftwareUpdateServiceSettings _settings;
-
-    public SoftwareUpdateService(SoftwareUpdateServiceSettings settings) => _settings = settings;
+    public SoftwareUpdateService(SoftwareUpdateServiceSettings settings)
+    {
+    }
 
     /// <summary>
     /// The check at start-up: silent when there is no update. True would mean that an update was

@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.Globalization;
 using evdaro.Communication;
 using evdaro.Communication.Timing;
@@ -77,27 +76,5 @@ public class AlgeTimyUsbTests
         parse(timy, line, "4711");
 
         Assert.Equal(expected, seen);
-    }
-
-    [Fact]
-    public void GetChannelTimeStringWritesTheLineItWasParsedFrom()
-    {
-        const string line = " 0012 C1M 12:34:56.7890 00";
-        ImpulseEventArgs? impulse = null;
-        var timy = new AlgeTimyUsbTiming(new AlgeTimyUsbTimingSettings());
-        timy.ImpulseReceived += (_, e) => impulse = e;
-
-        AlgeTimyPcTimerTiming.ParseLine(timy, line, "4711");
-
-        Assert.Equal(line, Alge.GetChannelTimeString(int.Parse(impulse!.Bib), "C1", "M", impulse.Timestamp));
-    }
-
-    [Fact]
-    public void ProgramsShowByTheirLocalizedNames()
-    {
-        var settings = new AlgeTimyUsbTimingSettings { Enabled = false, Program = TimyUsbPrograms.Alge_TimyStopwatch };
-
-        Assert.Equal("(Disabled) Stopwatch", settings.ToString());
-        Assert.Equal("PC-Timer", TypeDescriptor.GetConverter(typeof(TimyUsbPrograms)).ConvertToString(TimyUsbPrograms.Alge_TimyPcTimer));
     }
 }

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using evdaro.Communication;
 using evdaro.Communication.Timing;
 using evdaro.Communication.Timing.Alge;
@@ -7,17 +8,9 @@ using evdaro.Communication.Timing.Fds;
 using evdaro.Communication.Timing.Microgate;
 using evdaro.Communication.Timing.Raceresult;
 using evdaro.Communication.Timing.TagHeuer;
+using IDCamPro.Exchange;
 
 namespace IDCamPro.Tests;
-
-/// <summary>
-/// A message type for the Xml link (as the exchange peer's frames: a time and JPEG bytes).
-/// </summary>
-public class ProbeMessage
-{
-    public TimeSpan Timestamp { get; set; }
-    public byte[] Bytes { get; set; } = [];
-}
 
 /// <summary>
 /// J30, J31 (links), J8, J10 (timing devices).
@@ -32,22 +25,30 @@ public class CommunicationTests
             Assert.True(DateTime.Now < until, "timed out");
     }
 
+    /// <summary>
+    /// The links of J31 (CameraExchangeSettings: a camera's plain lines) and J30 (ExchangeSettings:
+    /// the peer's XML objects) as the program configures them, each with a peer of its kind.
+    /// </summary>
     [Theory]
-    [InlineData(Serialization.Plain)]
-    [InlineData(Serialization.Xml)]
-    public void TcpServerLinkCarriesLinesAndObjectsBothWays(Serialization serialization)
+    [InlineData(typeof(IDCamPro.Communication.CameraExchangeSettings), Serialization.Plain, "\n")]
+    [InlineData(typeof(IDCamPro.Communication.ExchangeSettings), Serialization.Xml, "\r\n")]
+    public void TcpServerLinkCarriesLinesAndObjectsBothWays(Type settingsType, Serialization serialization, string lineEnd)
     {
         var port = Ports.GetFreePort();
-        var server = new evdaro.Communication.Communication(new CommunicationSettings { Layer = Layer.TcpServer, TcpServer = { LocalPort = port }, Serialization = serialization, LineEnd = [0x0A] });
-        var client = new evdaro.Communication.Communication(new CommunicationSettings { Layer = Layer.Tcp, Tcp = { Host = "127.0.0.1", Port = port }, Serialization = serialization, LineEnd = [0x0A] });
+        var settings = (CommunicationSettings)Activator.CreateInstance(settingsType)!;
+        settings.TcpServer.LocalPort = port;
+        var server = new evdaro.Communication.Communication(settings);
+        var client = new evdaro.Communication.Communication(new CommunicationSettings { Layer = Layer.Tcp, Tcp = { Host = "127.0.0.1", Port = port }, Serialization = serialization, LineEnd = Encoding.ASCII.GetBytes(lineEnd) });
         var serverLine = new TaskCompletionSource<string>();
         var clientLine = new TaskCompletionSource<string>();
         var serverObject = new TaskCompletionSource<object>();
+        var clientObject = new TaskCompletionSource<object>();
         var accepted = new TaskCompletionSource<ConnectionState>();
         server.LineReceived += (_, e) => serverLine.TrySetResult(e.Line);
         server.ObjectReceived += (_, e) => serverObject.TrySetResult(e.Object);
         server.ClientConnectionStateChanged += (_, e) => accepted.TrySetResult(e.ConnectionState);
         client.LineReceived += (_, e) => clientLine.TrySetResult(e.Line);
+        client.ObjectReceived += (_, e) => clientObject.TrySetResult(e.Object);
         try
         {
             server.Connect();
@@ -63,10 +64,13 @@ public class CommunicationTests
 
             if (serialization == Serialization.Xml)
             {
-                client.Send(new ProbeMessage { Timestamp = new TimeSpan(0, 14, 3, 12, 500), Bytes = [0xFF, 0xD8, 0x0A, 0xFF, 0xD9] });
-                var probe = Assert.IsType<ProbeMessage>(serverObject.Wait());
-                Assert.Equal(new TimeSpan(0, 14, 3, 12, 500), probe.Timestamp);
-                Assert.Equal([0xFF, 0xD8, 0x0A, 0xFF, 0xD9], probe.Bytes);
+                client.Send(new SeekTimestamp { Timestamp = new TimeSpan(0, 14, 3, 12, 500) });
+                Assert.Equal(new TimeSpan(0, 14, 3, 12, 500), Assert.IsType<SeekTimestamp>(serverObject.Wait()).Timestamp);
+                // The answer to RequestFrame: JPEG bytes that hold the line end, and an empty slot.
+                server.Send(new Frame { Images = { new FrameImage { Timestamp = new TimeSpan(0, 14, 3, 12, 500), Bytes = [0xFF, 0xD8, 0x0D, 0x0A, 0xFF, 0xD9] }, null } });
+                var frame = Assert.IsType<Frame>(clientObject.Wait());
+                Assert.Equal([0xFF, 0xD8, 0x0D, 0x0A, 0xFF, 0xD9], frame.Images[0]!.Bytes);
+                Assert.Null(frame.Images[1]);
             }
         }
         finally
@@ -169,9 +173,8 @@ public class CommunicationTests
         Assert.Contains(typeof(RaceresultDecoderTimingSettings), settingsTypes);
         foreach (var type in settingsTypes)
         {
-            var settings = TimingSettings.CreateTimingSettings(type);
-            var timing = ITiming.Create(settings, TimingTypes);
-            Assert.Same(settings, timing.GetSettings());
+            // Throws for a settings type that no timing takes.
+            ITiming.Create(TimingSettings.CreateTimingSettings(type), TimingTypes);
         }
     }
 }

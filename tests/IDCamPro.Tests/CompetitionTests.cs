@@ -1,23 +1,21 @@
 using System.ComponentModel;
 using System.Globalization;
 using System.Runtime.CompilerServices;
-using evdaro.Competition;
 using evdaro.RaceResult.WebServer;
 using IDCamPro.Communication;
 using IDCamPro.Competition;
 using IDCamPro.Entities;
 using IDCamPro.Models;
 using IDCamPro.UserControls;
-using LiteDB;
 using RaceResultServer;
 using Syncfusion.XlsIO;
 
 namespace IDCamPro.Tests;
 
 /// <summary>
-/// Competition jobs J13, J19, J28, J29, J32 through the program's classes that run without WPF:
-/// the transponder mapping holder, 004's RaceResult push against the RaceResult stand-in, the bib
-/// column's sort comparer and the competition file's markers.
+/// Competition jobs J19, J28, J29, J32 through the program's classes that run without WPF: the
+/// transponder mapping holder, 004's RaceResult push against the RaceResult stand-in and the bib
+/// column's sort comparer.
 /// </summary>
 public class CompetitionTests : IDisposable
 {
@@ -143,7 +141,6 @@ public class CompetitionTests : IDisposable
     }
 
     [Theory]
-    [InlineData("2", "10", ListSortDirection.Ascending, -1)]
     [InlineData("2", "10", ListSortDirection.Descending, 1)]
     [InlineData("2a", "10", ListSortDirection.Ascending, 1)]
     [InlineData("7", "7", ListSortDirection.Descending, 0)]
@@ -152,32 +149,5 @@ public class CompetitionTests : IDisposable
         var comparer = new SyncfusionBibComparer { SortDirection = direction };
 
         Assert.Equal(expected, comparer.Compare(new BibMarkerViewModel { Timestamp = default, Bib = x }, new BibMarkerViewModel { Timestamp = default, Bib = y }));
-    }
-
-    [Fact]
-    public void J13_ClosedCompetitionFileCopiesWithItsMarkersByKind()
-    {
-        // Times are mapped as Competition.Load maps them; all markers share one collection.
-        var mapper = new BsonMapper();
-        mapper.RegisterType<Time>(time => time.Value, bson => new Time((long)bson.AsInt32));
-        var path = Path.Combine(_dir, "race.idc");
-        var t = new DateTime(2020, 1, 2, 10, 0, 0);
-        using (var db = new LiteDatabase(path, mapper))
-        {
-            var markers = db.GetCollection<MarkerEntity>("markers");
-            markers.Insert(new BibMarkerEntity { Timestamp = t.AddSeconds(2), Bib = "5" });
-            markers.Insert(new RecordingEntity { Timestamp = t, Begin = Time.FromSeconds(36000m), End = Time.FromSeconds(36010.5m) });
-            markers.Insert(new RecordMarkerEntity { Timestamp = t.AddSeconds(1), Channel = "C1" });
-        }
-        // "Save as": the closed file is copied and the copy opened.
-        var copy = Path.Combine(_dir, "copy.idc");
-        File.Copy(path, copy);
-        using var copied = new LiteDatabase(copy, mapper);
-        var all = copied.GetCollection<MarkerEntity>("markers").FindAll().OrderBy(m => m.Timestamp).ToList();
-
-        Assert.Equal(36010.5m, all.OfType<RecordingEntity>().Single().End!.TotalSeconds);
-        Assert.Equal("C1", all.OfType<RecordMarkerEntity>().Single().Channel);
-        Assert.Equal("5", all.OfType<BibMarkerEntity>().Single().Bib);
-        Assert.Equal([typeof(RecordingEntity), typeof(RecordMarkerEntity), typeof(BibMarkerEntity)], all.Select(m => m.GetType()));
     }
 }

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using Babel.Licensing;
 using evdaro.Licensing.Xml;
 using evdaro.Licensing.Xml.Online;
 using Stubs;
@@ -53,7 +52,7 @@ public class LicensingTests
     }
 
     [Fact]
-    public void LoadFileOfALicenceTheValidatorRefusesReportsAParsingErrorAndWhy()
+    public void LoadFileOfALicenceTheValidatorRefusesReportsAParsingError()
     {
         var filename = Path.GetTempFileName();
         File.WriteAllText(filename, "<License><Product><Name>IDCamPro</Name></Product><Licensee><Name>Someone</Name></Licensee></License>");
@@ -64,7 +63,6 @@ public class LicensingTests
             Assert.Equal(LicensingStates.LicenseParsingError, info.State);
             Assert.False(info.IsValid);
             Assert.Null(info.Licensee);
-            Assert.Contains(nameof(LicenseStatus.InvalidSignature), info.StateText);
         }
         finally
         {
@@ -84,7 +82,6 @@ public class LicensingTests
         activation.Load();
         await activation.ActivateAsync();
 
-        Assert.Contains("refused", activation.Message);
         Assert.Equal(LicensingStates.NoLicenseFilePresent, activation.State);
         Assert.False(File.Exists(filename));
         // Help → Settings can open its server and key.

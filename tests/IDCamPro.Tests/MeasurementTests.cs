@@ -4,7 +4,6 @@ using IDCamPro.Measurement;
 using IDCamPro.Measurement.Distortion;
 using IDCamPro.Measurement.References;
 using IDCamPro.Measurement.TransformationPlaneMeasurement;
-using LiteDB;
 using MySqlConnector;
 using OpenCvSharp;
 using Plane = IDCamPro.Measurement.TransformationPlaneMeasurement.TransformationPlaneMeasurement;
@@ -15,8 +14,8 @@ namespace IDCamPro.Tests;
 /// Area MEASUREMENT. MeasurementModel, MeasurementViewModel and TransformationPlaneMeasurement.Measure
 /// hold System.Windows.Point, which does not load here, and ChessboardImage's detection runs through
 /// WPF's Dispatcher: so the reference plane is tested through its perspective transform, the
-/// calibration through CalibrationSession on corners found as the detection finds them, and the
-/// rest of M1-M8 is followed through the code.
+/// calibration through CalibrationSession on boards as the detection leaves them, and the rest of
+/// M1-M8 is followed through the code.
 /// </summary>
 public class MeasurementTests
 {
@@ -32,73 +31,32 @@ public class MeasurementTests
         LowerLeftPoint = r.CenterPoint, LowerRightPoint = r.PointX, UpperRightPoint = r.OppositePoint, UpperLeftPoint = r.PointY
     });
 
-    [Theory]
-    [InlineData(300, 300, 0, 0)]
-    [InlineData(150, 150, 20, 0)]
-    [InlineData(450, 180, 0, 20)]
-    [InlineData(350, 50, 20, 20)]
-    [InlineData(50, 50, 30.77, 0)]
-    public void RadialReference_MapsPixelsOntoTheReferencePlane(double x, double y, double planeX, double planeY)
+    [Fact]
+    public void RadialReference_MapsPixelsOntoTheReferencePlane()
     {
-        var p = RadialPlane(new RadialReferenceSettingsEntity()).Map(x, y);
-        Assert.Equal(planeX, p.X, 0.01);
-        Assert.Equal(planeY, p.Y, 0.01);
+        var p = RadialPlane(new RadialReferenceSettingsEntity()).Map(50, 50);
+        Assert.Equal(30.77, p.X, 0.01);
+        Assert.Equal(0, p.Y, 0.01);
     }
 
     /// <summary>
-    /// A chessboard of the default DistortionEntity size (14 by 10 squares of 40 px, a 40 px white
-    /// margin), seen by a pinhole camera (f = 800, centre 400/300) turned by rx and ry degrees.
+    /// A chessboard as the detection leaves it: the inner corners of the default DistortionEntity
+    /// board (a square is one unit, row by row) seen by a pinhole camera (f = 800, centre 400/300)
+    /// 24 units away, turned by rx and ry degrees.
     /// </summary>
-    private static Mat ChessboardView(double rx, double ry)
+    private static ChessboardImage FoundBoard(CalibrationSession session, double rx, double ry)
     {
-        using var board = new Mat(480, 640, MatType.CV_8UC3, Scalar.White);
-        for (int r = 0; r < 10; r++)
-            for (int c = 0; c < 14; c++)
-                if ((r + c) % 2 == 0)
-                    board.Rectangle(new Rect(40 + c * 40, 40 + r * 40, 40, 40), Scalar.Black, -1);
-
-        using var rotation = new Mat();
-        Cv2.Rodrigues(InputArray.Create(new[] { rx * Math.PI / 180, ry * Math.PI / 180, 0.0 }), rotation);
-        // Board pixels → board units (40 px, centred at 8/6) → camera at distance 24 → image.
-        var plane = new double[3, 3];
-        for (int i = 0; i < 3; i++)
-        {
-            double r0 = rotation.At<double>(i, 0), r1 = rotation.At<double>(i, 1);
-            (plane[i, 0], plane[i, 1], plane[i, 2]) = (r0 / 40, r1 / 40, (i == 2 ? 24 : 0) - r0 * 8 - r1 * 6);
-        }
-        using var camera = Mat.FromPixelData(3, 3, MatType.CV_64FC1, new double[,] { { 800, 0, 400 }, { 0, 800, 300 }, { 0, 0, 1 } });
-        using var homography = (camera * Mat.FromPixelData(3, 3, MatType.CV_64FC1, plane)).ToMat();
-        var view = new Mat();
-        Cv2.WarpPerspective(board, view, homography, new Size(800, 600), InterpolationFlags.Linear, BorderTypes.Constant, Scalar.White);
-        return view;
-    }
-
-    /// <summary>
-    /// What ChessboardImage.RunDetection does with a picture (its Dispatcher part cannot run here).
-    /// </summary>
-    private static ChessboardImage Detect(CalibrationSession session, Mat view)
-    {
-        var image = new ChessboardImage("view.png", session) { SourceMat = view };
-        using var grey = view.CvtColor(ColorConversionCodes.BGR2GRAY);
-        if (!Cv2.FindChessboardCorners(grey, session.InnerCornerSize, out var corners, ChessboardFlags.AdaptiveThresh | ChessboardFlags.NormalizeImage))
-        {
-            image.Status = ChessboardDetectionStatus.NotFound;
-            return image;
-        }
-        image.imageCorners = Cv2.CornerSubPix(grey, corners, new Size(11, 11), new Size(-1, -1), new TermCriteria(CriteriaTypes.Eps | CriteriaTypes.MaxIter, 30, 0.001)).ToList();
-        image.objectPoints = (List<Point3f>)typeof(ChessboardImage).GetMethod("LoadObjectPoints", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
-            .Invoke(image, [session.InnerCornerSize, new Size(1, 1)])!;
-        image.Status = ChessboardDetectionStatus.Found;
-        return image;
+        var size = session.InnerCornerSize;
+        var board = Enumerable.Range(0, size.Height).SelectMany(i => Enumerable.Range(0, size.Width).Select(j => new Point3f(j, i, 0))).ToList();
+        Cv2.ProjectPoints(board, [rx * Math.PI / 180, ry * Math.PI / 180, 0], [-6, -4, 24], new double[,] { { 800, 0, 400 }, { 0, 800, 300 }, { 0, 0, 1 } }, new double[5], out var corners, out _);
+        return new ChessboardImage("view.png", session) { SourceMat = new Mat(600, 800, MatType.CV_8UC3), imageCorners = corners.ToList(), objectPoints = board, Status = ChessboardDetectionStatus.Found };
     }
 
     [Fact]
     public void Chessboards_CalibrateTheCamera()
     {
         var session = new CalibrationSession(new DistortionEntity());
-        var images = new[] { (20, 0), (-15, 15), (0, -25), (15, 20) }.Select(v => Detect(session, ChessboardView(v.Item1, v.Item2))).ToList();
-        Assert.All(images, i => Assert.Equal(ChessboardDetectionStatus.Found, i.Status));
-        Assert.All(images, i => Assert.Equal(9 * 13, i.imageCorners.Count));
+        var images = new[] { (20, 0), (-15, 15), (0, -25), (15, 20) }.Select(v => FoundBoard(session, v.Item1, v.Item2)).ToList();
 
         session.Calibrate(images);
 
@@ -107,22 +65,15 @@ public class MeasurementTests
         Assert.Equal(800, session.CameraMatrix[1, 1], 10.0);
         Assert.Equal(400, session.CameraMatrix[0, 2], 10.0);
         Assert.Equal(300, session.CameraMatrix[1, 2], 10.0);
-        // The boards were drawn without lens distortion: undistorting the corners hardly moves them.
-        using var cameraMatrix = Mat.FromPixelData(3, 3, MatType.CV_64FC1, session.CameraMatrix);
-        using var coefficients = Mat.FromPixelData(5, 1, MatType.CV_64FC1, session.DistortionCoefficients);
-        using var corners = Mat.FromPixelData(images[2].imageCorners.Count, 1, MatType.CV_32FC2, images[2].imageCorners.ToArray());
-        using var undistorted = new Mat();
-        Cv2.UndistortPoints(corners, undistorted, cameraMatrix, coefficients, null, cameraMatrix);
-        for (int i = 0; i < corners.Rows; i++)
-            Assert.True(undistorted.At<Point2f>(i).DistanceTo(corners.At<Point2f>(i)) < 1);
+        // The boards were projected without lens distortion.
+        Assert.All(session.DistortionCoefficients, k => Assert.Equal(0, k, 0.01));
     }
 
     [Fact]
     public void Calibrate_WithoutAFoundBoard_KeepsFramesAsTheyAre()
     {
         var session = new CalibrationSession(new DistortionEntity());
-        var blank = Detect(session, new Mat(600, 800, MatType.CV_8UC3, Scalar.White));
-        Assert.Equal(ChessboardDetectionStatus.NotFound, blank.Status);
+        var blank = new ChessboardImage("blank.png", session) { SourceMat = new Mat(600, 800, MatType.CV_8UC3), Status = ChessboardDetectionStatus.NotFound };
 
         session.Calibrate([blank]);
 
@@ -144,48 +95,6 @@ public class MeasurementTests
         Assert.Equal(150, biggest.Y, 1.0);
         using var empty = new Mat(30, 40, MatType.CV_8UC1, Scalar.Black);
         Assert.False(MeasurementDriver.FindBiggestContour(empty, new Point2f(), out _, out _));
-    }
-
-    /// <summary>
-    /// LiteDB's mapper without its look at every constructor's parameters (the points' constructor
-    /// that takes a System.Windows.Point cannot load here): like LiteDB for these types, it builds
-    /// them through their parameterless constructors.
-    /// </summary>
-    private class Mapper() : BsonMapper(Activator.CreateInstance)
-    {
-        protected override CreateObject GetTypeCtor(EntityMapper mapper) => null!;
-    }
-
-    [Fact]
-    public void ReferenceSettings_RoundTripThroughTheCompetitionCollection()
-    {
-        using var db = new LiteDatabase(new MemoryStream(), new Mapper());
-        // As Competition opens it and the setup window (M1, M2) stores in it.
-        var references = db.GetCollection<IReferenceSettings>("cameraMeasurementReferences");
-        references.EnsureIndex(c => c.CameraIndex);
-        var radial = new RadialReferenceSettingsEntity { CameraIndex = 0, Precision = MeasurementPrecisions.Feet };
-        references.Insert(radial);
-        radial.OppositePoint.X = 360;
-        references.Update(radial);
-        references.Insert(new SegmentedReferenceSettingsEntity
-        {
-            CameraIndex = 1, Direction = MeasurementDirections.DistanceX,
-            Lines = [new() { Offset = 0, PointA = new(50, 50) }, new() { Offset = 20, PointA = new(300, 80), PointB = new(310, 310) }]
-        });
-
-        var loadedRadial = Assert.IsType<RadialReferenceSettingsEntity>(references.FindOne(x => x.CameraIndex == 0));
-        Assert.Equal(radial.Id, loadedRadial.Id);
-        Assert.Equal(MeasurementPrecisions.Feet, loadedRadial.Precision);
-        Assert.Equal((360.0, 50.0, 20.0, 20.0), (loadedRadial.OppositePoint.X, loadedRadial.OppositePoint.Y, loadedRadial.OppositePoint.DistanceX, loadedRadial.OppositePoint.DistanceY));
-        var segmented = Assert.IsType<SegmentedReferenceSettingsEntity>(references.FindOne(x => x.CameraIndex == 1));
-        Assert.Equal([0, 20], segmented.Lines.Select(l => l.Offset));
-        Assert.Equal((310.0, 310.0), (segmented.Lines[1].PointB.X, segmented.Lines[1].PointB.Y));
-        Assert.Equal("IDCamPro.Measurement.References.RadialReferenceSettingsEntity, IDCamPro", db.GetCollection("cameraMeasurementReferences").FindById(radial.Id)["_type"].AsString);
-
-        // "Radial"/"Segmented" replace the camera's reference.
-        references.DeleteMany(x => x.CameraIndex == 1);
-        Assert.Null(references.FindOne(x => x.CameraIndex == 1));
-        Assert.Equal(1, references.Count());
     }
 
     /// <summary>

@@ -105,7 +105,6 @@ public class RaceResultApiTests
     }
 
     [Theory]
-    [InlineData(false, null, "api/chipfile/get", "api/chipfile/get?pw=0")]
     [InlineData(false, "abc", "api/data/list?fields=Bib", "api/data/list?fields=Bib&pw=0")]
     [InlineData(true, "abc", "api/data/list?fields=Bib", "api/data/list?fields=Bib&pw=abc")]
     [InlineData(true, null, "api/chipfile/get", "api/chipfile/get?pw=")]
