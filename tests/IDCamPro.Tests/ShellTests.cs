@@ -13,12 +13,6 @@ namespace IDCamPro.Tests;
 /// </summary>
 public class ShellTests : IDisposable
 {
-    public class TestSettings : ISettingsWithConfig
-    {
-        public string LastLoadedConfigFilename { get; set; }
-        public List<string> LastLoadedConfigFilenames { get; set; } = new();
-    }
-
     public class TestConfig : IConfig
     {
         public TimeSpan BufferTime { get; set; } = TimeSpan.FromSeconds(1);
@@ -32,7 +26,7 @@ public class ShellTests : IDisposable
             Directory.Delete(_dir, true);
     }
 
-    private ApplicationHelper<TestSettings, TestConfig> NewHelper(params string[] args) =>
+    private ApplicationHelper<AppConfigurationTests.TestSettings, TestConfig> NewHelper(params string[] args) =>
         new("IDCamPro", "IDCamPro", args, _dir, [], null, () => new TestConfig { BufferTime = TimeSpan.FromSeconds(3) });
 
     [Fact]
