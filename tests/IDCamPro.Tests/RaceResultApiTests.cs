@@ -232,6 +232,9 @@ public class RaceResultApiTests
             Assert.Equal(["Camera TCP True False 5", "Camera HTTP False True 0"],
                 exporters.Select(x => $"{x.Exporter.Name} {x.Exporter.IsLocalTcpExporter} {x.Exporter.IsLocalHttpExporter} {x.Status.CountTriggerRead}"));
             Assert.Equal([true, false], exporters.Select(x => x.IsConnected));
+
+            Assert.Equal([true, true], (await client.ControlExporterAsync(2, true)).Select(x => x.IsConnected));
+            await Assert.ThrowsAsync<Exception>(() => client.ControlExporterAsync(9, false));
         }
     }
 

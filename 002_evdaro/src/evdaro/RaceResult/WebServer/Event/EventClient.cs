@@ -819,15 +819,17 @@ public class EventClient : IEquatable<EventClient>, IDisposable
 
     public async Task<List<ExporterAndStatusModel>> ControlExporterAsync(int exporterId, bool connect)
     {
-        // A token is always requested here, even when UseRaceResultOnline is false.
-        var token = await GetTokenAsync();
+        TokenModel token = null;
+        if (EventSettings.UseRaceResultOnline)
+            token = await GetTokenAsync();
 
         using (var client = new HttpClient()
         {
             BaseAddress = EventSettings.BaseTimingUri
         })
         {
-            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token.Token);
+            if (EventSettings.UseRaceResultOnline)
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token?.Token);
 
             var response = await client.GetAsync($"/events/" + EventSettings.EventId + "/exporters/" + exporterId + "/" + (connect ? "start" : "stop"));
             
