@@ -1,6 +1,7 @@
 using System.Runtime.InteropServices;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using evdaro.Wpf.Extensions;
 
 namespace evdaro.CameraCapture;
 
@@ -32,7 +33,7 @@ public class ByteArrayCameraFrame : CameraFrame
 
     public byte[] Bytes { get; }
 
-    public override BitmapSource GetImage() => Jpeg.Decode(Bytes);
+    public override BitmapSource GetImage() => Bytes.ToBitmapFrame();
 }
 
 /// <summary>
@@ -94,17 +95,6 @@ internal static class Jpeg
     }
 
     public static bool IsJpeg(byte[] bytes) => bytes.Length > 2 && bytes[0] == 0xFF && bytes[1] == 0xD8;
-
-    public static BitmapSource Decode(byte[] bytes)
-    {
-        var image = new BitmapImage();
-        image.BeginInit();
-        image.CacheOption = BitmapCacheOption.OnLoad;
-        image.StreamSource = new MemoryStream(bytes);
-        image.EndInit();
-        image.Freeze();
-        return image;
-    }
 
     public static byte[] Encode(BitmapSource image, int quality = 90)
     {

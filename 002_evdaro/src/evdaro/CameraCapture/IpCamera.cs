@@ -1,5 +1,5 @@
-using System.Diagnostics;
 using evdaro.CameraCapture.Discovery;
+using evdaro.Extensions;
 
 namespace evdaro.CameraCapture;
 
@@ -13,7 +13,7 @@ internal static class IpCamera
         host.Contains("://") ? new Uri(host) : new Uri($"{scheme}://{host}{path}");
 
     public static void OpenBrowser(string host) =>
-        Process.Start(new ProcessStartInfo(GetUri(host, "http", "/").GetLeftPart(UriPartial.Authority)) { UseShellExecute = true });
+        GetUri(host, "http", "/").GetLeftPart(UriPartial.Authority).StartBrowser();
 
     /// <summary>
     /// The camera's MAC address, which network cameras print as their serial number.

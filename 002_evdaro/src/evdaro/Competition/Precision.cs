@@ -1,13 +1,9 @@
 namespace evdaro.Competition;
 
 /// <summary>
-/// How many digits of the second a time shows; the value is the number of digits.
+/// How many digits of the second a time shows.
 /// </summary>
 public enum Precision
 {
-    Seconds,
-    Tenths,
-    Hundredths,
-    Thousandths,
-    TenThousandths
+    Seconds
 }

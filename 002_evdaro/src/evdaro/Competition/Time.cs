@@ -1,4 +1,5 @@
 using System.Globalization;
+using evdaro.Extensions;
 
 namespace evdaro.Competition;
 
@@ -79,17 +80,12 @@ public class Time : IComparable<Time>
     /// <summary>
     /// True when this time is at most <paramref name="seconds"/> away from <paramref name="other"/>.
     /// </summary>
-    public bool FallsWithin(Time other, double seconds) => Math.Abs((ToDateTime() - other.ToDateTime()).TotalSeconds) <= seconds;
+    public bool FallsWithin(Time other, double seconds) => ToDateTime().FallsWithin(other.ToDateTime(), seconds);
 
     /// <summary>
-    /// "hh:mm:ss" followed by as many digits of the fraction as <paramref name="precision"/> asks
-    /// for; the digits are cut, not rounded, so the text never shows a later time.
+    /// "hh:mm:ss", the fraction cut, so the text never shows a later time.
     /// </summary>
-    public string ToTimeOfDayString(Precision precision)
-    {
-        var text = ToTimeSpan().ToString(@"hh\:mm\:ss", CultureInfo.InvariantCulture);
-        return precision == Precision.Seconds ? text : text + "." + (Value % TicksPerSecond).ToString("0000", CultureInfo.InvariantCulture)[..(int)precision];
-    }
+    public string ToTimeOfDayString(Precision precision) => ToTimeSpan().ToString(@"hh\:mm\:ss", CultureInfo.InvariantCulture);
 
     public int CompareTo(Time? other) => other is null ? 1 : ToDateTime().CompareTo(other.ToDateTime());
 

@@ -10,7 +10,7 @@ public static class DateTimeExtensions
     /// <summary>
     /// The span as a time of day on today's date.
     /// </summary>
-    public static Time ToTime(this TimeSpan span) => new Time(span.Ticks / (TimeSpan.TicksPerSecond / Time.TicksPerSecond));
+    public static Time ToTime(this TimeSpan span) => new Time().Add(span);
 
     /// <summary>
     /// True when this moment is at most <paramref name="seconds"/> away from <paramref name="other"/>.

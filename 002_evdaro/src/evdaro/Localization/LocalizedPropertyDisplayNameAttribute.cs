@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Resources;
+using evdaro.Extensions;
 
 namespace evdaro.Localization;
 
@@ -18,5 +19,5 @@ public class LocalizedPropertyDisplayNameAttribute : DisplayNameAttribute
         _resourceManager = new ResourceManager(resourceType);
     }
 
-    public override string DisplayName => _resourceManager.GetString(_key) ?? _key;
+    public override string DisplayName => _resourceManager.GetStringOrPlaceholder(_key);
 }

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using evdaro.Communication;
+using evdaro.Wpf.Extensions;
 
 namespace evdaro.CameraCapture.File;
 
@@ -103,7 +104,7 @@ public class FileImage : CameraCaptureBase
     {
         byte[] Render()
         {
-            var image = BitmapFrame.Create(new MemoryStream(bytes), BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+            var image = bytes.ToBitmapFrame();
             var visual = new DrawingVisual();
             using (var context = visual.RenderOpen())
             {

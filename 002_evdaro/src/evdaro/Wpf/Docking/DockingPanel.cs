@@ -9,31 +9,25 @@ namespace evdaro.Wpf.Docking;
 /// to the centre, the second to the left, the third to the right and the others to the bottom,
 /// until a saved layout says otherwise.
 /// </summary>
-public class DockingPanel
+public abstract class DockingPanel
 {
     private readonly DockingManager _dockingManager;
     private readonly List<IDockingView> _views = new();
     private string? _layoutFile;
-    private Type[] _viewTypes = Array.Empty<Type>();
 
     public DockingPanel(DockingManager dockingManager)
     {
         _dockingManager = dockingManager;
     }
 
-    /// <summary>Opens the views of the last Show again.</summary>
-    public virtual void Show()
-    {
-        if (_layoutFile != null)
-            Show(_layoutFile, _viewTypes);
-    }
+    /// <summary>Opens the application's views.</summary>
+    public abstract void Show();
 
     /// <summary>Opens one view of each type (IDockingView controls) and restores the layout saved in <paramref name="layoutFile"/>.</summary>
     public void Show(string layoutFile, params Type[] views)
     {
         Close();
         _layoutFile = layoutFile;
-        _viewTypes = views;
         foreach (var type in views)
         {
             var view = (IDockingView)Activator.CreateInstance(type)!;

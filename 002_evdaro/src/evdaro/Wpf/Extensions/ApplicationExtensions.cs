@@ -13,13 +13,8 @@ public static class ApplicationExtensions
     private static bool _languageSet;
 
     /// <summary>Merges the theme's resource dictionary into the application's resources, replacing an earlier theme.</summary>
-    public static void SetTheme(this System.Windows.Application application, ThemeSettings settings)
-    {
-        var merged = application.Resources.MergedDictionaries;
-        foreach (var old in merged.Where(d => ThemeSettings.IsThemeSource(d.Source)).ToList())
-            merged.Remove(old);
-        merged.Add(new ResourceDictionary { Source = ThemeSettings.GetSource(settings.Theme) });
-    }
+    public static void SetTheme(this System.Windows.Application application, ThemeSettings settings) =>
+        ThemeSettings.Merge(application.Resources, ThemeSettings.GetSource(settings.Theme));
 
     /// <summary>
     /// Uses <paramref name="locale"/> (for example "de-DE"; empty keeps the system's) for texts,

@@ -14,10 +14,7 @@ public static partial class WindowExtensions
     public static void SetTheme(this Window window, Window? reference = null)
     {
         var source = ThemeOf(reference?.Resources) ?? ThemeOf(System.Windows.Application.Current?.Resources) ?? ThemeSettings.GetSource(Theme.Light);
-        var merged = window.Resources.MergedDictionaries;
-        foreach (var old in merged.Where(d => ThemeSettings.IsThemeSource(d.Source)).ToList())
-            merged.Remove(old);
-        merged.Add(new ResourceDictionary { Source = source });
+        ThemeSettings.Merge(window.Resources, source);
         window.SetResourceReference(Window.BackgroundProperty, "WindowBackgroundBrush");
         window.SetResourceReference(Window.ForegroundProperty, "WindowForegroundBrush");
     }

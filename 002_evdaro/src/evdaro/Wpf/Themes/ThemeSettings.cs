@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Windows;
 
 namespace evdaro.Wpf.Themes;
 
@@ -21,4 +22,13 @@ public class ThemeSettings
     internal static Uri GetSource(Theme theme) => new($"pack://application:,,,{ThemeFolder}{theme}.xaml");
 
     internal static bool IsThemeSource(Uri? source) => source?.OriginalString.Contains(ThemeFolder) == true;
+
+    /// <summary>Merges the theme dictionary at <paramref name="source"/> into the resources, replacing an earlier theme.</summary>
+    internal static void Merge(ResourceDictionary resources, Uri source)
+    {
+        var merged = resources.MergedDictionaries;
+        foreach (var old in merged.Where(d => IsThemeSource(d.Source)).ToList())
+            merged.Remove(old);
+        merged.Add(new ResourceDictionary { Source = source });
+    }
 }

@@ -28,7 +28,7 @@ public class SyncUserControl : UserControl
     {
         var clock = new TextBlock { FontSize = 28, Margin = new Thickness(8) };
         var timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(100) };
-        timer.Tick += (_, _) => clock.Text = "Local clock: " + Time.FromDateTime(DateTime.Now);
+        timer.Tick += (_, _) => clock.Text = "Local clock: " + Clock.Now;
         var list = new ListView
         {
             ItemsSource = _entries,
@@ -61,7 +61,7 @@ public class SyncUserControl : UserControl
     /// <summary>Takes a device time; callable from any thread. The local clock is read at once.</summary>
     public void OnImpulseOrPassingReceived(Time time)
     {
-        var local = Time.FromDateTime(DateTime.Now);
+        var local = Clock.Now;
         Dispatcher.BeginInvoke(() => _entries.Insert(0, new Entry(time, local)));
     }
 }
