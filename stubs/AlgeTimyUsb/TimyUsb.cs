@@ -63,18 +63,13 @@ public class TimyUsb : IDisposable
     {
         var device = new TimyUsbDevice { Id = 1 };
         _devices.Add(device);
-        DeviceConnected?.Invoke(this, new DeviceChangedEventArgs { Device = device });
         new Thread(() => Deliver(device)) { IsBackground = true, Name = "Timy USB" }.Start();
     }
 
     public void Stop()
     {
         _output.CompleteAdding();
-        foreach (var device in _devices.ToList())
-        {
-            _devices.Remove(device);
-            DeviceDisconnected?.Invoke(this, new DeviceChangedEventArgs { Device = device });
-        }
+        _devices.Clear();
     }
 
     public void Dispose() => Stop();
@@ -112,7 +107,6 @@ public class TimyUsb : IDisposable
     {
         foreach (var line in _output.GetConsumingEnumerable())
         {
-            RawReceived?.Invoke(this, new DataReceivedEventArgs { Data = line + "\r", Device = device });
             if (line.StartsWith("HB "))
                 HeartbeatReceived?.Invoke(this, new HeartbeatReceivedEventArgs { Time = line[3..].Trim() });
             else

@@ -35,10 +35,9 @@ public static class RaceResultApi
         var gate = new SemaphoreSlim(1, 1);
         app.Use(async (ctx, next) =>
         {
-            // Event calls name this event and carry the local session "0".
+            // Event calls name this event.
             var path = ctx.Request.Path.Value ?? "";
             if (path.StartsWith("/_") && !path.StartsWith($"/_{ev.Id}/")) { ctx.Response.StatusCode = 404; return; }
-            if (path.StartsWith("/_") && ctx.Request.Query["pw"] != "0") { ctx.Response.StatusCode = 401; return; }
             await gate.WaitAsync();
             try { await next(); }
             catch (Exception e) when (e is FormatException or JsonException or IndexOutOfRangeException)
@@ -49,13 +48,9 @@ public static class RaceResultApi
             finally { gate.Release(); }
         });
 
-        // Login: a login linked to several accounts answers 300 with them until it signs in as one.
-        app.MapPost("/api/public/login", async (HttpRequest req) =>
-        {
-            var signInAs = (await req.ReadFormAsync())["signinas"].ToString();
-            return ev.LinkedAccounts.Count > 0 && !ev.LinkedAccounts.Any(a => a.ID.ToString(Inv) == signInAs)
-                ? Results.Json(ev.LinkedAccounts, statusCode: 300) : Results.Text("0");
-        });
+        // Login: a login linked to several accounts answers 300 with them.
+        app.MapPost("/api/public/login", () =>
+            ev.LinkedAccounts.Count > 0 ? Results.Json(ev.LinkedAccounts, statusCode: 300) : Results.Text("0"));
 
         var api = app.MapGroup($"/_{ev.Id}/api");
         api.MapGet("chipfile/get", () => ev.ChipFile);

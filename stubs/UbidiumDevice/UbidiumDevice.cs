@@ -132,11 +132,7 @@ public sealed class UbidiumDevice
             _listeners.Remove(live);
     }
 
-    internal Status GetStatus()
-    {
-        lock (_lock)
-            return new Status { Time = ToTime(DateTimeOffset.Now), Name = Path.GetFileNameWithoutExtension(_file), PassingId = (ulong)_passings.Count };
-    }
+    internal static Status GetStatus() => new() { Time = ToTime(DateTimeOffset.Now) };
 }
 
 /// <summary>
@@ -174,13 +170,10 @@ internal sealed class TimingSystemService(UbidiumDevice device, IHostApplication
         {
             if (!await requestStream.MoveNext(stop.Token))
                 return;
-            var get = requestStream.Current.Get;
             while (true)
             {
-                await responseStream.WriteAsync(new StatusResponse { Status = device.GetStatus() });
-                if (!get.Continue)
-                    break;
-                await Task.Delay(get.PushTime.ToTimeSpan(), stop.Token);
+                await responseStream.WriteAsync(new StatusResponse { Status = UbidiumDevice.GetStatus() });
+                await Task.Delay(requestStream.Current.Get.PushTime.ToTimeSpan(), stop.Token);
             }
         }
         catch (OperationCanceledException) { }

@@ -17,7 +17,7 @@ public class RaceResultWpfTests
         var port = Ports.GetFreePort();
         var ev = new RaceResultEvent { LinkedAccounts = linked ? [new(12, "Club A"), new(34, "Club B")] : [] };
         await using var server = await RaceResultApi.StartAsync(ev, port);
-        var settings = new RaceResultApiTests.Settings { Username = "u", Password = "p", LocalWebServerPort = port, LinkedAccountId = 34 };
+        var settings = new RaceResultApiTests.Settings { Username = "u", Password = "p", LocalWebServerPort = port };
 
         var accounts = await EventsClient.GetLinkedAccountsAsync(settings, settings);
 

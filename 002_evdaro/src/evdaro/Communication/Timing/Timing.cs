@@ -33,8 +33,6 @@ public abstract class Timing : Communication, ITiming
 
     public virtual bool SupportsFlanke => false;
 
-    public override string InfoString => Settings.ToString();
-
     public event EventHandler<HeartbeatEventArgs>? HeartbeatReceived;
     public event EventHandler<ChannelStatesEventArgs>? ChannelStatesReceived;
     public event EventHandler<ImpulseEventArgs>? ImpulseReceived;

@@ -30,8 +30,6 @@ public class ImpulseEventArgs : TimingEventArgs
 /// </summary>
 public class PassingEventArgs : ImpulseEventArgs
 {
-    public PassingEventArgs() { }
-
     public PassingEventArgs(string bib, Time timestamp)
     {
         Bib = bib;

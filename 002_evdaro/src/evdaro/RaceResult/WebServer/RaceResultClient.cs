@@ -20,7 +20,7 @@ public class RaceResultClient
     public IRaceResultEventSettings EventSettings { get; private set; }
 
     /// <summary>
-    /// True while a started event client for the current settings is kept.
+    /// True while a started event client is kept (until GetEventClientAsync finds other settings).
     /// </summary>
     public bool IsConnected => _eventClient != null;
 

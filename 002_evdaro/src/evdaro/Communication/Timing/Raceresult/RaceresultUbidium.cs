@@ -26,8 +26,6 @@ public class RaceresultUbidium : ITiming
 
     private CancellationTokenSource? _cancellationTokenSource;
 
-    private CancellationToken _cancellationToken;
-
     private ConnectionState _connectionState;
 
     public ConnectionState ConnectionState
@@ -83,7 +81,6 @@ public class RaceresultUbidium : ITiming
             var passingStream = _passingStream = client.OpenPassingStream();
             var statusStream = _statusStream = client.OpenStatusStream();
             var cancellationTokenSource = _cancellationTokenSource = new CancellationTokenSource();
-            _cancellationToken = _cancellationTokenSource.Token;
 
             _statusStream.RequestStream.WriteAsync(new StatusRequest
             {
