@@ -13,7 +13,7 @@ public enum LicenseStatus
 }
 
 /// <summary>A licence that did not pass validation, and why.</summary>
-public class LicenseValidationException(LicenseStatus status, string message, Exception? innerException = null) : Exception(message, innerException)
+public class LicenseValidationException(LicenseStatus status, string message) : Exception(message)
 {
     public LicenseStatus Status { get; } = status;
 }

@@ -1,10 +1,14 @@
 // Stand-in for the GenHTTP library (not served on NuGet here, old pre-9 API), written from its callers
 // (RaceResult/WebServer/Webserver.cs and WebserverWebHooksRaceResult.cs). Only the members they use exist.
 
-using System.Net;
 using GenHTTP.Api.Content;
 using GenHTTP.Api.Infrastructure;
 using GenHTTP.Api.Protocol;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Http.Features;
+using Microsoft.Extensions.Logging;
 
 namespace GenHTTP.Engine;
 
@@ -13,7 +17,7 @@ public static class Host
     public static HostBuilder Create() => new();
 }
 
-/// <summary>Configures and starts an HTTP server (System.Net.HttpListener) on all interfaces.</summary>
+/// <summary>Configures and starts an HTTP server (Kestrel) on all interfaces.</summary>
 public sealed class HostBuilder
 {
     private IHandlerBuilder? _handler;
@@ -35,43 +39,23 @@ public sealed class HostBuilder
     {
         if (_handler is null)
             throw new InvalidOperationException("No handler configured; call Handler(...) before Start().");
-        return ListenerServerHost.Start(_handler.Build(), _port);
+        return KestrelServerHost.Start(_handler.Build(), _port);
     }
 }
 
-internal sealed class ListenerServerHost : IServerHost
+internal sealed class KestrelServerHost(WebApplication app) : IServerHost
 {
-    private readonly HttpListener _listener;
-    private readonly IHandler _handler;
-    private readonly Task _loop;
-    private volatile bool _stopped;
+    private bool _stopped;
 
-    private ListenerServerHost(HttpListener listener, IHandler handler)
+    public static KestrelServerHost Start(IHandler handler, ushort port)
     {
-        _listener = listener;
-        _handler = handler;
-        _loop = Task.Run(AcceptLoop);
-    }
-
-    public static ListenerServerHost Start(IHandler handler, ushort port)
-    {
-        HttpListenerException? failure = null;
-        foreach (var prefix in new[] { $"http://+:{port}/", $"http://*:{port}/" })
-        {
-            var listener = new HttpListener();
-            listener.Prefixes.Add(prefix);
-            try
-            {
-                listener.Start();
-                return new ListenerServerHost(listener, handler);
-            }
-            catch (HttpListenerException e)
-            {
-                failure = e;
-                listener.Close();
-            }
-        }
-        throw failure!;
+        var builder = WebApplication.CreateSlimBuilder();
+        builder.Logging.ClearProviders();
+        builder.WebHost.ConfigureKestrel(k => k.ListenAnyIP(port));
+        var app = builder.Build();
+        app.Run(context => Serve(handler, context));
+        app.StartAsync().GetAwaiter().GetResult();
+        return new KestrelServerHost(app);
     }
 
     public void Stop()
@@ -79,73 +63,35 @@ internal sealed class ListenerServerHost : IServerHost
         if (_stopped)
             return;
         _stopped = true;
-        _listener.Stop();
-        _listener.Close();
-        try { _loop.Wait(TimeSpan.FromSeconds(5)); } catch (AggregateException) { }
+        app.StopAsync().GetAwaiter().GetResult();
+        app.DisposeAsync().AsTask().GetAwaiter().GetResult();
     }
 
-    private async Task AcceptLoop()
+    private static async Task Serve(IHandler handler, HttpContext context)
     {
-        while (!_stopped)
+        HandlerResponse? result = null;
+        if (Enum.TryParse<RequestMethod>(context.Request.Method, ignoreCase: false, out var method))
         {
-            HttpListenerContext context;
-            try
-            {
-                context = await _listener.GetContextAsync().ConfigureAwait(false);
-            }
-            catch (Exception) when (_stopped || !_listener.IsListening)
-            {
-                return;
-            }
-            catch (HttpListenerException)
-            {
-                continue;
-            }
-            _ = Task.Run(() => Serve(context));
+            using var body = await ReadBody(context);
+            var segments = context.Request.Path.Value!.Split('/', StringSplitOptions.RemoveEmptyEntries);
+            result = handler.Handle(new Request(body), method, segments);
         }
+        result ??= new HandlerResponse(404, "text/plain; charset=utf-8", "Not Found"u8.ToArray());
+
+        context.Response.StatusCode = result.StatusCode;
+        if (result.ContentType is not null)
+            context.Response.ContentType = result.ContentType;
+        var bytes = result.Body ?? [];
+        context.Response.ContentLength = bytes.Length;
+        await context.Response.Body.WriteAsync(bytes);
     }
 
-    private void Serve(HttpListenerContext context)
+    private static async Task<MemoryStream?> ReadBody(HttpContext context)
     {
-        var response = context.Response;
-        try
-        {
-            HandlerResponse? result = null;
-            if (Enum.TryParse<RequestMethod>(context.Request.HttpMethod, ignoreCase: false, out var method))
-            {
-                using var body = ReadBody(context.Request);
-                var segments = context.Request.Url!.AbsolutePath
-                    .Split('/', StringSplitOptions.RemoveEmptyEntries)
-                    .Select(Uri.UnescapeDataString)
-                    .ToArray();
-                result = _handler.Handle(new Request(body), method, segments);
-            }
-            result ??= new HandlerResponse(404, "text/plain; charset=utf-8", "Not Found"u8.ToArray());
-
-            response.StatusCode = result.StatusCode;
-            if (result.ContentType is not null)
-                response.ContentType = result.ContentType;
-            var bytes = result.Body ?? [];
-            response.ContentLength64 = bytes.Length;
-            if (bytes.Length > 0)
-                response.OutputStream.Write(bytes, 0, bytes.Length);
-        }
-        catch (Exception)
-        {
-            try { response.StatusCode = 500; } catch (InvalidOperationException) { }
-        }
-        finally
-        {
-            try { response.Close(); } catch (Exception) { }
-        }
-    }
-
-    private static MemoryStream? ReadBody(HttpListenerRequest request)
-    {
-        if (!request.HasEntityBody)
+        if (context.Features.Get<IHttpRequestBodyDetectionFeature>()?.CanHaveBody != true)
             return null;
         var buffer = new MemoryStream();
-        request.InputStream.CopyTo(buffer);
+        await context.Request.Body.CopyToAsync(buffer);
         buffer.Position = 0;
         return buffer;
     }

@@ -71,9 +71,7 @@ public sealed class ServiceResourceRouter : IHandler
 
         if (route.Target.ReturnType == typeof(void) || result is null)
             return new HandlerResponse(204);
-        if (result is string text)
-            return Text(200, text);
-        return new HandlerResponse(200, "application/json; charset=utf-8", JsonSerializer.SerializeToUtf8Bytes(result, result.GetType(), JsonOptions));
+        return Text(200, (string)result);
     }
 
     private static object? Bind(ParameterInfo parameter, IRequest request)
@@ -83,7 +81,7 @@ public sealed class ServiceResourceRouter : IHandler
 
         var body = request.Content;
         if (body is null || body.Length == 0)
-            return parameter.ParameterType.IsValueType ? Activator.CreateInstance(parameter.ParameterType) : null;
+            return null;
 
         body.Position = 0;
         try

@@ -1,6 +1,6 @@
 // A stand-in for the maker's licence server: POST /activate (form fields product, key, machine)
 // is where the online activation asks for a computer's licence file. This stand-in issues no
-// licence: it answers every request with 403 and the reason as text.
+// licence: it answers every activation with 403 and the reason as text.
 
 namespace Stubs;
 

@@ -52,9 +52,7 @@ namespace Syncfusion.UI.Xaml.Charts
 
             foreach (var a in Annotations)
             {
-                var bounds = a.CoordinateUnit == CoordinateUnit.Axis
-                    ? new Rect(Map(a.X1, a.Y1), Map(a.X2, a.Y2))
-                    : new Rect(new Point(a.X1, a.Y1), new Point(a.X2, a.Y2));
+                var bounds = new Rect(Map(a.X1, a.Y1), Map(a.X2, a.Y2));
                 var center = new Point(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2);
                 dc.DrawEllipse(a.Fill, new Pen(a.Stroke, a.StrokeThickness), center, bounds.Width / 2, bounds.Height / 2);
             }
@@ -68,7 +66,7 @@ namespace Syncfusion.UI.Xaml.Charts
         private static double? Value(object item, string path) =>
             item.GetType().GetProperty(path)?.GetValue(item) is { } value ? Convert.ToDouble(value) : null;
 
-        /// <summary>Saves the chart as it is shown: an .svg file holding the picture as PNG, any other name a PNG file.</summary>
+        /// <summary>Saves the chart as it is shown: an .svg file holding the picture as PNG.</summary>
         public void Save(string file)
         {
             var bitmap = new RenderTargetBitmap((int)Math.Ceiling(ActualWidth), (int)Math.Ceiling(ActualHeight), 96, 96, PixelFormats.Pbgra32);
@@ -82,20 +80,15 @@ namespace Syncfusion.UI.Xaml.Charts
             using var stream = new MemoryStream();
             png.Save(stream);
 
-            if (Path.GetExtension(file).Equals(".svg", StringComparison.OrdinalIgnoreCase))
-                File.WriteAllText(file,
-                    $"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{bitmap.PixelWidth}\" height=\"{bitmap.PixelHeight}\">" +
-                    $"<image width=\"{bitmap.PixelWidth}\" height=\"{bitmap.PixelHeight}\" href=\"data:image/png;base64,{Convert.ToBase64String(stream.ToArray())}\"/></svg>");
-            else
-                File.WriteAllBytes(file, stream.ToArray());
+            File.WriteAllText(file,
+                $"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{bitmap.PixelWidth}\" height=\"{bitmap.PixelHeight}\">" +
+                $"<image width=\"{bitmap.PixelWidth}\" height=\"{bitmap.PixelHeight}\" href=\"data:image/png;base64,{Convert.ToBase64String(stream.ToArray())}\"/></svg>");
         }
 
-        /// <summary>Asks for a printer and prints the chart on one page inside the margin, aligned as given.</summary>
+        /// <summary>Asks for a printer and prints the chart on one page inside the margin, scaled to fit and centred.</summary>
         public void Print(HorizontalAlignment horizontal, VerticalAlignment vertical, Thickness margin, bool landscape, bool scaleToFit)
         {
             var dialog = new PrintDialog();
-            if (landscape)
-                dialog.PrintTicket.PageOrientation = PageOrientation.Landscape;
             if (dialog.ShowDialog() != true)
                 return;
 
@@ -104,12 +97,7 @@ namespace Syncfusion.UI.Xaml.Charts
                 Padding = margin,
                 Child = new System.Windows.Shapes.Rectangle
                 {
-                    Fill = new VisualBrush(this)
-                    {
-                        Stretch = scaleToFit ? Stretch.Uniform : Stretch.None,
-                        AlignmentX = horizontal switch { HorizontalAlignment.Left => AlignmentX.Left, HorizontalAlignment.Right => AlignmentX.Right, _ => AlignmentX.Center },
-                        AlignmentY = vertical switch { VerticalAlignment.Top => AlignmentY.Top, VerticalAlignment.Bottom => AlignmentY.Bottom, _ => AlignmentY.Center },
-                    },
+                    Fill = new VisualBrush(this) { Stretch = Stretch.Uniform },
                 },
             };
             var size = new Size(dialog.PrintableAreaWidth, dialog.PrintableAreaHeight);
@@ -149,7 +137,6 @@ namespace Syncfusion.UI.Xaml.Charts
 
     public enum CoordinateUnit
     {
-        Pixel,
         Axis,
     }
 

@@ -97,7 +97,7 @@ namespace Syncfusion.UI.Xaml.Grid
             e.Column.SortDirection = direction;
             if (comparer is ISortDirection sortDirection)
                 sortDirection.SortDirection = direction;
-            view.CustomSort = comparer as IComparer ?? Comparer<object>.Create(comparer.Compare);
+            view.CustomSort = Comparer<object>.Create(comparer.Compare);
             e.Handled = true;
         }
     }

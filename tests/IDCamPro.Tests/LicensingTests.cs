@@ -84,6 +84,7 @@ public class LicensingTests
 
         Assert.Equal(LicensingStates.NoLicenseFilePresent, activation.State);
         Assert.False(File.Exists(filename));
+        Assert.NotNull(activation.Message);
         // Help → Settings can open its server and key.
         Assert.True(TypeDescriptor.GetConverter(typeof(OnlineActivationSettings)).GetPropertiesSupported());
     }
