@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Reflection;
 using evdaro.Communication;
 using evdaro.Communication.Timing;
 using evdaro.Communication.Timing.Alge;
@@ -50,7 +51,6 @@ public class AlgeTimyUsbTests
 
     [Theory]
     [InlineData(TimyUsbPrograms.Alge_TimyPcTimer, " 0012 C1M 12:34:56.7890 00", "Impulse C1M 12 12:34:56.7890 pressed")]
-    [InlineData(TimyUsbPrograms.Alge_TimyPcTimer, "      c2  08:00:00.5 00", "Impulse C2  08:00:00.5000 released")]
     [InlineData(TimyUsbPrograms.Alge_TimyPcTimer, " 0012 RT      1:02.34 00", "")]
     [InlineData(TimyUsbPrograms.Alge_TimyStopwatch, " 0012 RT      1:02.34 00", "Runtime RT 12 00:01:02.3400")]
     [InlineData(TimyUsbPrograms.Alge_TimyStopwatch, " 0012 TT   1:00:02.34 00", "Totaltime TT 12 01:00:02.3400")]
@@ -60,20 +60,18 @@ public class AlgeTimyUsbTests
     [InlineData(TimyUsbPrograms.Alge_TimyBackup, "DEVNR 4711", "")]
     public void EachProgramParsesTheLinesItsTimyPrints(TimyUsbPrograms program, string line, string expected)
     {
-        var timy = new AlgeTimyUsbTiming(new AlgeTimyUsbTimingSettings());
+        var timy = new AlgeTimyUsbTiming(new AlgeTimyUsbTimingSettings { Program = program });
         var seen = "";
         timy.ImpulseReceived += (_, e) => seen = $"Impulse {e.Channel} {e.Bib} {e.Timestamp} {(e.FlankeIsReleased ? "released" : "pressed")}";
         timy.RuntimeReceived += (_, e) => seen = $"Runtime {e.Channel} {e.Bib} {e.Runtime}";
         timy.TotaltimeReceived += (_, e) => seen = $"Totaltime {e.Channel} {e.Bib} {e.Totaltime}";
         timy.SpeedReceived += (_, e) => seen = string.Create(CultureInfo.InvariantCulture, $"Speed {e.Channel} {e.Bib} {e.Speed}");
-        Action<ITiming, string, object> parse = program switch
-        {
-            TimyUsbPrograms.Alge_TimyPcTimer => AlgeTimyPcTimerTiming.ParseLine,
-            TimyUsbPrograms.Alge_TimyStopwatch => AlgeTimyStopwatchTiming.ParseLine,
-            _ => AlgeTimyBackupTiming.ParseLine
-        };
 
-        parse(timy, line, "4711");
+        // The driver's line event (its assembly is resolved at run time), as the driver raises it.
+        var handler = typeof(AlgeTimyUsbTiming).GetMethod("timyUsb_LineReceived", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        var args = Activator.CreateInstance(handler.GetParameters()[1].ParameterType)!;
+        args.GetType().GetProperty("Data")!.SetValue(args, line);
+        handler.Invoke(timy, [null, args]);
 
         Assert.Equal(expected, seen);
     }

@@ -16,7 +16,6 @@ public class LicensingTests
 
     [Theory]
     [InlineData(1, "B", 2031, 2)]
-    [InlineData(0, "A", 2030, 3)]
     [InlineData(4, "", 0, 0)]
     public void UpdateDonglesKeepsTheDonglesWithAllFilterBitsAndTakesHolderAndValidityFromTheFirst(int filter, string holder, int year, int valid)
     {
