@@ -20,10 +20,7 @@ public class DeviceDiscoveredEventArgs : EventArgs
     public Device Device { get; set; } = null!;
 }
 
-public class SearchFinishedEventArgs : EventArgs
-{
-    public IReadOnlyList<Device> Devices { get; set; } = [];
-}
+public class SearchFinishedEventArgs : EventArgs;
 
 /// <summary>
 /// Learns the devices of the local network, IP and MAC address, from the machine's neighbour
@@ -50,7 +47,7 @@ public partial class DeviceDiscovery
 
         foreach (var device in devices)
             DeviceDiscovered?.Invoke(this, new DeviceDiscoveredEventArgs { Device = device });
-        SearchFinished?.Invoke(this, new SearchFinishedEventArgs { Devices = devices });
+        SearchFinished?.Invoke(this, new SearchFinishedEventArgs());
     });
 
     /// <summary>

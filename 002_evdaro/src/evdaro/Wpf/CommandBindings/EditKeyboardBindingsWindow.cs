@@ -18,7 +18,7 @@ public static class EditKeyboardBindingsWindow
         public Key Key;
     }
 
-    public static bool Show(KeyboardBindings bindings)
+    public static void Show(KeyboardBindings bindings)
     {
         var rows = new List<Row>();
         var grid = new Grid { Margin = new Thickness(8) };
@@ -64,15 +64,12 @@ public static class EditKeyboardBindingsWindow
         var content = new DockPanel { Children = { defaults, new ScrollViewer { Content = grid, MaxHeight = 600 } } };
         DockPanel.SetDock(defaults, Dock.Bottom);
 
-        var saved = false;
         var window = DialogWindow.Create("Keyboard bindings", content, null, true, () =>
         {
             rows.ForEach(r => (r.Binding.Modifiers, r.Binding.Key) = (r.Modifiers, r.Key));
             bindings.Bindings = rows.Select(r => r.Binding).ToList();
             bindings.Save();
-            saved = true;
         });
         window.ShowDialog();
-        return saved;
     }
 }

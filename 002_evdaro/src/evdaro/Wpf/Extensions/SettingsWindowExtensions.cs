@@ -12,11 +12,7 @@ public static class SettingsWindowExtensions
     /// </summary>
     public static void ShowSettingsWindow(this object settings, string? title = null, bool modal = true, Window? @this = null)
     {
-        var window = settings.GetSettingsWindow(title, @this);
-        if (modal)
-            window.ShowDialog();
-        else
-            window.Show();
+        settings.GetSettingsWindow(title, @this).ShowDialog();
     }
 
     /// <summary>The settings window for the object, not yet shown.</summary>

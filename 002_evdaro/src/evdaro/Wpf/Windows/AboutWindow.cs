@@ -23,10 +23,6 @@ public static class AboutWindow
                 new TextBox { Text = text, IsReadOnly = true, TextWrapping = TextWrapping.Wrap, BorderThickness = new Thickness(0), Background = null },
             },
         };
-        var window = DialogWindow.Create("About " + product, content, owner, false, () => { });
-        if (modal)
-            window.ShowDialog();
-        else
-            window.Show();
+        DialogWindow.Create("About " + product, content, owner, false, () => { }).ShowDialog();
     }
 }
