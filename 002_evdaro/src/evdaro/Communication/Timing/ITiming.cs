@@ -5,9 +5,18 @@ namespace evdaro.Communication.Timing;
 internal static class TypeScan
 {
     /// <summary>
+    /// The concrete types in the assemblies that are a <typeparamref name="T"/>.
+    /// </summary>
+    public static List<Type> GetConcreteTypes<T>(Assembly[] assemblies) =>
+        assemblies.SelectMany(GetLoadableTypes)
+                  .Where(t => typeof(T).IsAssignableFrom(t) && t is { IsAbstract: false, IsInterface: false })
+                  .Distinct()
+                  .ToList();
+
+    /// <summary>
     /// The assembly's types, leaving out those that cannot load (e.g. WPF types where WPF is missing).
     /// </summary>
-    public static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+    private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
     {
         try
         {
@@ -32,11 +41,7 @@ public interface ITimingSettings
     /// <summary>
     /// The concrete timing settings types in the given assemblies.
     /// </summary>
-    static List<Type> GetAllTimingSettingsTypes(params Assembly[] assemblies) =>
-        assemblies.SelectMany(TypeScan.GetLoadableTypes)
-                  .Where(t => typeof(ITimingSettings).IsAssignableFrom(t) && t is { IsAbstract: false, IsInterface: false })
-                  .Distinct()
-                  .ToList();
+    static List<Type> GetAllTimingSettingsTypes(params Assembly[] assemblies) => TypeScan.GetConcreteTypes<ITimingSettings>(assemblies);
 }
 
 /// <summary>
@@ -70,11 +75,7 @@ public interface ITiming : ICommunication
     /// <summary>
     /// The concrete timing types in the given assemblies.
     /// </summary>
-    static List<Type> GetAllTimingTypes(params Assembly[] assemblies) =>
-        assemblies.SelectMany(TypeScan.GetLoadableTypes)
-                  .Where(t => typeof(ITiming).IsAssignableFrom(t) && t is { IsAbstract: false, IsInterface: false })
-                  .Distinct()
-                  .ToList();
+    static List<Type> GetAllTimingTypes(params Assembly[] assemblies) => TypeScan.GetConcreteTypes<ITiming>(assemblies);
 
     /// <summary>
     /// Creates the timing whose constructor takes the type of <paramref name="settings"/>.
