@@ -1,6 +1,6 @@
 // Stand-in for a local RaceResult server's web API, written from its caller EventClient: the
 // endpoints it calls under /_{EventId}/api/ (local session, pw=0), the login (EventsClient's
-// linked accounts) and the exporter status, start and stop of the timing host. Every request reads or changes the one RaceResultEvent it serves.
+// linked accounts), the event list and the exporter status, start and stop of the timing host. Every request reads or changes the one RaceResultEvent it serves.
 
 using System.Globalization;
 using System.Net;
@@ -51,6 +51,8 @@ public static class RaceResultApi
         // Login: a login linked to several accounts answers 300 with them.
         app.MapPost("/api/public/login", () =>
             ev.LinkedAccounts.Count > 0 ? Results.Json(ev.LinkedAccounts, statusCode: 300) : Results.Text("0"));
+        // The event list: the one event.
+        app.MapGet("/api/public/eventlist", () => new[] { new { ID = ev.Id } });
 
         var api = app.MapGroup($"/_{ev.Id}/api");
         api.MapGet("chipfile/get", () => ev.ChipFile);

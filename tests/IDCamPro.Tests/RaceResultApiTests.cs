@@ -1,3 +1,4 @@
+using System.Net;
 using System.Text.Json;
 using evdaro.Competition;
 using evdaro.RaceResult.WebServer;
@@ -103,6 +104,31 @@ public class RaceResultApiTests
         Assert.False(rr.IsConnected);
     }
 
+    [Fact]
+    public async Task E0_RequestsReachTheServerAtMostTenASecond()
+    {
+        var port = Ports.GetFreePort();
+        using var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        var arrivals = new List<DateTime>();
+        _ = Task.Run(async () =>
+        {
+            while (listener.IsListening)
+            {
+                var context = await listener.GetContextAsync();
+                lock (arrivals) arrivals.Add(DateTime.UtcNow);
+                context.Response.Close("[]"u8.ToArray(), false);
+            }
+        });
+        var settings = new Settings { LocalWebServerPort = port };
+        var client = (await new RaceResultClient(settings, settings).GetEventClientAsync())!;
+
+        await Task.WhenAll(Enumerable.Range(0, 5).Select(_ => client.GetTimingPointsAsync()));
+
+        Assert.True(arrivals.Max() - arrivals.Min() >= TimeSpan.FromSeconds(0.3));
+    }
+
     [Theory]
     [InlineData(false, "abc", "api/data/list?fields=Bib", "api/data/list?fields=Bib&pw=0")]
     [InlineData(true, "abc", "api/data/list?fields=Bib", "api/data/list?fields=Bib&pw=abc")]
@@ -180,10 +206,10 @@ public class RaceResultApiTests
         await using (server)
         {
             await client.SetFieldAsync(1, "Lastname", "Neu & Co");
-            await client.SetFieldsAsync([(2, "City", "Bern"), (3, "City", "Chur")]);
+            await client.SetFieldsAsync([(2, "City", "Bern"), (3, "City", "Chur \"GR\"")]);
 
             var rows = await client.GetFieldsAsync(["Bib", "Lastname", "City"], null);
-            Assert.Equal("1:Neu & Co:,2:Beispiel:Bern,3:Probe:Chur", string.Join(",", rows.Select(f => $"{f.Bib}:{f.GetString("Lastname")}:{f.GetString("City")}")));
+            Assert.Equal("1:Neu & Co:,2:Beispiel:Bern,3:Probe:Chur \"GR\"", string.Join(",", rows.Select(f => $"{f.Bib}:{f.GetString("Lastname")}:{f.GetString("City")}")));
             await Assert.ThrowsAsync<Exception>(() => client.SetFieldAsync(99, "City", "Bern"));
         }
     }

@@ -1,14 +1,27 @@
+using evdaro.RaceResult.WebServer;
 using evdaro.RaceResult.WebServer.Events;
 using RaceResultServer;
 
 namespace IDCamPro.Tests;
 
 /// <summary>
-/// Area RR-WPF: the data the 003 controls show. E2's linked accounts come from a local login
-/// (the stand-in); E3's timing points are tested with E0 in RaceResultApiTests.
+/// Area RR-WPF: the data the 003 controls show. E1's event list and E2's linked accounts come
+/// from a local login (the stand-in); E3's timing points are tested with E0 in RaceResultApiTests.
 /// </summary>
 public class RaceResultWpfTests
 {
+    [Fact]
+    public async Task E1_TheEventListComesFromTheLocalServer()
+    {
+        var port = Ports.GetFreePort();
+        await using var server = await RaceResultApi.StartAsync(new RaceResultEvent { Id = "7" }, port);
+        var settings = new RaceResultApiTests.Settings { Username = "u", Password = "p", LocalWebServerPort = port };
+
+        var events = await (await new RaceResultClient(settings, settings).GetEventsClientAsync()).GetEventsAsync();
+
+        Assert.Equal(["7"], events.Select(e => e.Id));
+    }
+
     [Theory]
     [InlineData(true, "12 Club A|34 Club B")]
     [InlineData(false, null)]

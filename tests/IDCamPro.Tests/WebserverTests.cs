@@ -34,7 +34,7 @@ public class WebserverTests
 
             Assert.True(response.IsSuccessStatusCode);
             var e = received.Wait();
-            Assert.Equal(117, e.Bib);
+            Assert.Equal((12, 117), (e.EventId, e.Bib));
             Assert.Equal("Finish", e.TimingPoint);
             Assert.Equal(3600.25m, e.Time.TotalSeconds);
             Assert.Equal(WebServerEventArgs.WebHookSources.Local, e.Source);

@@ -49,7 +49,7 @@ namespace evdaro.RaceResult.WebServer
         {
             if (_eventId == null || !Settings.Enabled) return;
             OnConnectionStateChanged(ConnectionState.Connecting);
-            _connection = new HubConnectionBuilder()
+            var connection = _connection = new HubConnectionBuilder()
                 .WithUrl(Settings.BaseUrl.WithEnding("/") + "hubs/raceresultexchange")
                 .Build();
             _connection.Closed += async error =>
@@ -58,7 +58,12 @@ namespace evdaro.RaceResult.WebServer
                 {
                     OnConnectionStateChanged(ConnectionState.Disconnected);
                     await Task.Delay(5000);
-                    Connect();
+                    // A Disconnect or Reconnect during the delay has dropped or replaced this connection.
+                    if (_connection == connection)
+                    {
+                        await connection.DisposeAsync();
+                        Connect();
+                    }
                 }
             };
 

@@ -25,7 +25,7 @@ namespace evdaro.RaceResult.WebServer
             get
             {
                 int bib;
-                if (int.TryParse(Values["BIB"].ToString(), out bib))
+                if (Values.TryGetValue("BIB", out var value) && int.TryParse(value?.ToString(), out bib))
                     return bib;
                 return 0;
             }
@@ -37,7 +37,7 @@ namespace evdaro.RaceResult.WebServer
             {
                 if (!Values.ContainsKey("LASTNAME"))
                     return null;
-                return Values["LASTNAME"].ToString();
+                return Values["LASTNAME"]?.ToString();
             }
         }
     }
@@ -95,6 +95,7 @@ namespace evdaro.RaceResult.WebServer
 
             Webserver.Instance.RaiseNewRawData(new NewRawDataEventArgs()
             {
+                EventId = dto.EventId,
                 Bib = dto.Bib,
                 TimingPoint = dto.TimingPoint,
                 Time = dto.Time == null ? null : Competition.Time.FromSeconds(dto.Time.Value)

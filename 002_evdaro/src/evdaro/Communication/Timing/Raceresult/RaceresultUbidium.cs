@@ -26,6 +26,8 @@ public class RaceresultUbidium : ITiming
 
     private CancellationTokenSource? _cancellationTokenSource;
 
+    private GrpcChannel? _channel;
+
     private ConnectionState _connectionState;
 
     public ConnectionState ConnectionState
@@ -76,7 +78,7 @@ public class RaceresultUbidium : ITiming
             // Self-signed certificates werden akzeptiert
             httpHandler.ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator;
 
-            GrpcChannel channel = GrpcChannel.ForAddress(url, new GrpcChannelOptions { HttpHandler = httpHandler });
+            GrpcChannel channel = _channel = GrpcChannel.ForAddress(url, new GrpcChannelOptions { HttpHandler = httpHandler });
             var client = new TimingSystemClient(channel);
             var passingStream = _passingStream = client.OpenPassingStream();
             var statusStream = _statusStream = client.OpenStatusStream();
@@ -108,6 +110,11 @@ public class RaceresultUbidium : ITiming
             Logging.Logging.Default?.Log(ex, "Exception connecting and receiving: " + ex.Message);
 
             Disconnect();
+
+            if(ConnectionState == ConnectionState.Connecting)
+            {
+                OnConnectionStateChanged(ConnectionState.Disconnected);
+            }
         }
     }
 
@@ -280,6 +287,10 @@ public class RaceresultUbidium : ITiming
                 _statusStream.RequestStream.CompleteAsync().Wait();
             }
             catch(Exception) { }
+
+            _passingStream.Dispose();
+            _statusStream.Dispose();
+            _channel?.Dispose();
 
             if(!isReconnect)
             {
@@ -498,13 +509,21 @@ public class RaceresultUbidium : ITiming
                         Console.WriteLine(response.Passing.ToString());
                     }
                 }
-                catch(Exception)
+                catch(Exception ex)
                 {
+                    Logging.Logging.Default?.Log(ex, "Exception requesting passings: " + ex.Message);
+                }
+                finally
+                {
+                    passingStream.Dispose();
+                    channel.Dispose();
+                    cancellationTokenSource.Dispose();
                 }
             });
         }
-        catch(Exception)
+        catch(Exception ex)
         {
+            Logging.Logging.Default?.Log(ex, "Exception requesting passings: " + ex.Message);
         }
     }
 }

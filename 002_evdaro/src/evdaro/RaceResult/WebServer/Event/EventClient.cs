@@ -40,6 +40,7 @@ public class EventClient : IEquatable<EventClient>, IDisposable
     private HttpMessageHandler _apiHandler;
     private HttpClient _apiClient;
     private ResiliencePipeline<HttpResponseMessage> _pipeline;
+    private SlidingWindowRateLimiter _rateLimiter;
     private bool _isDisposed = false;
 
     public DateTime CreatedAt { get; set; } = DateTime.Now;
@@ -75,7 +76,7 @@ public class EventClient : IEquatable<EventClient>, IDisposable
         // second. Waiting calls queue without limit and oldest first, so bursts are delayed and
         // never rejected.
         _pipeline = new ResiliencePipelineBuilder<HttpResponseMessage>()
-            .AddRateLimiter(new SlidingWindowRateLimiter(
+            .AddRateLimiter(_rateLimiter = new SlidingWindowRateLimiter(
                 new SlidingWindowRateLimiterOptions
                 {
                     PermitLimit = 1,
@@ -101,14 +102,14 @@ public class EventClient : IEquatable<EventClient>, IDisposable
     {
         // Both 401 and the nonstandard status 440 count as an expired session. The request is sent
         // once more after a fresh login, and a second failure is returned to the caller unchanged.
-        var response = await ExecutePipelineAsync(_apiClient!.GetAsync(GetUrl(requestUri)));
+        var response = await ExecutePipelineAsync(() => _apiClient!.GetAsync(GetUrl(requestUri)));
 
             if (response.StatusCode == HttpStatusCode.Unauthorized || response.StatusCode == (HttpStatusCode)440)
             {
                 // login again
                 SessionId = await RefreshAuthenticationAsync(_apiClient, ClientSettings, EventSettings);
 
-                response = await ExecutePipelineAsync(_apiClient.GetAsync(GetUrl(requestUri)));
+                response = await ExecutePipelineAsync(() => _apiClient.GetAsync(GetUrl(requestUri)));
             }
 
 
@@ -122,14 +123,14 @@ public class EventClient : IEquatable<EventClient>, IDisposable
     {
         // The same content object is posted again after a relogin, so it must still be readable a
         // second time.
-        var response = await ExecutePipelineAsync(_apiClient!.PostAsync(GetUrl(requestUri), content));
+        var response = await ExecutePipelineAsync(() => _apiClient!.PostAsync(GetUrl(requestUri), content));
 
             if (response.StatusCode == HttpStatusCode.Unauthorized || response.StatusCode == (HttpStatusCode)440)
             {
                 // login again
                 SessionId = await RefreshAuthenticationAsync(_apiClient, ClientSettings, EventSettings);
 
-                response = await ExecutePipelineAsync(_apiClient.PostAsync(GetUrl(requestUri), content));
+                response = await ExecutePipelineAsync(() => _apiClient.PostAsync(GetUrl(requestUri), content));
             }
 
 
@@ -137,12 +138,11 @@ public class EventClient : IEquatable<EventClient>, IDisposable
     }
 
     /// <summary>
-    /// The task is created by the caller before it reaches the pipeline, so the pipeline wraps the
-    /// awaiting of a request that has already started.
+    /// The request is started inside the pipeline, so the rate limiter delays the sending.
     /// </summary>
-    public async Task<HttpResponseMessage> ExecutePipelineAsync(Task<HttpResponseMessage> task)
+    public async Task<HttpResponseMessage> ExecutePipelineAsync(Func<Task<HttpResponseMessage>> send)
     {
-        return await _pipeline.ExecuteAsync(async token => { return await task; });
+        return await _pipeline.ExecuteAsync(async token => { return await send(); });
     }
 
     /// <summary>
@@ -370,8 +370,10 @@ public class EventClient : IEquatable<EventClient>, IDisposable
         if (_isDisposed)
             return;
 
-        // Only the HttpClient is released. Calling Dispose more than once has no further effect.
+        // The HttpClient and the rate limiter are released. Calling Dispose more than once has no
+        // further effect.
         _apiClient?.Dispose();
+        _rateLimiter?.Dispose();
         _isDisposed = true;
     }
 
@@ -391,7 +393,7 @@ public class EventClient : IEquatable<EventClient>, IDisposable
 
         // Empty contest, filter or selector values still produce their parameters, with an empty
         // value.
-        var apiCall = $"api/lists/create?name={Uri.EscapeDataString(listGroupAndName)}&format=JSON&contest={contestId}&filter={filter}&selectorResult={selector}";
+        var apiCall = $"api/lists/create?name={Uri.EscapeDataString(listGroupAndName)}&format=JSON&contest={contestId}&filter={filter}&selectorResult={Uri.EscapeDataString(selector ?? "")}";
         var response = await GetAsync(apiCall);
 
         var content = await response.Content.ReadAsStringAsync();
@@ -456,9 +458,8 @@ public class EventClient : IEquatable<EventClient>, IDisposable
 
     public async Task SetFieldsAsync(List<(int bib, string fieldName, object fieldValue)> values)
     {
-        // The JSON is built by plain string formatting. Names and values are inserted without
-        // escaping, and every value is sent as a string, including Bib.
-        var jsonArray = "[" + string.Join(",", values.Select(v => $"{{\"Bib\":\"{v.bib}\", \"{v.fieldName}\":\"{v.fieldValue}\"}}")) + "]";
+        // Every value is sent as a string, including Bib; the serializer escapes names and values.
+        var jsonArray = JsonSerializer.Serialize(values.Select(v => new Dictionary<string, string> { ["Bib"] = $"{v.bib}", [v.fieldName] = $"{v.fieldValue}" }));
 
         var response = await PostAsync("api/part/savefields", new StringContent(jsonArray, Encoding.UTF8));
 

@@ -19,7 +19,6 @@ public interface IRaceResultEventSettings : IEquatable<IRaceResultEventSettings>
 
 	public static bool Equals(IRaceResultEventSettings? x, IRaceResultEventSettings? y)
 	{
-		// The port is not compared, so settings differing only by port count as equal.
-		return x?.UseRaceResultOnline == y?.UseRaceResultOnline && x?.EventId == y?.EventId && x?.LocalWebServerHost == y?.LocalWebServerHost && x?.LinkedAccountId == y?.LinkedAccountId;
+		return x?.UseRaceResultOnline == y?.UseRaceResultOnline && x?.EventId == y?.EventId && x?.LocalWebServerHost == y?.LocalWebServerHost && x?.LocalWebServerPort == y?.LocalWebServerPort && x?.LinkedAccountId == y?.LinkedAccountId;
 	}
 }

@@ -38,7 +38,7 @@ namespace evdaro.RaceResult.WebServer.Events
 
 		public async Task StartAsync()
 		{
-			_httpClient = new HttpClient { BaseAddress = new Uri("https://events.raceresult.com") };
+			_httpClient = new HttpClient { BaseAddress = EventSettings.BaseUri };
 			// StartAsync must finish before the other instance methods run, since they use this
 			// client and session id.
 			_sessionId = await EventClient.RefreshAuthenticationAsync(_httpClient, ClientSettings, EventSettings);
@@ -97,7 +97,7 @@ namespace evdaro.RaceResult.WebServer.Events
 		public static async Task<List<AccountModel>> GetLinkedAccountsAsync(IRaceResultClientSettings clientSettings, IRaceResultEventSettings eventSettings)
 		{
 			// Use the HTTP POST request to log in with the content-type application/x-www-form-urlencoded:
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			client.BaseAddress = eventSettings.BaseUri;
 
 			// An API key takes precedence, so user name and password are only checked when no key
@@ -137,7 +137,7 @@ namespace evdaro.RaceResult.WebServer.Events
 			});
 			}
 
-			var response = await client.PostAsync("/api/public/login?forceNew=2", content);
+			using var response = await client.PostAsync("/api/public/login?forceNew=2", content);
 			// When we need to supply account name
 			if (response.IsSuccessStatusCode) 
 			{
