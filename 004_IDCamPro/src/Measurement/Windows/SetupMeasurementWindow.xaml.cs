@@ -64,8 +64,6 @@ public partial class SetupMeasurementWindow : Window
 			catch (Exception)
 			{
 			}
-			// When no competition is loaded this stays null and is still passed to
-			// ApplyReferenceSettings.
 			if (cameraReferenceSettings == null)
 			{
 				cameraReferenceSettings = new RadialReferenceSettingsEntity
@@ -76,6 +74,8 @@ public partial class SetupMeasurementWindow : Window
 							_cameraReferencesCollection.Insert(cameraReferenceSettings);
 			}
 		}
+		// Without a competition a default radial reference is used, stored nowhere.
+		cameraReferenceSettings ??= new RadialReferenceSettingsEntity { CameraIndex = cameraIndex };
 		DataContext = camera;
 		// The handler must be attached after ApplyReferenceSettings, because Measurement refers to
 		// the instance that call just set up.
@@ -94,9 +94,9 @@ public partial class SetupMeasurementWindow : Window
 
 	private void setupMeasurementWindow_Closing(object sender, CancelEventArgs e)
 	{
-		// Writes back any edits made to the reference while the window was open. This assumes a
-		// competition is loaded and the reference is not null.
-		app.CompetitionDispatcher.Competition._cameraReferencesCollection.
+		// Writes back any edits made to the reference while the window was open, when a
+		// competition is loaded.
+		app.CompetitionDispatcher.Competition?._cameraReferencesCollection.
 			Update(cameraReferenceSettings);
 	}
 
@@ -210,9 +210,9 @@ public partial class SetupMeasurementWindow : Window
 		};
 		// Keeps one stored reference per camera by deleting every existing entry for this index
 		// before inserting.
-		app.CompetitionDispatcher.Competition._cameraReferencesCollection.
+		app.CompetitionDispatcher.Competition?._cameraReferencesCollection.
 			DeleteMany(x => x.CameraIndex == cameraIndex);
-		app.CompetitionDispatcher.Competition._cameraReferencesCollection.
+		app.CompetitionDispatcher.Competition?._cameraReferencesCollection.
 			Insert(radialReference);
 		cameraReferenceSettings = radialReference;
 		MeasurementControl.ApplyReferenceSettings(_measurementViewModel, radialReference);
@@ -241,9 +241,9 @@ public partial class SetupMeasurementWindow : Window
 				PointA = new (300, 80),
 				PointB = new(310, 310)
 			}];
-		app.CompetitionDispatcher.Competition._cameraReferencesCollection.
+		app.CompetitionDispatcher.Competition?._cameraReferencesCollection.
 			DeleteMany(x => x.CameraIndex == cameraIndex);
-		app.CompetitionDispatcher.Competition._cameraReferencesCollection.
+		app.CompetitionDispatcher.Competition?._cameraReferencesCollection.
 			Insert(segmentedReference);
 		cameraReferenceSettings = segmentedReference;
 		MeasurementControl.ApplyReferenceSettings(_measurementViewModel, segmentedReference);
