@@ -37,6 +37,8 @@ public partial class SetupDestortingWindow : Window
 
     private volatile bool _paused;
 
+    private volatile bool _closed;
+
     public SetupDestortingWindow(int cameraIndex)
     {
         _cameraIndex = cameraIndex;
@@ -78,7 +80,8 @@ public partial class SetupDestortingWindow : Window
 
         InfoTextBlock.Text = $"Distortion {_cameraIndex}";
 
-        // When there is no competition, the entity stays null here.
+        // Without a competition a default entity is used, stored nowhere.
+        _settingsEntity ??= new() { CameraIndex = _cameraIndex };
         _settingsVm = new(_settingsEntity);
         DataContext = _settingsVm;
         // Decoding runs on a background thread so the UI does not stall; as a background thread it
@@ -104,10 +107,12 @@ public partial class SetupDestortingWindow : Window
     private void Window_Closing(object sender, CancelEventArgs e)
     {
         _camera.Value.FrameReceived -= Cameras_FrameReceived;
+        _closed = true;
+        _targetImageProcessEvent.Set();
         _settingsVm.ReloadImages();
         // Settings are saved only on close, so calibration changes made in the window are kept
-        // when it closes normally.
-        _app!.CompetitionDispatcher.Competition!._distortionCollection.Update(_settingsEntity);
+        // when it closes normally with a competition loaded.
+        _app!.CompetitionDispatcher.Competition?._distortionCollection.Update(_settingsEntity);
     }
 
     private void SetTargetImages_Click(object sender, RoutedEventArgs e)
@@ -178,6 +183,10 @@ public partial class SetupDestortingWindow : Window
             // The auto-reset event wakes the worker once per signal; several signals during a slow
             // pass collapse into one.
             _targetImageProcessEvent.WaitOne();
+            if (_closed)
+            {
+                return;
+            }
             var bitmapImage = _cameraFrame.GetImage();
             if (bitmapImage == null)
             {
