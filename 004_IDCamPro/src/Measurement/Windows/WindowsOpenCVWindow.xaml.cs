@@ -18,6 +18,7 @@ public partial class OpenCvWindow : Window
 {
     private PointUserControl? _measurementPointUc;
     private PointUserControl? _centerPointUc;
+    private readonly IReference _reference;
 
     /// <summary>
     /// Only one window is kept at a time; Show does nothing while this is set, and Closing clears
@@ -43,8 +44,8 @@ public partial class OpenCvWindow : Window
     private OpenCvWindow(IReference reference)
     {
         InitializeComponent();
-        // The handler is never unsubscribed, so the reference keeps this window reachable and
-        // keeps updating it after it closes.
+        // Closing unsubscribes, so a closed window is neither kept nor updated by the reference.
+        _reference = reference;
         reference.NewOpenCvImage += Reference_NewOpenCvImage;
         Instance = this;
     }
@@ -52,6 +53,7 @@ public partial class OpenCvWindow : Window
     private void OpenCvWindow_Closing(object sender, CancelEventArgs e)
     {
         Instance = null;
+        _reference.NewOpenCvImage -= Reference_NewOpenCvImage;
     }
 
     private void Reference_NewOpenCvImage(object? sender, OpenCvTestEventArgs e)
