@@ -169,9 +169,9 @@ public abstract class ReferenceBase : IReference
         // Berechnet den Winkel zwischen zwei Punkten (Winkel in Grad)
         double angleInDegrees = end.GetAngleWith(start);
 
-        // Text is rotated around the drawing origin, not the arrow, so the midpoint below is
-        // placed in rotated coordinates; Pop must always follow.
-        drawingContext.PushTransform(new RotateTransform(angleInDegrees));
+        // Text is rotated around the arrow's midpoint, where it is drawn below; Pop must always
+        // follow.
+        drawingContext.PushTransform(new RotateTransform(angleInDegrees, start.X + ((end.X - start.X) / 2), start.Y + ((end.Y - start.Y) / 2)));
         var formattedText = new FormattedText(
                             text,
                             System.Threading.Thread.CurrentThread.CurrentCulture,
