@@ -99,7 +99,7 @@ public class TransformationPlaneMeasurement
 
     protected Mat ToMat(SerializablePoint point)
     {
-        return Mat.FromPixelData(3, 1, MatType.CV_64FC1, new [] { point.X, point.Y});
+        return Mat.FromPixelData(3, 1, MatType.CV_64FC1, new [] { point.X, point.Y, 1 });
     }
 
     protected Point ToPointF(Mat mat)
