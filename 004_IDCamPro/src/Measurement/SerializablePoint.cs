@@ -141,13 +141,9 @@ public class SerializablePoint : NotifyPropertyChanged
     {
         get
         {
-            // The last term concatenates the boolean result, so the text ends in "True" when there
-            // is no description and "False" otherwise.
             var info =
                 (string.IsNullOrEmpty(_description) ? "" : _description + Environment.NewLine) +
-                (string.IsNullOrEmpty(_tag) ? "" : Tag + Environment.NewLine) +
-                (string.IsNullOrEmpty(_description)
-            );
+                (string.IsNullOrEmpty(_tag) ? "" : Tag + Environment.NewLine);
 
             return info;
         }
