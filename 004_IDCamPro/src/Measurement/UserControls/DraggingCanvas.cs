@@ -132,7 +132,8 @@ public class DraggingCanvas : Canvas
 		base.OnPreviewMouseMove(e);
 		if (this.DraggedElement != null)
 		{
-			if (this.allowDrag)
+			// A drag whose button was released unseen (capture lost) moves nothing.
+			if (this.allowDrag && e.LeftButton == MouseButtonState.Pressed)
 			{
 				// calc delta
 				var mousePosition = e.GetPosition(this);
