@@ -198,7 +198,7 @@ namespace IDCamPro.Competition
             _app.DockingManager.GetLoadedLayout<Views.NavigationView>()
                 .ScrollAllSelectionsIntoView();
 
-            return SelectedFrames.Any();
+            return SelectedFrames.Any(f => f is not null);
         }
 
 
