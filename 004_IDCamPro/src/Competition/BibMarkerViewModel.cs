@@ -45,14 +45,17 @@ public partial class BibMarkerViewModel : MarkerViewModel
     /// Frames whose shifted timestamp falls within FrameIntervalSeconds of this marker, read under
     /// the frames lock.
     /// </summary>
-    public List<FrameViewModel> MatchingFrames
+    public List<FrameViewModel>? MatchingFrames
     {
         get
         {
             var target = TimestampToUse;
             var app = ((Application.Current as App)!);
 
-            // Requires an open competition; the lock is taken on it before the query.
+            // Null while no competition is open, e.g. after it was closed; else the lock is taken
+            // on it before the query.
+            if (app.CompetitionDispatcher.Competition is null)
+                return null;
             lock (app.CompetitionDispatcher.Competition!._framesLock)
             return app.CompetitionDispatcher.Competition?.Frames.Where(
                 f => f.TimestampToUse.FallsWithin(target,

@@ -25,13 +25,16 @@ public class RecordMarkerViewModel : MarkerViewModel
     /// Bib markers within MatchingBibMarkerIntervalSeconds of this marker, read under the bib
     /// markers lock.
     /// </summary>
-    public List<BibMarkerViewModel> MatchingBibMarkers
+    public List<BibMarkerViewModel>? MatchingBibMarkers
     {
         get
         {
             var target = TimestampToUse;
             var app = ((Application.Current as App)!);
 
+            // Null while no competition is open, e.g. after it was closed.
+            if (app.CompetitionDispatcher.Competition is null)
+                return null;
             lock (app.CompetitionDispatcher.Competition!._bibMarkersLock)
             return app.CompetitionDispatcher.Competition?.BibMarkers.Where(
                 f => f.TimestampToUse.FallsWithin(target,
@@ -41,13 +44,16 @@ public class RecordMarkerViewModel : MarkerViewModel
     /// <summary>
     /// Frames within FrameIntervalSeconds of this marker, read under the frames lock.
     /// </summary>
-    public List<FrameViewModel> MatchingFrames
+    public List<FrameViewModel>? MatchingFrames
     {
         get
         {
             var target = TimestampToUse;
             var app = ((Application.Current as App)!);
 
+            // Null while no competition is open, e.g. after it was closed.
+            if (app.CompetitionDispatcher.Competition is null)
+                return null;
             lock (app.CompetitionDispatcher.Competition!._framesLock)
             return app.CompetitionDispatcher.Competition?.Frames.Where(
                 f => f.TimestampToUse.FallsWithin(target,

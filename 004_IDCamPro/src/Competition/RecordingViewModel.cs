@@ -41,7 +41,8 @@ public class RecordingViewModel : MarkerViewModel
     public string TimelineInfoString => "Recording: " + InfoString;
 
     /// <summary>
-    /// Each match list needs an open competition and holds its lock only while the query runs.
+    /// Each match list is null while no competition is open and holds its lock only while the
+    /// query runs.
     /// </summary>
     public List<BibMarkerViewModel>? MatchingBibMarkers
     {
@@ -50,6 +51,8 @@ public class RecordingViewModel : MarkerViewModel
             var target = TimestampToUse;
             var app = ((Application.Current as App)!);
 
+            if (app.CompetitionDispatcher.Competition is null)
+                return null;
             lock (app.CompetitionDispatcher.Competition!._bibMarkersLock)
             return app.CompetitionDispatcher.Competition?.BibMarkers.Where(
                 f => f.TimestampToUse.FallsWithin(target,
@@ -67,6 +70,8 @@ public class RecordingViewModel : MarkerViewModel
             var target = TimestampToUse;
             var app = ((Application.Current as App)!);
 
+            if (app.CompetitionDispatcher.Competition is null)
+                return null;
             lock (app.CompetitionDispatcher.Competition!._recordMarkersLock)
             return app.CompetitionDispatcher.Competition?.RecordMarkers.Where(
                 f => f.TimestampToUse.FallsWithin(target,
@@ -84,6 +89,8 @@ public class RecordingViewModel : MarkerViewModel
             var target = TimestampToUse;
             var app = ((Application.Current as App)!);
 
+            if (app.CompetitionDispatcher.Competition is null)
+                return null;
             lock (app.CompetitionDispatcher.Competition!._framesLock)
             return app.CompetitionDispatcher.Competition?.Frames.Where(
                 f => f.TimestampToUse.FallsWithin(target,
