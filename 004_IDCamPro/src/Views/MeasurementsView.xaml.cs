@@ -75,6 +75,10 @@ public partial class MeasurementsView : UserControl, IDockingView
     {
         var contest = App.MotionSource.GetContest();
 
+        // Null when no Rawmotion database is enabled; there is then nothing to import.
+        if (contest is null)
+            return;
+
         foreach (var dive in App.MotionSource.GetDives(App.Helper.Config.Value.RawmotionDatabases.RunNr))
         {
             // MinValue marks an imported measurement as not yet tied to a recording time.
@@ -212,9 +216,8 @@ public partial class MeasurementsView : UserControl, IDockingView
         if (new PerformMeasurementWindow(m).ShowDialog() == true)
         {
             App.Mapper.Map(m, measurement);
-            // The timestamp is reset to now after the copy is mapped back, because the copy's
-            // timestamp would otherwise overwrite it.
-            measurement.Timestamp = Clock.DateTimeNow;
+            // The timestamp is the measured frame's, as for a measurement made by Shift-click.
+            measurement.Timestamp = m.Frame.TimestampToUse;
 
             App.CompetitionDispatcher.Competition.UpdateMeasurement(measurement);
         }
