@@ -101,20 +101,21 @@ public class MeasurementViewModel : MarkerViewModel
         Frame = app.CompetitionDispatcher.Competition.Frames.FirstOrDefault(f => f.Id == this.FrameId);
         // Fails when no frame matches FrameId or no competition is open.
         Frame!.LoadImage();
-        var bitmap = Frame.GetBitmap();
+        using var bitmap = Frame.GetBitmap();
         using (var graphics = System.Drawing.Graphics.FromImage(bitmap))
         {
-            var font = new System.Drawing.Font("Arial", 12.0f);
-            var textBrush = new System.Drawing.SolidBrush(System.Drawing.Color.Black);
+            using var font = new System.Drawing.Font("Arial", 12.0f);
+            using var textBrush = new System.Drawing.SolidBrush(System.Drawing.Color.Black);
 
-            var stringFormat = new System.Drawing.StringFormat();
+            using var stringFormat = new System.Drawing.StringFormat();
             stringFormat.LineAlignment = System.Drawing.StringAlignment.Center;
             stringFormat.Alignment = System.Drawing.StringAlignment.Near;
 
             // A semi-transparent white band 100 pixels high keeps the black text readable on any
             // frame.
-            graphics.FillRectangle(new System.Drawing.SolidBrush(
-                System.Drawing.Color.FromArgb(150,255, 255, 255)), 
+            using var bandBrush = new System.Drawing.SolidBrush(
+                System.Drawing.Color.FromArgb(150,255, 255, 255));
+            graphics.FillRectangle(bandBrush,
                 new System.Drawing.Rectangle(0, 0, bitmap.Width, 100));
             // The text is centred vertically on y 50, inside the band.
             graphics.DrawString(
@@ -126,10 +127,11 @@ public class MeasurementViewModel : MarkerViewModel
             // Cross size in pixels; the two diagonals span 10 pixels each way from the clicked
             // point, e.g. (100,100) to (110,110).
             var x = 20;
-            graphics.DrawLine(new System.Drawing.Pen(textBrush, 2),
+            using var pen = new System.Drawing.Pen(textBrush, 2);
+            graphics.DrawLine(pen,
                 new System.Drawing.Point((int)ClickedPoint.X - x / 2, (int)ClickedPoint.Y - x / 2),
                 new System.Drawing.Point((int)ClickedPoint.X + x / 2, (int)ClickedPoint.Y + x / 2));
-            graphics.DrawLine(new System.Drawing.Pen(textBrush, 2),
+            graphics.DrawLine(pen,
                 new System.Drawing.Point((int)ClickedPoint.X - x / 2, (int)ClickedPoint.Y + x / 2),
                 new System.Drawing.Point((int)ClickedPoint.X + x / 2, (int)ClickedPoint.Y - x / 2));
         }

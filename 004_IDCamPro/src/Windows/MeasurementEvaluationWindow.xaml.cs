@@ -132,10 +132,9 @@ public partial class MeasurementEvaluationWindow
             sheet[r, c++].Value = "Athlet";
             sheet[r, c++].Value = "Nation";
 
-            // The extra header columns depend only on the first measurement. Rows still add the
-            // cliff-diving columns whenever their own details are of that type.
-            MeasurementViewModel? measurementViewModel = _App.CompetitionDispatcher.Competition.Measurements.FirstOrDefault();
-            if (measurementViewModel?.Details is CliffDivingMeasurementDetailsViewModel) 
+            // The extra header columns are added when any measurement has cliff-diving details;
+            // rows add those columns whenever their own details are of that type.
+            if (_App.CompetitionDispatcher.Competition.Measurements.Any(m => m.Details is CliffDivingMeasurementDetailsViewModel)) 
             {
                 sheet[r, c++].Value = "Sparte";
                 sheet[r, c++].Value = "Geschlecht";
