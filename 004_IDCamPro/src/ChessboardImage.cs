@@ -114,7 +114,7 @@ internal class ChessboardImage : NotifyPropertyChanged
                 Status = ChessboardDetectionStatus.Detecting;
                 var patternSize = _calibrationSession.InnerCornerSize;
                 SourceMat = Cv2.ImRead(Filename, ImreadModes.Color);
-                var grey = new Mat();
+                using var grey = new Mat();
                 Cv2.CvtColor(SourceMat, grey, ColorConversionCodes.BGR2GRAY);
                 bool success = Cv2.FindChessboardCorners(grey, patternSize, out var corners,
                     ChessboardFlags.AdaptiveThresh | ChessboardFlags.NormalizeImage);
@@ -126,9 +126,10 @@ internal class ChessboardImage : NotifyPropertyChanged
                     Dispatcher.CurrentDispatcher.Invoke(() =>
                     {
                         Status = ChessboardDetectionStatus.NotFound;
-                        Image = grey.ToBitmapSource();
+                        var image = grey.ToBitmapSource();
                         // Frozen so the bitmap can be used from another thread.
-                        Image.Freeze();
+                        image.Freeze();
+                        Image = image;
                     });
                     return;
                 }
@@ -150,6 +151,7 @@ internal class ChessboardImage : NotifyPropertyChanged
         }
         catch (Exception)
         {
+            Status = ChessboardDetectionStatus.NotFound;
         }
     }
 
