@@ -106,11 +106,11 @@ internal class CalibrationSession
         #region Remove deleted images
 
         // ToList copies the matches first, because removing from Images while enumerating it would
-        // throw.
+        // throw. Images is bound to the UI, so removing from it runs on the dispatcher thread.
         foreach (var image in Images.Where(c => !imageFiles.Contains(c.Filename)).ToList())
         {
             image.DisposeMats();
-            Images.Remove(image);
+            System.Windows.Application.Current.Dispatcher.Invoke(() => Images.Remove(image));
         }
 
         #endregion
@@ -154,7 +154,8 @@ internal class CalibrationSession
         // Magic Math 
         using Mat source = BitmapSourceConverter.ToMat(bitmapSource);
         using Mat destination = new Mat();
-        Cv2.Undistort(source, destination, ToCvMatDoubleMat(CameraMatrix), ToCvMatDoubleMat(DistortionCoefficients), ToCvMatDoubleMat(OptimalCameraMatrix));
+        using Mat cameraMatrix = ToCvMatDoubleMat(CameraMatrix), distortionCoefficients = ToCvMatDoubleMat(DistortionCoefficients), optimalCameraMatrix = ToCvMatDoubleMat(OptimalCameraMatrix);
+        Cv2.Undistort(source, destination, cameraMatrix, distortionCoefficients, optimalCameraMatrix);
 
         // Back to BitmapSource
         return BitmapSourceConverter.ToBitmapSource(destination);
