@@ -1,5 +1,6 @@
 using evdaro.Competition;
 using System.Collections.ObjectModel;
+using System.Collections.Concurrent;
 using evdaro.CameraCapture;
 using evdaro.Extensions;
 using evdaro.Wpf.Extensions;
@@ -12,7 +13,7 @@ public class CameraDispatcher
 
 	public ObservableCollection<Camera> Cameras { get; set; } = [ ];
 
-	private Dictionary<string, string> serials = new();
+	private ConcurrentDictionary<string, string> serials = new();
 
 	public CameraDispatcher()
 	{
@@ -54,7 +55,9 @@ public class CameraDispatcher
 	internal void AssignSerialNumbers()
 	{
 		var found = false;
-		foreach (var cameraSettings in this.Cameras)
+		// The passes run on pool threads, so they go through a copy of the UI-bound list taken on
+		// the dispatcher thread.
+		foreach (var cameraSettings in app.Dispatcher.Invoke(() => this.Cameras.ToList()))
 		{
 			switch (cameraSettings.Value)
 			{
