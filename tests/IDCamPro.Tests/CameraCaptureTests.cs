@@ -1,10 +1,13 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using System.Text;
 using evdaro.CameraCapture;
 using evdaro.CameraCapture.File;
 using evdaro.CameraCapture.Mjpeg;
 using evdaro.Communication;
+using IDCamPro.Cameras;
 
 namespace IDCamPro.Tests;
 
@@ -112,5 +115,24 @@ public class CameraCaptureTests
 
         Assert.Equal([a, b, a], frames.Select(f => f.Bytes));
         Assert.Equal((160, 120), (frames[1].Width, frames[1].Height));
+    }
+
+    [Fact]
+    public void FrameBuffer_ClearedForAnotherCompetition_FreesItsFrames()
+    {
+        var pixels = GCHandle.Alloc(new byte[12], GCHandleType.Pinned);
+        var frame = new MemoryCameraFrame(pixels.AddrOfPinnedObject(), 2, 2, 6, 24);
+        pixels.Free();
+        // Their constructors read a WPF image and the WPF App.
+        var buffered = (Cameras.CameraFrame)RuntimeHelpers.GetUninitializedObject(typeof(Cameras.CameraFrame));
+        buffered.Frame = frame;
+        var buffer = (FrameBuffer)RuntimeHelpers.GetUninitializedObject(typeof(FrameBuffer));
+        buffer.bufferLock = new();
+        buffer.Frames = [buffered];
+
+        buffer.ClearFramesOnCompetition(null);
+
+        Assert.Empty(buffer.Frames);
+        Assert.Equal(IntPtr.Zero, frame.Data);
     }
 }

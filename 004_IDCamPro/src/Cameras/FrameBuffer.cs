@@ -40,7 +40,7 @@ public class FrameBuffer : NotifyPropertyChanged
 
 	internal void ClearFramesOnCompetition(Competition.Competition competition)
 	{
-		this.TakeFrames();
+		this.TakeFrames().ForEach(a => a.Free());
 	}
 
 	private void PurgeLoop()
