@@ -40,6 +40,13 @@ namespace IDCamPro.UserControls
 
         private void CameraUserControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            // The previous camera's frames and state no longer reach this view.
+            if (e.OldValue is Camera oldCamera)
+            {
+                oldCamera.Value.FrameReceived -= this.Camera_FrameReceived;
+                oldCamera.Value.ConnectionStateChanged -= this.Camera_ConnectionStateChanged;
+            }
+
             // A camera removed from the dispatcher leaves its view without a camera.
             if (this.CurrentCamera == null) return;
 
@@ -261,9 +268,9 @@ namespace IDCamPro.UserControls
 
                         this.PreviewImage.Source = image;
                         
-                        // Both width and height must differ before the decompressed size is stored
-                        // on the camera.
-                        if (byteArrayFrame.Width != image.PixelWidth && byteArrayFrame.Height != image.PixelHeight)
+                        // The decompressed size is stored on the camera when its width or height
+                        // differs from the frame's.
+                        if (byteArrayFrame.Width != image.PixelWidth || byteArrayFrame.Height != image.PixelHeight)
                         {
                             if (cam?.Value != null)
                             {
