@@ -76,7 +76,7 @@ namespace IDCamPro.UserControls
         private void Image_MouseUp(object sender, MouseButtonEventArgs e)
         {
             // Only a released left button goes on to the measurement check.
-            if (e.LeftButton != MouseButtonState.Released)
+            if (e.ChangedButton != MouseButton.Left)
                 return;
 
             // Shift plus left click starts a measurement, except in manual measurement mode.
