@@ -242,9 +242,9 @@ namespace IDCamPro.Communication
                 return;
 
             var startImpulse = false;
-            // Channels are matched by a substring test on the space-separated list, so "C1" also
-            // matches inside "C10". Unlike the web server, case matters here.
-            if (Settings.StartChannels == "*" || Settings.StartChannels.Contains(e.Channel))
+            // Channels are matched as whole entries of the space-separated list, so "C1" does not
+            // match "C10". Unlike the web server, case matters here.
+            if (Settings.StartChannels == "*" || Settings.StartChannels.Split(' ').Contains(e.Channel))
             {
                 _parent.OnStartImpulse(new evdaro.Communication.Timing.ImpulseEventArgs() { Timestamp = e.Timestamp, Channel = e.Channel });
                 startImpulse = true;
@@ -253,7 +253,7 @@ namespace IDCamPro.Communication
 
             String? detectedBib = null;
             var bibMarker = false;
-            if (Settings.BibChannels == "*" || Settings.BibChannels.Contains(e.Channel))
+            if (Settings.BibChannels == "*" || Settings.BibChannels.Split(' ').Contains(e.Channel))
             {
                 // wenn vorhanden Transponder mapping anwenden
                 if (App.TransponderMapping.HasMappings)
@@ -282,7 +282,7 @@ namespace IDCamPro.Communication
             }
 
             var recording = false;
-            if (Settings.RecordingChannels == "*" || Settings.RecordingChannels.Contains(e.Channel))
+            if (Settings.RecordingChannels == "*" || Settings.RecordingChannels.Split(' ').Contains(e.Channel))
             {
                 var time = e.Timestamp;
                 // Here the end time counts from the device timestamp, unlike the web-server path
@@ -324,7 +324,7 @@ namespace IDCamPro.Communication
 
             // welche Timing Aktionen auslösen?
             var startImpulse = false;
-            if (Settings.StartChannels == "*" || Settings.StartChannels.Contains(e.Channel))
+            if (Settings.StartChannels == "*" || Settings.StartChannels.Split(' ').Contains(e.Channel))
             {
                 _parent.OnStartImpulse(e);
                 txt += " ▶";
@@ -332,7 +332,7 @@ namespace IDCamPro.Communication
             }
 
             var recording = false;
-            if (Settings.RecordingChannels == "*" || Settings.RecordingChannels.Contains(e.Channel))
+            if (Settings.RecordingChannels == "*" || Settings.RecordingChannels.Split(' ').Contains(e.Channel))
             {
                 // Edge mode: the first non-released edge opens one recording, and the release edge
                 // closes it. Further presses while one is open are ignored. A release with none
@@ -369,7 +369,7 @@ namespace IDCamPro.Communication
             // "*" takes every impulse, even with no bib or with "▭". A listed channel needs a real
             // bib, which "▭" is not.
             if (Settings.BibChannels == "*" ||
-               (Settings.BibChannels.Contains(e.Channel) && !e.Bib.IsNullOrEmpty() && (e.Bib != "▭")))
+               (Settings.BibChannels.Split(' ').Contains(e.Channel) && !e.Bib.IsNullOrEmpty() && (e.Bib != "▭")))
             {
                 // wenn vorhanden Transponder mapping anwenden
                 var bib = App.TransponderMapping.FindBib(e.Bib);
@@ -402,7 +402,7 @@ namespace IDCamPro.Communication
     {
         /// <summary>
         /// These defaults apply when a port is created. Lists are separated by spaces, and each
-        /// entry is matched as a substring.
+        /// entry is matched as a whole channel name.
         /// </summary>
         string _startChannels = "C0";
         string _bibChannels = "C1 F";
