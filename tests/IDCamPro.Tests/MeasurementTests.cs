@@ -99,8 +99,7 @@ public class MeasurementTests
 
     /// <summary>
     /// J27 on the local MariaDB (socket, root): the plainest tables the given Rawmotion queries read;
-    /// a participant is looked up by its run, and a dive's participant is the one whose id is the
-    /// performance's id.
+    /// a participant is looked up by its run, and a dive's participant is its performance's.
     /// </summary>
     [Fact]
     public void Rawmotion_LooksUpParticipantsDivesAndTheContest()
@@ -124,7 +123,7 @@ public class MeasurementTests
             INSERT INTO participant VALUES (10, 'Berg', 'Ada', 1, 501), (11, 'Lake', 'Bea', 2, 502);
             INSERT INTO contestparticipant VALUES (100, 10, 3), (101, 11, 3), (102, 11, 4);
             INSERT INTO startlist VALUES (100, 7), (101, 12), (102, 40);
-            INSERT INTO contestparticipant_performance VALUES (11, 101, 3, 1, 1, '201B', 999), (1003, 102, 4, 1, 1, '101A', 999),
+            INSERT INTO contestparticipant_performance VALUES (11, 101, 3, 1, 1, '301C', 999), (1003, 102, 4, 1, 1, '101A', 999),
                 (10, 100, 3, 2, 1, '101A', 999), (1002, 101, 3, 2, 2, '201B', 999), (1004, 100, 3, 3, 1, '101A', 1);
             INSERT INTO divecode VALUES ('101A', 1.4, 'Forward dive', 'A', 'forward'), ('201B', 1.7, 'Back dive', 'B', 'back');", admin).ExecuteNonQuery();
         try
@@ -142,9 +141,9 @@ public class MeasurementTests
             Assert.Null(rawmotion.FindParticipant(5));
 
             var dives = rawmotion.GetDives(2)!;
-            Assert.Equal([(7, 1, "101A", 1.4, "Forward dive"), (null, 2, "201B", 1.7, "Back dive")],
+            Assert.Equal([(7, 1, "101A", 1.4, "Forward dive"), (12, 2, "201B", 1.7, "Back dive")],
                 dives.Select(d => (d.Participant?.Bib, d.Startposition, d.DiveCode, d.DiveDegree!.Value, d.DiveName)));
-            Assert.Equal(3, rawmotion.GetDives()!.Count); // not driver 1's nor part 4's
+            Assert.Equal(3, rawmotion.GetDives()!.Count); // not driver 1's nor part 4's; 301C is no known dive code
 
             Assert.Equal(new Dive { DiveCode = "201B", DiveDegree = 1.7, DiveName = "Back dive", DivePosition = "B", DiveDirection = "back" }, rawmotion.FindDive("201B"));
             Assert.Equal(new Dive(), rawmotion.FindDive("999X"));

@@ -119,6 +119,16 @@ namespace IDCamPro.Communication
             Command.Parameters.Clear();
             Command.Parameters.AddWithValue("@contestpartid", Settings.ContestPartId);
 
+            // A dive row carries its performance id; the performance's participant is read first.
+            var performers = new Dictionary<int, int?>();
+            Command.CommandText = "select p.id,c.participantid from contestparticipant_performance p join contestparticipant c on p.contestparticipantid = c.id where p.contestpartid = @contestpartid";
+            SqlDataReader performances = Command.ExecuteReader();
+            while (performances.Read())
+            {
+                performers[(int)performances["id"]] = (int)performances["participantid"];
+            }
+            performances.Close();
+
             Command.CommandText = @"select p.id,p.run,p.startposition,d.diveCode,d.degree,d.name,d.positioncode,d.direction from contestparticipant_performance p left join divecode d on p.divecode=d.divecode where driver=999 and contestpartid = @contestpartid;";
 
             SqlDataReader reader = Command.ExecuteReader();
@@ -129,18 +139,18 @@ namespace IDCamPro.Communication
                 {
                     continue;
                 }
-                // The left join can yield a performance without a matching dive code; the direct
-                // casts then fail on the null columns, including degree, unlike LoadDive.
+                // The left join can yield a performance without a matching dive code; its dive
+                // columns are then left null.
                 Dive dive = new Dive
                 {
-                    Participant = participants.FirstOrDefault(p => p.ParticipantId == (int)reader["id"]),
+                    Participant = participants.FirstOrDefault(p => p.ParticipantId == performers.GetValueOrDefault((int)reader["id"])),
                     Run = r,
                     Startposition = (int)reader["startposition"],
-                    DiveCode = (string)reader["diveCode"],
-                    DiveDegree = (double)reader["degree"],
-                    DiveName = (string)reader["name"],
-                    DivePosition = (string)reader["positioncode"],
-                    DiveDirection = (string)reader["direction"],
+                    DiveCode = reader["diveCode"] as string,
+                    DiveDegree = reader["degree"] is DBNull ? null : (double?)reader["degree"],
+                    DiveName = reader["name"] as string,
+                    DivePosition = reader["positioncode"] as string,
+                    DiveDirection = reader["direction"] as string,
                 };
                 dives.Add(dive);
             }
