@@ -181,7 +181,7 @@ public partial class MainWindow
         _ = Task.Run(InitCameraDispatcherAsync);
 
         // check for update in background
-        await Task.Run(CheckForUpdate);
+        _ = Task.Run(CheckForUpdate);
 
         // check time against network clock in background
 
@@ -618,6 +618,7 @@ public partial class MainWindow
     {
         try
         {
+            _updateService ??= new SoftwareUpdateService(SoftwareUpdateServiceSettings.ForEvdaroAppService("YOUR_UPDATE_APP_ID"));
             if (_updateService.CheckForUpdatesAndShowDialog(SetUpdateServiceTheme, false) == true)
             {
                 Application.Current.Shutdown();

@@ -31,7 +31,7 @@ namespace IDCamPro.UserControls
             {
                 return SortDirection == ListSortDirection.Descending ? -1 : 1;
             }
-            else if (result == -1)
+            else if (result < 0)
             {
                 return SortDirection == ListSortDirection.Descending ? 1 : -1;
             }

@@ -150,10 +150,10 @@ public partial class TransponderMappingWindow : Window
                     totalRowsNotFound += rowsNotFoundTransponderMappings;
 
                     var duplicateKeysString = $"Aggiunte al database di mapping di IDCamPro {totalRowsAffected} mappature. Non è stato trovato un match in IDCamPro per {totalRowsNotFound} mappature.";
-                    // Keys repeated across both sources are listed as a warning; for example, a
-                    // chip present in both lists with two different bibs appears once with both
-                    // values.
-                    var duplicateKeys = transponderMappingsFromCompetitors.Concat(transponderMappingsFromTransponderMappings).GroupBy(x => x.Key).Where(x => x.Count() > 1).ToList();
+                    // Keys mapped to different bibs across both sources are listed as a warning; for
+                    // example, a chip present in both lists with two different bibs appears once
+                    // with both values.
+                    var duplicateKeys = transponderMappingsFromCompetitors.Concat(transponderMappingsFromTransponderMappings).GroupBy(x => x.Key).Where(x => x.Select(y => y.Value).Distinct().Count() > 1).ToList();
 
                     if (duplicateKeys.Any())
                     {
