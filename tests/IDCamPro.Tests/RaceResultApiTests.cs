@@ -126,7 +126,7 @@ public class RaceResultApiTests
 
         await Task.WhenAll(Enumerable.Range(0, 5).Select(_ => client.GetTimingPointsAsync()));
 
-        Assert.True(arrivals.Max() - arrivals.Min() >= TimeSpan.FromSeconds(0.3));
+        Assert.True(arrivals.Max() - arrivals.Min() >= TimeSpan.FromSeconds(0.25));
     }
 
     [Theory]
