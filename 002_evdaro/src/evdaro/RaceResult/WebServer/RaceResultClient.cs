@@ -77,9 +77,9 @@ public class RaceResultClient
     }
 
     /// <summary>
-    /// A started client for the account's event list; it is kept while the credentials and the
-    /// linked account (the login signs in as it) stay equal. A failed login throws, for the caller
-    /// to show.
+    /// A started client for the account's event list; it is kept while the credentials, the
+    /// linked account (the login signs in as it) and the server it logs in to stay equal. A failed
+    /// login throws, for the caller to show.
     /// </summary>
     public async Task<EventsClient> GetEventsClientAsync(bool forceNew = false)
     {
@@ -87,7 +87,8 @@ public class RaceResultClient
         try
         {
             if (!forceNew && _eventsClient != null && IRaceResultClientSettings.Equals(_eventsClient.ClientSettings, ClientSettings)
-                && _eventsClient.EventSettings.LinkedAccountId == EventSettings.LinkedAccountId)
+                && _eventsClient.EventSettings.LinkedAccountId == EventSettings.LinkedAccountId
+                && _eventsClient.EventSettings.BaseUri == EventSettings.BaseUri)
                 return _eventsClient;
 
             _eventsClient?.Dispose();
