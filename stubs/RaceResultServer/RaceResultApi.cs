@@ -48,9 +48,12 @@ public static class RaceResultApi
             finally { gate.Release(); }
         });
 
-        // Login: a login linked to several accounts answers 300 with them.
-        app.MapPost("/api/public/login", () =>
-            ev.LinkedAccounts.Count > 0 ? Results.Json(ev.LinkedAccounts, statusCode: 300) : Results.Text("0"));
+        // Login: a login linked to several accounts answers 300 with them until signinas names one.
+        app.MapPost("/api/public/login", async (HttpRequest req) =>
+        {
+            var signInAs = (await req.ReadFormAsync())["signinas"].ToString();
+            return ev.LinkedAccounts.Count > 0 && !ev.LinkedAccounts.Any(a => $"{a.ID}" == signInAs) ? Results.Json(ev.LinkedAccounts, statusCode: 300) : Results.Text("0");
+        });
         // The event list: the one event.
         app.MapGet("/api/public/eventlist", () => new[] { new { ID = ev.Id } });
 

@@ -10,12 +10,15 @@ namespace IDCamPro.Tests;
 /// </summary>
 public class RaceResultWpfTests
 {
-    [Fact]
-    public async Task E1_TheEventListComesFromTheLocalServer()
+    [Theory]
+    [InlineData(null)]
+    [InlineData(502)]
+    public async Task E1_TheEventListComesFromTheLocalServer(int? linkedAccountId)
     {
         var port = Ports.GetFreePort();
-        await using var server = await RaceResultApi.StartAsync(new RaceResultEvent { Id = "7" }, port);
-        var settings = new RaceResultApiTests.Settings { Username = "u", Password = "p", LocalWebServerPort = port };
+        var ev = new RaceResultEvent { Id = "7", LinkedAccounts = linkedAccountId == null ? [] : [new(501, "Club A"), new(502, "Club B")] };
+        await using var server = await RaceResultApi.StartAsync(ev, port);
+        var settings = new RaceResultApiTests.Settings { Username = "u", Password = "p", LocalWebServerPort = port, LinkedAccountId = linkedAccountId };
 
         var events = await (await new RaceResultClient(settings, settings).GetEventsClientAsync()).GetEventsAsync();
 
