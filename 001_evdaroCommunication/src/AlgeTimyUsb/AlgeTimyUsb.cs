@@ -188,7 +188,7 @@ namespace evdaro.Communication.AlgeTimyUsb {
 		}
 
 		private void TimyUsb_DeviceNeedsToBeDisconnected(object? sender, Alge.DeviceNeedsToBeDisconnectedEventArgs e) {
-			MessageBox.Show(global::evdaro.Communication.AlgeTimyUsb.Localization.Strings.ReattachTimy, Localization.Strings.Warning, MessageBoxButton.OK, MessageBoxImage.Warning);
+			MessageBox.Show(Localization.Strings.ReattachTimy, Localization.Strings.Warning, MessageBoxButton.OK, MessageBoxImage.Warning);
 		}
 
 		/// <summary>

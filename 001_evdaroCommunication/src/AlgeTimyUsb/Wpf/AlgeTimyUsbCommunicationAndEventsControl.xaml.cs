@@ -17,7 +17,7 @@ namespace evdaro.Communication.AlgeTimyUsb.Wpf {
 		/// DataContext holds then, so the two must be the same instance.
 		/// </summary>
 		private void UserControl_Loaded(object sender, RoutedEventArgs e) {
-			if (DataContext is not global::evdaro.Communication.AlgeTimyUsb.AlgeTimyUsb comm) { return; }
+			if (DataContext is not AlgeTimyUsb comm) { return; }
 
 			comm.DeviceConnectionStateChanged += Comm_DeviceConnectionStateChanged;
 			comm.BytesReceived += Comm_BytesReceived;
@@ -31,38 +31,38 @@ namespace evdaro.Communication.AlgeTimyUsb.Wpf {
 		private void Comm_DeviceConnectionStateChanged(object? sender, DeviceChangedEventArgs e) {
 			// Skips the general notifications that carry no device.
 			if (e.Device == null) { return; }
-			AddItemToTextBlock(ConnectionsListBox, $"Timy #{e.Device.Id} {(e.Connected ? Strings.Connected : Strings.Disconnected)}");
+			AddItemToListBox(ConnectionsListBox, $"Timy #{e.Device.Id} {(e.Connected ? Strings.Connected : Strings.Disconnected)}");
 		}
 
 		private void Comm_ObjectSent(object sender, ObjectSentEventArgs e) {
-			AddItemToTextBlock(SentListBox, $"'{e.Object.GetType().Name}' ({e.Object})");
+			AddItemToListBox(SentListBox, $"'{e.Object.GetType().Name}' ({e.Object})");
 		}
 
 		private void Comm_LineSent(object sender, LineSentEventArgs e) {
-			AddItemToTextBlock(SentListBox, $"'{e.Line}' ({e.Line.Length})");
+			AddItemToListBox(SentListBox, $"'{e.Line}' ({e.Line.Length})");
 		}
 
 		private void Comm_BytesSent(object sender, BytesSentEventArgs e) {
-			AddItemToTextBlock(SentListBox, $"'{e.Bytes.Length}' bytes");
+			AddItemToListBox(SentListBox, $"'{e.Bytes.Length}' bytes");
 		}
 
 		private void Comm_ObjectReceived(object sender, ObjectReceivedEventArgs e) {
-			AddItemToTextBlock(ReceivedListBox, $"'{e.Object.GetType().Name}' ({e.Object})");
+			AddItemToListBox(ReceivedListBox, $"'{e.Object.GetType().Name}' ({e.Object})");
 		}
 
 		private void Comm_LineReceived(object sender, LineReceivedEventArgs e) {
-			AddItemToTextBlock(ReceivedListBox, $"'{e.Line}' ({e.Line.Length})");
+			AddItemToListBox(ReceivedListBox, $"'{e.Line}' ({e.Line.Length})");
 		}
 
 		private void Comm_BytesReceived(object sender, BytesReceivedEventArgs e) {
-			AddItemToTextBlock(ReceivedListBox, $"{e.Bytes.Length} bytes");
+			AddItemToListBox(ReceivedListBox, $"{e.Bytes.Length} bytes");
 		}
 
 		/// <summary>
 		/// Events can arrive off the UI thread. Invoke moves the insert onto the dispatcher and
 		/// blocks the caller until it is done.
 		/// </summary>
-		private void AddItemToTextBlock(ListBox list, string text) {
+		private void AddItemToListBox(ListBox list, string text) {
 			Dispatcher.Invoke(new Action(() => {
 				// Newest entry goes on top. Example stamp: "14:05:09.3".
 				list.Items.Insert(0, $"{text} @ {DateTime.Now:HH:mm:ss.f}");
@@ -70,7 +70,7 @@ namespace evdaro.Communication.AlgeTimyUsb.Wpf {
 		}
 
 		private void UserControl_Unloaded(object sender, RoutedEventArgs e) {
-			if (DataContext is not global::evdaro.Communication.AlgeTimyUsb.AlgeTimyUsb comm) return;
+			if (DataContext is not AlgeTimyUsb comm) return;
 
 			comm.DeviceConnectionStateChanged -= Comm_DeviceConnectionStateChanged;
 			comm.BytesReceived -= Comm_BytesReceived;

@@ -129,7 +129,7 @@ namespace evdaro.Communication.AlgeTimyUsb.Wpf
         {
             // A deep copy is needed because the settings control edits the live settings object
             // through its data context, so the old values would otherwise be lost.
-            AlgeTimyUsbTimingSettings previous_settings = algeTimyUsb.Settings.DeepCopy();
+            AlgeTimyUsbTimingSettings previousSettings = algeTimyUsb.Settings.DeepCopy();
             {
                 new AlgeTimyUsbSettingsControl
                 {
@@ -141,8 +141,8 @@ namespace evdaro.Communication.AlgeTimyUsb.Wpf
             }
             // Runs after the settings window returns, since the true flag to ShowAsWindow is
             // expected to make it modal.
-            AlgeTimyUsbTimingSettings current_settings = algeTimyUsb.Settings;
-            if (previous_settings.HasChangesWith(current_settings, 5))
+            AlgeTimyUsbTimingSettings currentSettings = algeTimyUsb.Settings;
+            if (previousSettings.HasChangesWith(currentSettings, 5))
             {
                 // Only a detected change reconnects, so closing the window unchanged leaves the
                 // connection alone.

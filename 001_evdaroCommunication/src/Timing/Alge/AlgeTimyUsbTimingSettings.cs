@@ -33,7 +33,7 @@ namespace evdaro.Communication.Timing.Alge {
 		/// enabled one shows only the name.
 		/// </summary>
 		public override string ToString() {
-			return (Enabled ? "" : "(" + global::evdaro.Communication.AlgeTimyUsb.Localization.Strings.Disabled + ") ") + Program.ToLocalizedString(Strings.ResourceManager);
+			return (Enabled ? "" : "(" + Strings.Disabled + ") ") + Program.ToLocalizedString(Strings.ResourceManager);
 		}
 	}
 }
