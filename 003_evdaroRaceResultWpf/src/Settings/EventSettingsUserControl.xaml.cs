@@ -30,8 +30,7 @@ public partial class EventSettingsUserControl : UserControl
         {
             try
             {
-                // The false argument is passed through unchanged; its meaning is defined by
-                // GetEventsClientAsync.
+                // false: a kept events client is reused while its settings still match.
                 EventsClient eventsClient = await RaceResultClient.Instance.GetEventsClientAsync(false);
                 List<EventModel> events = await eventsClient.GetEventsAsync();
                 // DataContext may not implement IRaceResultEventSettings, in which case the window

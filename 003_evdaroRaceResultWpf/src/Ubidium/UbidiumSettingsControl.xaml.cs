@@ -40,27 +40,27 @@ namespace evdaro.RaceResult.Wpf.Ubidium
 			// ShowEnabled and ShowDescription take effect only at Loaded, so changing them after the
 			// control has loaded does not hide or show their parts.
 			IsEnabledCheckBox.Visibility = this.ShowEnabled ? Visibility.Visible : Visibility.Collapsed;
-			DescriptionTextBlock.Visibility = DescriptionTextBox.Visibility = this.ShowDescription ? Visibility.Visible : Visibility.Collapsed;
+			DescriptionLabel.Visibility = DescriptionTextBox.Visibility = this.ShowDescription ? Visibility.Visible : Visibility.Collapsed;
 		}
 
 		private void HostnameSettingsButton_Click(object sender, RoutedEventArgs e)
 		{
 			// The control works on whatever settings object is its DataContext; any other type
 			// makes both buttons do nothing.
-			RaceresultUbidiumTimingSettings rrclient = this.DataContext as RaceresultUbidiumTimingSettings;
-			if (rrclient == null)
+			RaceresultUbidiumTimingSettings timingSettings = this.DataContext as RaceresultUbidiumTimingSettings;
+			if (timingSettings == null)
 			{
 				return;
 			}
 
-			var wnd = rrclient.GetSettingsWindow(Localization.Strings.Settings, null);
+			var wnd = timingSettings.GetSettingsWindow(Localization.Strings.Settings, null);
 			wnd.ShowDialog();
 		}
 
 		private void HostnameSelectButton_Click(object sender, RoutedEventArgs e)
 		{
-			RaceresultUbidiumTimingSettings rrclient = this.DataContext as RaceresultUbidiumTimingSettings;
-			if (rrclient == null)
+			RaceresultUbidiumTimingSettings timingSettings = this.DataContext as RaceresultUbidiumTimingSettings;
+			if (timingSettings == null)
 			{
 				return;
 			}
@@ -69,14 +69,14 @@ namespace evdaro.RaceResult.Wpf.Ubidium
 			{
 				ShowLocalhost = false,
 
-				SelectedHost = rrclient.Hostname
+				SelectedHost = timingSettings.Hostname
 			};
 			// The hostname is written back only on OK; Cancel or closing leaves the current
 			// hostname as it was.
 			var result = evdaro.Wpf.Windows.HostnamesWindow.ShowDialog(settings, this.FindVisualParent<Window>());
 			if (result == true)
 			{
-				rrclient.Hostname = settings.SelectedHost;
+				timingSettings.Hostname = settings.SelectedHost;
 			}
 		}
 		#endregion

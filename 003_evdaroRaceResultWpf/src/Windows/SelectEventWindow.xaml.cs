@@ -76,7 +76,7 @@ namespace evdaro.RaceResult.Wpf.Windows
 		{
 			// Each keystroke reassigns the filter on the shared default view, which makes the view
 			// evaluate FilterEvents again with the current text.
-			CollectionViewSource.GetDefaultView(this.Events).Filter = new Predicate<object>(FilterEvents); ;
+			CollectionViewSource.GetDefaultView(this.Events).Filter = FilterEvents;
 		}
 
 		private void EventSelectButton_Click(object sender, RoutedEventArgs e)

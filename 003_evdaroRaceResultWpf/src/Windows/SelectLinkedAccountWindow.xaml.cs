@@ -74,7 +74,7 @@ namespace evdaro.RaceResult.Wpf.Windows
 		private void SearchTextBox_TextChanged(object sender, TextChangedEventArgs e)
 		{
 			// Reassigning the filter refreshes the default view of Accounts on every text change.
-			CollectionViewSource.GetDefaultView(this.Accounts).Filter = new Predicate<object>(FilterAccounts); ;
+			CollectionViewSource.GetDefaultView(this.Accounts).Filter = FilterAccounts;
 		}
 
 		private void LinkedAccountSelectButton_Click(object sender, RoutedEventArgs e)

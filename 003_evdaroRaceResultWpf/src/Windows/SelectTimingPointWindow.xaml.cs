@@ -62,13 +62,13 @@ namespace evdaro.RaceResult.Wpf.Windows
 			this.DataContext = this;
 
 			// The saved name is matched ignoring case, so a stored "finish" selects "Finish".
-			TimingPointsComboBox.SelectedItem = TimingPoints.FirstOrDefault(x => x.Name.Equals(Settings.TimingPointName, StringComparison.CurrentCultureIgnoreCase));
+			TimingPointsListBox.SelectedItem = TimingPoints.FirstOrDefault(x => x.Name.Equals(Settings.TimingPointName, StringComparison.CurrentCultureIgnoreCase));
 		}
 
 		private void TimingPointSelectButton_Click(object sender, RoutedEventArgs e)
 		{
 			// OK with no selection stores a null TimingPointName.
-			this.Settings.TimingPointName = (this.TimingPointsComboBox.SelectedItem as TimingPointModel)?.Name;
+			this.Settings.TimingPointName = (this.TimingPointsListBox.SelectedItem as TimingPointModel)?.Name;
 
 			this.DialogResult = true;
 			this.Close();
@@ -80,7 +80,7 @@ namespace evdaro.RaceResult.Wpf.Windows
 			this.Close();
 		}
 
-		private void TimingPointsComboBox_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+		private void TimingPointsListBox_MouseDoubleClick(object sender, MouseButtonEventArgs e)
 		{
 			this.TimingPointSelectButton_Click(null, null);
 		}
