@@ -167,11 +167,7 @@ public partial class App : System.Windows.Application
     /// </summary>
     private Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
     {
-        var assembly = AlgeTimyUsb.ResolveAssembly(sender, args);
-        if (assembly != null)
-            return assembly;
-
-        return null;
+        return AlgeTimyUsb.ResolveAssembly(sender, args);
     }
 
     /// <summary>

@@ -189,7 +189,7 @@ public partial class MainWindow
 
         // navigate to the timestamp of a double clicked log entry
 
-        LogView.TimeDoubleClicked += DeviceResult_TimeDoubleClicked;
+        LogView.TimeDoubleClicked += LogView_TimeDoubleClicked;
     }
 
     private async Task InitCameraDispatcherAsync()
@@ -220,7 +220,7 @@ public partial class MainWindow
         TitleBarForeground = this.FindResource("WindowTitleBarInactiveForegroundBrush") as Brush;
     }
 
-    private void DeviceResult_TimeDoubleClicked(object? sender, TimeDoubleClickedEventArgs e)
+    private void LogView_TimeDoubleClicked(object? sender, TimeDoubleClickedEventArgs e)
     {
         // The log gives only a time of day, so it is placed on today's date. An entry from an
         // earlier day lands on today.
@@ -246,7 +246,7 @@ public partial class MainWindow
     /// <summary>
     /// MinValue makes the first tick run the import at once instead of waiting a full interval.
     /// </summary>
-    private DateTime _lastPeriodicalLicenseImport = DateTime.MinValue;
+    private DateTime _lastPeriodicalMappingImport = DateTime.MinValue;
 
     private DateTime _lastDiskSpaceCheck = DateTime.MinValue;
 
@@ -288,11 +288,11 @@ public partial class MainWindow
         {
             // The interval is in minutes. A value of 0 or less makes the import run on every
             // one-second tick.
-            if ((now - _lastPeriodicalLicenseImport).TotalMinutes >= App.Helper.Config.Value.PeriodicallyImportMappingFromRR12Minutes)
+            if ((now - _lastPeriodicalMappingImport).TotalMinutes >= App.Helper.Config.Value.PeriodicallyImportMappingFromRR12Minutes)
             {
                 // The time is stored before the import starts, so a slow import is not started
                 // again on the next tick.
-                _lastPeriodicalLicenseImport = now;
+                _lastPeriodicalMappingImport = now;
 
                 // The import runs unawaited on the thread pool, so network delays do not block the
                 // UI timer.
@@ -343,7 +343,7 @@ public partial class MainWindow
             }
             else
             {
-                App.Log.Log(LogTypes.Debug, summaryLine ?? "");
+                App.Log.Log(LogTypes.Debug, summaryLine);
             }
         }
     }

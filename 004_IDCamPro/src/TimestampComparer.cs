@@ -6,10 +6,10 @@ using IDCamPro.Competition;
 class TimestampComparer : IComparer<MarkerViewModel>
 {
     private static TimestampComparer? _instance;
-    public int Compare(MarkerViewModel? a, MarkerViewModel? b)
+    public int Compare(MarkerViewModel? first, MarkerViewModel? second)
     {
-        var x = a!.TimestampToUse;
-        var y = b!.TimestampToUse;
+        var x = first!.TimestampToUse;
+        var y = second!.TimestampToUse;
         if (x < y) return -1;
         if (x > y) return 1;
         return 0;
