@@ -33,7 +33,7 @@ namespace IDCamPro.Cameras
         /// </summary>
         public System.Windows.Media.Imaging.BitmapSource? Screenshot => LastFrame?.Frame.GetImage();
 
-        RecordMarkerViewModel? _motionMarkers;
+        RecordMarkerViewModel? _motionMarker;
 
         public Camera(CameraSettings cameraSettings)
         {
@@ -57,9 +57,9 @@ namespace IDCamPro.Cameras
 
             if (e.IsMotion)
             {
-                if (_motionMarkers == null)
+                if (_motionMarker == null)
                 {
-                    _motionMarkers = App.FrameRecorder.EnqueueStartRecording(
+                    _motionMarker = App.FrameRecorder.EnqueueStartRecording(
                             new RecordMarkerEntity()
                             {
                                 Channel = "Camera",
@@ -71,13 +71,13 @@ namespace IDCamPro.Cameras
             }
             else
             {
-                if(_motionMarkers != null)
+                if(_motionMarker != null)
                 {
                     // The end time comes from the local clock at the moment of the stop event,
                     // with no camera TimeShift applied.
-                    _motionMarkers.End = Clock.Now;
-                    App.FrameRecorder.EnqueueStopRecording(_motionMarkers);
-                    _motionMarkers = null;
+                    _motionMarker.End = Clock.Now;
+                    App.FrameRecorder.EnqueueStopRecording(_motionMarker);
+                    _motionMarker = null;
                 }
             }
         }

@@ -28,9 +28,9 @@ public class CameraDispatcher
 		// added twice.
 		await this.StopAllAsync();
 
-		foreach (var settings in app.Helper.Config.Value.Cameras.Select(a => new Camera(a)))
+		foreach (var camera in app.Helper.Config.Value.Cameras.Select(a => new Camera(a)))
 		{
-			Cameras.Add(settings);
+			Cameras.Add(camera);
 		}
 	}
 
@@ -57,27 +57,27 @@ public class CameraDispatcher
 		var found = false;
 		// The passes run on pool threads, so they go through a copy of the UI-bound list taken on
 		// the dispatcher thread.
-		foreach (var cameraSettings in app.Dispatcher.Invoke(() => this.Cameras.ToList()))
+		foreach (var camera in app.Dispatcher.Invoke(() => this.Cameras.ToList()))
 		{
-			switch (cameraSettings.Value)
+			switch (camera.Value)
 			{
-				case evdaro.CameraCapture.Mjpeg.MjpegCamera cam:
+				case evdaro.CameraCapture.Mjpeg.MjpegCamera mjpegCamera:
 				{
-					if (cam.MjpegCameraSettings.Host.IsNotNullOrEmpty()
-					    && this.serials.TryGetValue(cam.MjpegCameraSettings.Host, out var serial))
+					if (mjpegCamera.MjpegCameraSettings.Host.IsNotNullOrEmpty()
+					    && this.serials.TryGetValue(mjpegCamera.MjpegCameraSettings.Host, out var serial))
 					{
-						cameraSettings.Value.Serialnumber = serial;
+						camera.Value.Serialnumber = serial;
 						found = true;
 					}
 
 					break;
 				}
-				case evdaro.CameraCapture.H264.H264Camera cam2:
+				case evdaro.CameraCapture.H264.H264Camera h264Camera:
 				{
-					if (cam2.H264CameraSettings.Host.IsNotNullOrEmpty()
-					    && this.serials.TryGetValue(cam2.H264CameraSettings.Host, out var serial))
+					if (h264Camera.H264CameraSettings.Host.IsNotNullOrEmpty()
+					    && this.serials.TryGetValue(h264Camera.H264CameraSettings.Host, out var serial))
 					{
-						cameraSettings.Value.Serialnumber = serial;
+						camera.Value.Serialnumber = serial;
 						found = true;
 					}
 
@@ -104,9 +104,9 @@ public class CameraDispatcher
 	internal async Task StopAllAsync()
 	{
 		// Iterates over a copy because RemoveCameraAsync removes from Cameras while the loop runs.
-		foreach (var cameraSettings in this.Cameras.ToList())
+		foreach (var camera in this.Cameras.ToList())
 		{
-			await this.RemoveCameraAsync(cameraSettings);
+			await this.RemoveCameraAsync(camera);
 		}
 	}
 

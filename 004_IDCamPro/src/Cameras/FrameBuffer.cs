@@ -125,7 +125,7 @@ public class FrameBuffer : NotifyPropertyChanged
 	{
 		get
 		{
-			using var frames = this.bufferLock.EnterScope();
+			using var scope = this.bufferLock.EnterScope();
 			return $"{this.Frames.Count} frames";
 		}
 	}
