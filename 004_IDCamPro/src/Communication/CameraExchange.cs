@@ -45,7 +45,7 @@ public class CameraExchange : evdaro.Communication.Communication
         // The recording ends ManualRecordingDuration after the trigger arrives.
         _app.FrameRecorder.EnqueueStartRecording(new RecordMarkerEntity
         {
-            Type = global::IDCamPro.Entities.RecordingTypes.MotionDetection,
+            Type = RecordingTypes.MotionDetection,
             Channel = "Manual trigger camera_exchange",
             Timestamp = DateTime.Now,
             End = evdaro.Competition.Clock.Now.Add(this._app.Helper.Config.Value.ManualRecordingDuration)

@@ -29,7 +29,7 @@ namespace IDCamPro.Communication
         /// The base class is built from the configured exchange port before the App reference is
         /// stored.
         /// </summary>
-        public Exchange() : base((evdaro.Communication.CommunicationSettings)(Application.Current as App).Helper.Config.Value.ExchangePort)
+        public Exchange() : base((Application.Current as App).Helper.Config.Value.ExchangePort)
         {
             app = Application.Current as App;            
         }
@@ -40,7 +40,7 @@ namespace IDCamPro.Communication
         {
             // Reloads the port settings so configuration changes take effect on the next
             // reconnect.
-            base.Settings = (evdaro.Communication.CommunicationSettings)app.Helper.Config.Value.ExchangePort;
+            base.Settings = app.Helper.Config.Value.ExchangePort;
 
             app.Exchange.Reconnect();
         }
@@ -142,9 +142,9 @@ namespace IDCamPro.Communication
 
                 // The seek request holds only a time of day; the date comes from the earliest
                 // recording, or today when there are none.
-                var ftl = competition.Recordings.OrderBy(r => r.TimestampToUse).FirstOrDefault();
+                var firstRecording = competition.Recordings.OrderBy(r => r.TimestampToUse).FirstOrDefault();
 
-                var day = ftl?.TimestampToUse.Date ?? DateTime.Today.Date;
+                var day = firstRecording?.TimestampToUse.Date ?? DateTime.Today.Date;
 
                 // For example, a first recording on day D and a seek of 14:03:12.5 go to D
                 // 14:03:12.5.
@@ -216,12 +216,12 @@ namespace IDCamPro.Communication
         private void SendBibMarkerAlgeProtocol(BibMarkerEntity entity)
         {
             // The bib string has to parse as a bib number for the timing line.
-            var timing = evdaro.Competition.Bib.FromString(entity.Bib).BibInteger;
+            var bib = evdaro.Competition.Bib.FromString(entity.Bib).BibInteger;
 
             var timestamp = evdaro.Competition.Time.FromDateTime(entity.Timestamp);
 
             // The time is sent on the configured manual bib channel with the "M" marker.
-            var line = evdaro.Communication.Timing.Alge.Alge.GetChannelTimeString(timing, app.Helper.Config.Value.ManualBibChannel, "M", timestamp);
+            var line = evdaro.Communication.Timing.Alge.Alge.GetChannelTimeString(bib, app.Helper.Config.Value.ManualBibChannel, "M", timestamp);
 
             SendEncapsulated(line);
         }

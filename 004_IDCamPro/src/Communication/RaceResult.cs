@@ -36,7 +36,7 @@ namespace IDCamPro.Communication
         #endregion Public properties
 
         #region Constructors
-        public RaceResult() : base((evdaro.RaceResult.WebServer.IRaceResultClientSettings)(Application.Current as App).Helper.Config.Value.RaceResultSettings, (evdaro.RaceResult.WebServer.Event.IRaceResultEventSettings)(Application.Current as App).Helper.Config.Value.RaceResultSettings)
+        public RaceResult() : base((Application.Current as App).Helper.Config.Value.RaceResultSettings, (Application.Current as App).Helper.Config.Value.RaceResultSettings)
         {
             app = Application.Current as App;
 

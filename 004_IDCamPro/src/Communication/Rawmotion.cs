@@ -37,7 +37,7 @@ namespace IDCamPro.Communication
             Settings = app.Helper.Config.Value.RawmotionDatabases;
         }
 
-        internal Participant? FindParticipant(int v)
+        internal Participant? FindParticipant(int run)
         {
             // Only the first enabled database is used; any others that are enabled are ignored.
             var db = Settings.Databases.FirstOrDefault(d => d.Enabled);
@@ -50,7 +50,7 @@ namespace IDCamPro.Communication
 
             using (var rdb = new RawmotionDatabase(this, db))
             {
-                return rdb.LoadParticipant(v);
+                return rdb.LoadParticipant(run);
             }
         }
 

@@ -11,7 +11,7 @@ namespace IDCamPro.Communication
     {
         private Rawmotion rawmotion;
 
-        private SqlConnection sqcn;
+        private SqlConnection connection;
         private SqlCommand command;
         public SqlCommand Command
         {
@@ -33,34 +33,34 @@ namespace IDCamPro.Communication
         {
             this.rawmotion = rawmotion;
             this.Settings = settings;
-            string info = "";
+            string connectionString = "";
             // Only a non-empty User selects the full string with credentials, command timeout and
             // pooling off; an empty User connects with host and schema alone and takes the
             // client's defaults.
             if (settings.User != "")
             {
-                info = $"Server={settings.Host};Database={settings.Schema};User={settings.User};Password={settings.Password};Convert Zero Datetime=True;pooling=false;default command timeout={settings.Timeout}";
+                connectionString = $"Server={settings.Host};Database={settings.Schema};User={settings.User};Password={settings.Password};Convert Zero Datetime=True;pooling=false;default command timeout={settings.Timeout}";
             }
             else
             {
-                info = $"Server={settings.Host};Database={settings.Schema}";
+                connectionString = $"Server={settings.Host};Database={settings.Schema}";
             }
-            sqcn = new SqlConnection(info);
+            connection = new SqlConnection(connectionString);
             // One shared command for all queries: each method clears its parameters before and
             // after use, so calls must not overlap and a reader must be closed before the next
             // query runs.
-            command = new SqlCommand("", sqcn);
-            sqcn.Open();
+            command = new SqlCommand("", connection);
+            connection.Open();
         }
 
         public void Dispose()
         {
             // The connection is only disposed when it is still open; a connection that is already
             // closed is left as it is.
-            if (sqcn.State != System.Data.ConnectionState.Closed)
+            if (connection.State != System.Data.ConnectionState.Closed)
             {
-                sqcn.Close();
-                sqcn.Dispose();
+                connection.Close();
+                connection.Dispose();
             }
         }
 
