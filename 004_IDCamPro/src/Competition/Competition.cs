@@ -181,15 +181,15 @@ namespace IDCamPro.Competition
             // The next marker with this bib after the selection is picked, wrapping to the first
             // occurrence when none is later. The returned pair is a zero-based position and a
             // total, for example (2, 5); (0, 0) means the bib has no markers.
-            var bMarker = bibMarkers.FirstOrDefault(m => m.TimestampToUse > SelectedTimestamp) ?? bibMarkers.FirstOrDefault();
-            if (bMarker is null)
+            var marker = bibMarkers.FirstOrDefault(m => m.TimestampToUse > SelectedTimestamp) ?? bibMarkers.FirstOrDefault();
+            if (marker is null)
             {
                 return (0, 0);
             }
             var layout = _app.DockingManager.GetLoadedLayout<Views.NavigationView>();
-            layout.BibMarkersDataGrid.SelectedItem = bMarker;
+            layout.BibMarkersDataGrid.SelectedItem = marker;
             layout.ScrollAllSelectionsIntoView();
-            return (bibMarkers.IndexOf(bMarker), bibMarkers.Count);
+            return (bibMarkers.IndexOf(marker), bibMarkers.Count);
         }
 
         internal bool GotoTimestamp(DateTime timestamp)
@@ -282,15 +282,15 @@ namespace IDCamPro.Competition
         }
         internal void LoadImage(FrameViewModel frameViewModel)
         {
-            var payLoad = GetPayload(frameViewModel);
+            var payload = GetPayload(frameViewModel);
             // A frame whose payload is missing gets a null image rather than an exception.
-            frameViewModel.Image = payLoad?.JpegBytes.ToBitmapFrame();
+            frameViewModel.Image = payload?.JpegBytes.ToBitmapFrame();
         }
 
         internal System.Drawing.Bitmap? GetBitmap(FrameViewModel frameViewModel)
         {
-            var payLoad = GetPayload(frameViewModel);
-            return payLoad?.JpegBytes.ToBitmap();
+            var payload = GetPayload(frameViewModel);
+            return payload?.JpegBytes.ToBitmap();
         }
 
         internal void Close()
@@ -468,19 +468,19 @@ namespace IDCamPro.Competition
 
         private void AddFrameMarker(FrameEntity entity)
         {
-            var frue = new FrameViewModel(entity) { Timestamp = entity.Timestamp };
+            var frame = new FrameViewModel(entity) { Timestamp = entity.Timestamp };
             lock (_framesLock)
             {
                 // Each list is kept sorted by timestamp on insert, because every navigation and
                 // matching query assumes time order.
-                Frames.AddSortedFromBehind(frue, TimestampComparer.Instance);
+                Frames.AddSortedFromBehind(frame, TimestampComparer.Instance);
             }
-            AddMarker(frue);
+            AddMarker(frame);
 
             // A pending "show next" jump happens once the first frame reaches the armed
             // record-marker time. The GotoNextFrameAndStop mode also switches the mode to None, so
             // only one jump occurs. The flag is cleared even when the mode is None.
-            if (ShowNextFrame && frue.TimestampToUse >= ShowNextFrameTime)
+            if (ShowNextFrame && frame.TimestampToUse >= ShowNextFrameTime)
             {
                 switch (((App)Application.Current).Helper.Config.Value.ShowNextRecordingMode)
                 {
@@ -629,16 +629,16 @@ namespace IDCamPro.Competition
 
         public void GotoFirstRecording()
         {
-            RecordingViewModel? lastRecording;
+            RecordingViewModel? firstRecording;
             lock (_recordingsLock)
             {
-                lastRecording = Recordings.FirstOrDefault();
+                firstRecording = Recordings.FirstOrDefault();
             }
-            if (lastRecording is null)
+            if (firstRecording is null)
             {
                 return;
             }
-            SelectedTimestamp = lastRecording.Timestamp;
+            SelectedTimestamp = firstRecording.Timestamp;
         }
         public void GotoNextImpulse(bool next)
         {

@@ -33,14 +33,14 @@ public class CompetitionDispatcher : NotifyPropertyChanged
         if (Competition != null)
             Close();
 
-        var after = Competition.LoadOrCreate(filename);
+        var competition = Competition.LoadOrCreate(filename);
         // Frame buffer and recorder are bound to the new competition before it is published and
         // Loaded is raised, so listeners see a fully wired competition.
-        _app.FrameBuffer.ClearFramesOnCompetition(after);
-        _app.FrameRecorder.SetCompetition(after);
+        _app.FrameBuffer.ClearFramesOnCompetition(competition);
+        _app.FrameRecorder.SetCompetition(competition);
         _app.Helper.Config.Value.LastUsedCompetition = filename;
 
-        Competition = after;
+        Competition = competition;
         Loaded?.Invoke(this, new LoadedEventArgs { Filename = filename });
     }
 
@@ -50,13 +50,13 @@ public class CompetitionDispatcher : NotifyPropertyChanged
     /// </summary>
     public void Close()
     {
-        var before = Competition;
-        if (before == null)
+        var competition = Competition;
+        if (competition == null)
             return;
 
         _app.FrameBuffer.ClearFramesOnCompetition(null);
         _app.FrameRecorder.SetCompetition(null);
-        before.Close();
+        competition.Close();
         Competition = null;
     }
 }

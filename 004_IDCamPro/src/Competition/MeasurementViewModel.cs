@@ -126,14 +126,14 @@ public class MeasurementViewModel : MarkerViewModel
 
             // Cross size in pixels; the two diagonals span 10 pixels each way from the clicked
             // point, e.g. (100,100) to (110,110).
-            var x = 20;
+            var crossSize = 20;
             using var pen = new System.Drawing.Pen(textBrush, 2);
             graphics.DrawLine(pen,
-                new System.Drawing.Point((int)ClickedPoint.X - x / 2, (int)ClickedPoint.Y - x / 2),
-                new System.Drawing.Point((int)ClickedPoint.X + x / 2, (int)ClickedPoint.Y + x / 2));
+                new System.Drawing.Point((int)ClickedPoint.X - crossSize / 2, (int)ClickedPoint.Y - crossSize / 2),
+                new System.Drawing.Point((int)ClickedPoint.X + crossSize / 2, (int)ClickedPoint.Y + crossSize / 2));
             graphics.DrawLine(pen,
-                new System.Drawing.Point((int)ClickedPoint.X - x / 2, (int)ClickedPoint.Y + x / 2),
-                new System.Drawing.Point((int)ClickedPoint.X + x / 2, (int)ClickedPoint.Y - x / 2));
+                new System.Drawing.Point((int)ClickedPoint.X - crossSize / 2, (int)ClickedPoint.Y + crossSize / 2),
+                new System.Drawing.Point((int)ClickedPoint.X + crossSize / 2, (int)ClickedPoint.Y - crossSize / 2));
         }
 
         // The format follows the file extension the caller gives.

@@ -118,19 +118,19 @@ namespace IDCamPro.Models
                     {
                         // Separators are tried in the order semicolon, tab, comma. The first one
                         // giving at least two fields is used.
-                        string[] templeft = line.Split(';');
-                        if (templeft.Length < 2)
-                            templeft = line.Split('\t');
-                        if (templeft.Length < 2)
-                            templeft = line.Split(',');
-                        if (templeft.Length >= 2)
+                        string[] fields = line.Split(';');
+                        if (fields.Length < 2)
+                            fields = line.Split('\t');
+                        if (fields.Length < 2)
+                            fields = line.Split(',');
+                        if (fields.Length >= 2)
                         {
-                            AddTransponderMapping(templeft[0]?.Trim() ?? "", templeft[1]?.Trim() ?? "");
+                            AddTransponderMapping(fields[0]?.Trim() ?? "", fields[1]?.Trim() ?? "");
 
                             // Further columns are extra codes, each mapped to the bib in the
                             // second column.
-                            for (int i = 2; i < templeft.Length; i++)
-                                AddTransponderMapping(templeft[i]?.Trim() ?? "", templeft[1]?.Trim() ?? "");
+                            for (int i = 2; i < fields.Length; i++)
+                                AddTransponderMapping(fields[i]?.Trim() ?? "", fields[1]?.Trim() ?? "");
                         }
                     }
                 }
