@@ -37,12 +37,12 @@ internal class CalibrationSession
 
         // Only boards with detected corners feed calibration; each image adds one matching pair of
         // corner and object point lists.
-        var rightImages = images.Where(c => c.Status == ChessboardDetectionStatus.Found).ToList();
+        var foundImages = images.Where(c => c.Status == ChessboardDetectionStatus.Found).ToList();
 
         List<List<Point2f>> imagePoints = new List<List<Point2f>>();
         List<List<Point3f>> worldPoints = new List<List<Point3f>>();
 
-        foreach (var item in rightImages)
+        foreach (var item in foundImages)
         {
             imagePoints.Add(item.imageCorners);
             worldPoints.Add(item.objectPoints);
@@ -50,12 +50,12 @@ internal class CalibrationSession
 
         // Returning before any parameters are computed leaves OptimalCameraMatrix null, so
         // Undistort keeps passing frames through unchanged.
-        if (!rightImages.Any())
+        if (!foundImages.Any())
             return;
 
         // Every found image is assumed to share this size; calibration uses only the first one's
         // dimensions.
-        var size = rightImages.First().SourceMat.Size();
+        var size = foundImages.First().SourceMat.Size();
 
         CameraMatrix = new double[3, 3]; // new cameraMatrix
         DistortionCoefficients = new double[5]; //new distCoeffs

@@ -317,19 +317,19 @@ public partial class MainWindow
 
             // Item1 is the count of new entries and Item2 the count of updated ones. The second
             // import below is counted into the same totals.
-            var devicesAdded = App.TransponderMapping.ImportEntries(rfid);
+            var counts = App.TransponderMapping.ImportEntries(rfid);
 
-            added += devicesAdded.Item1;
+            added += counts.Item1;
 
-            updated += devicesAdded.Item2;
+            updated += counts.Item2;
 
             var devices = await rr.GetTransponderMappingsAsync();
 
-            devicesAdded = App.TransponderMapping.ImportEntries(devices);
+            counts = App.TransponderMapping.ImportEntries(devices);
 
-            added += devicesAdded.Item1;
+            added += counts.Item1;
 
-            updated += devicesAdded.Item2;
+            updated += counts.Item2;
 
             var summaryLine = $"Imported {added} new mapping(s) and {updated} updated mapping(s) from external sources.";
 
@@ -479,7 +479,7 @@ public partial class MainWindow
             App.TransponderMapping.LoadFile(App.Helper.Config.Value.LastLoadedTransponderMappingFilename);
         }
 
-        App.MotionSource.LoadSettings();
+        App.Rawmotion.LoadSettings();
 
         App.Exchange.Initialize();
 
