@@ -55,7 +55,7 @@ public partial class App : System.Windows.Application
     public Communication.Exchange Exchange { get; set; }
     public DockingManager DockingManager { get; set; }
     public Mapper Mapper { get; set; }
-    internal Rawmotion MotionSource { get; set; }
+    internal Rawmotion Rawmotion { get; set; }
     internal System.Windows.SplashScreen startupSplash;
     internal LicenseMenuController ExtraState { get; set; }
     public TransponderMappingHolder TransponderMapping { get; set; }
@@ -151,7 +151,7 @@ public partial class App : System.Windows.Application
         // profile is incomplete; unmapped members only show up when mapping runs.
         try{config.AssertConfigurationIsValid();}catch(AutoMapperConfigurationException){}
         Mapper = new Mapper(config);
-        MotionSource = new Rawmotion();
+        Rawmotion = new Rawmotion();
         ExtraState = new LicenseMenuController();
 
         // show MainWindow

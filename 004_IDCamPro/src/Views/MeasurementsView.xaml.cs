@@ -73,13 +73,13 @@ public partial class MeasurementsView : UserControl, IDockingView
     /// </summary>
     private void MeasurementImportBtn_Click(object sender, RoutedEventArgs e)
     {
-        var contest = App.MotionSource.GetContest();
+        var contest = App.Rawmotion.GetContest();
 
         // Null when no Rawmotion database is enabled; there is then nothing to import.
         if (contest is null)
             return;
 
-        foreach (var dive in App.MotionSource.GetDives(App.Helper.Config.Value.RawmotionDatabases.RunNr))
+        foreach (var dive in App.Rawmotion.GetDives(App.Helper.Config.Value.RawmotionDatabases.RunNr))
         {
             // MinValue marks an imported measurement as not yet tied to a recording time.
             var measurement = new MeasurementViewModel()
@@ -154,7 +154,7 @@ public partial class MeasurementsView : UserControl, IDockingView
         if (App.Helper.Config.Value.MeasurementMode == MeasurementModes.BrireRoCliffDiving)
         {
             // Contest may be null here, and the fields then fall back to 0 and empty strings.
-            var contest = App.MotionSource.GetContest();
+            var contest = App.Rawmotion.GetContest();
 
             var dvDetails = measurement.Details as CliffDivingMeasurementDetailsViewModel;
 

@@ -34,7 +34,7 @@ public partial class EditMeasurementControl : UserControl
 		// and nation.
 		if (int.TryParse(details.Bib, out int bib))
 		{
-			var participant = app.MotionSource.FindParticipant(bib);
+			var participant = app.Rawmotion.FindParticipant(bib);
 			details.AthleteName = participant != null ? $"{participant.Lastname.ToUpper()} {participant.Firstname}" : "";
 			details.AthleteNation = participant?.Nation ?? "";
 			// An empty property name tells bindings that every property changed, so all the fields
@@ -58,7 +58,7 @@ public partial class EditMeasurementControl : UserControl
 			return;
 		}
 		var app = Application.Current as App;
-		var dive = app.MotionSource.FindDive(details.DiveCode);
+		var dive = app.Rawmotion.FindDive(details.DiveCode);
 		// An unknown code keeps the earlier dive fields. A missing degree shows as 0.
 		if (dive != null)
 		{
