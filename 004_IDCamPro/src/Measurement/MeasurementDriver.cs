@@ -30,7 +30,7 @@ namespace IDCamPro.Measurement
     public class OpenCvTestEventArgs : EventArgs
     {
         public BitmapSource? BitmapSource { get; set; }
-        public SerializablePoint MeaurementPoint { get; set; }
+        public SerializablePoint MeasurementPoint { get; set; }
         public SerializablePoint CenterPoint { get; set; }
     }
 

@@ -137,7 +137,7 @@ public abstract class ReferenceBase : IReference
             return;
         var bitmap = OpenCvSharp.WpfExtensions.BitmapSourceConverter.ToBitmapSource(mat);
         bitmap.Freeze();
-        NewOpenCvImage(this, new OpenCvTestEventArgs { BitmapSource = bitmap, MeaurementPoint = new(biggest.X, biggest.Y), CenterPoint = new(center.X, center.Y) });
+        NewOpenCvImage(this, new OpenCvTestEventArgs { BitmapSource = bitmap, MeasurementPoint = new(biggest.X, biggest.Y), CenterPoint = new(center.X, center.Y) });
     }
 
     protected virtual void OnMeasurementChanged(MeasurementModel measurement)

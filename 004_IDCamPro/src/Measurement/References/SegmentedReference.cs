@@ -18,7 +18,7 @@ public class SegmentedReference : ReferenceBase
     public SegmentedReferenceSettingsEntity Settings { get; set; }
     protected override IReferenceSettings GetSettings() => this.Settings;
 
-    private readonly List<SegmentPair> _lines = [];
+    private readonly List<SegmentPair> _segments = [];
 
     public SegmentedReference(
         MeasurementViewModel measurementViewModel,
@@ -69,7 +69,7 @@ public class SegmentedReference : ReferenceBase
 
     protected override void OnReferenceChanged()
     {
-        _lines.Clear();
+        _segments.Clear();
 
         // With n lines there are n-1 segments; fewer than two lines leaves no segments and Measure
         // raises nothing.
@@ -78,9 +78,9 @@ public class SegmentedReference : ReferenceBase
             var startLine = Settings.Lines[i - 1];
             var endLine = Settings.Lines[i];
 
-            var segmentedReferenceLine = new SegmentPair(this, startLine, endLine);
+            var segment = new SegmentPair(this, startLine, endLine);
 
-            _lines.Add(segmentedReferenceLine);
+            _segments.Add(segment);
         }
 
         base.OnReferenceChanged();
@@ -92,12 +92,12 @@ public class SegmentedReference : ReferenceBase
         // Searches from the farthest segment inward and takes the first whose result lies beyond
         // its start offset; the nearest segment is the fallback, so points before the first line
         // are measured there.
-        foreach (SegmentPair line in _lines.Reverse<SegmentPair>())
+        foreach (SegmentPair segment in _segments.Reverse<SegmentPair>())
         {
-            int z = line.StartOffset;
+            int z = segment.StartOffset;
 
-            measurement = line.MeasurePoint();
-            if (measurement.MeasurementValue > z || line == _lines.FirstOrDefault())
+            measurement = segment.MeasurePoint();
+            if (measurement.MeasurementValue > z || segment == _segments.FirstOrDefault())
             {
                 OnMeasurementChanged(measurement);
                 return;
@@ -107,9 +107,9 @@ public class SegmentedReference : ReferenceBase
 
     public override void Render(DrawingContext drawingContext)
     {
-        foreach (SegmentPair line in _lines)
+        foreach (SegmentPair segment in _segments)
         {
-            line.DrawSegment(drawingContext);
+            segment.DrawSegment(drawingContext);
         }
     }
 

@@ -47,17 +47,17 @@ public class TransformationPlaneMeasurement
         Point lowerLeftPoint = new Point(points[3].X, points[3].Y);
         Point lowerRightPoint = new Point(points[4].X, points[4].Y);
 
-        Vector lowerDelta = upperRightPoint - lowerLeftPoint;
-        double lowerLength = Math.Abs(lowerDelta.Length);
+        Vector diagonal = upperRightPoint - lowerLeftPoint;
+        double diagonalLength = Math.Abs(diagonal.Length);
         // Reference diagonal in millimetres: with both reference distances at 20 mm it is sqrt(20²
         // + 20²) ≈ 28.28 mm.
-        double lowerReferenceLength = Math.Sqrt(Math.Pow(Settings.LowerRightPoint.DistanceX, 2) + Math.Pow(Settings.UpperLeftPoint.DistanceY, 2));
+        double diagonalReferenceLength = Math.Sqrt(Math.Pow(Settings.LowerRightPoint.DistanceX, 2) + Math.Pow(Settings.UpperLeftPoint.DistanceY, 2));
 
         Vector delta = point - lowerLeftPoint;
         double length = Math.Abs(delta.Length);
         // The radial distance is scaled by the ratio of the transformed diagonal to its millimetre
         // value; for example 14.14 / 28.28 × 28.28 gives 14.14 mm.
-        double resultLength = length / lowerLength * lowerReferenceLength;
+        double resultLength = length / diagonalLength * diagonalReferenceLength;
 
         return new MeasurementModel(Settings, measurementPoint.ToPoint(), resultLength, point.X / lowerRightPoint.X * Settings.LowerRightPoint.DistanceX, point.Y / upperLeftPoint.Y * Settings.UpperLeftPoint.DistanceY);
     }

@@ -152,7 +152,7 @@ public class DraggingCanvas : Canvas
 						var dragElement = (IDraggingElement)this.DraggedElement;
 						dragElement.Point.X = newPositionXY.X;
 						dragElement.Point.Y = newPositionXY.Y;
-						((IDraggingElement)this.DraggedElement).Point = dragElement.Point;
+						dragElement.Point = dragElement.Point;
 					}
 					else
 					{

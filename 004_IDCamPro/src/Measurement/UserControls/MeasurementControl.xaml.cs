@@ -9,7 +9,7 @@ namespace IDCamPro.Measurement.UserControls;
 
 public partial class MeasurementControl : UserControl
 {
-    public IReference? Measurement { get; private set; }
+    public IReference? Reference { get; private set; }
     public bool IsSetup { get; set; }
 
     public MeasurementControl()
@@ -30,20 +30,20 @@ public partial class MeasurementControl : UserControl
     {
         if(settings is RadialReferenceSettingsEntity radialSettings)
         {
-            Measurement = new RadialReference(measurementViewModel, radialSettings, this, IsSetup);
+            Reference = new RadialReference(measurementViewModel, radialSettings, this, IsSetup);
         }
         else if(settings is SegmentedReferenceSettingsEntity segmentedReferenceSettings)
         {
-            Measurement = new SegmentedReference(measurementViewModel, segmentedReferenceSettings, this, IsSetup);
+            Reference = new SegmentedReference(measurementViewModel, segmentedReferenceSettings, this, IsSetup);
         }
         else
         {
             throw new NotSupportedException();
         }
 
-        // Initialize runs after Measurement is assigned, so the reference is already set when the
+        // Initialize runs after Reference is assigned, so the reference is already set when the
         // control next renders.
-        Measurement.Initialize();
+        Reference.Initialize();
 
         InvalidateVisual();
     }
@@ -59,9 +59,9 @@ public partial class MeasurementControl : UserControl
 
     protected override void OnRender(DrawingContext drawingContext)
     {
-        if(Measurement != null)
+        if(Reference != null)
         {
-            Measurement.OnRender(drawingContext);
+            Reference.OnRender(drawingContext);
         }
         base.OnRender(drawingContext);
     }
@@ -72,7 +72,7 @@ public partial class MeasurementControl : UserControl
     /// </summary>
     private void MenuItem_Click(object sender, RoutedEventArgs e)
     {
-        if(Measurement is SegmentedReference segmentedReference)
+        if(Reference is SegmentedReference segmentedReference)
         {
             segmentedReference.AppendLine();
         }

@@ -71,8 +71,8 @@ public partial class PointUserControl : UserControl, IDraggingElement
     }
 
     /// <summary>
-    /// Arrow keys nudge the point by one unit, or ten with left Shift held. Left/Right feed dy and
-    /// Up/Down feed dx, but dy is added to X and dx to Y, so Left/Right still move horizontally.
+    /// Arrow keys nudge the point by one unit, or ten with left Shift held. Left/Right move it along
+    /// X and Up/Down along Y.
     /// </summary>
     private void OnPreviewKeyDown(object sender, KeyEventArgs e)
     {
@@ -81,19 +81,19 @@ public partial class PointUserControl : UserControl, IDraggingElement
 
         if(e.Key == Key.Left)
         {
-            dy = -1;
+            dx = -1;
         }
         else if(e.Key == Key.Right)
         {
-            dy = 1;
+            dx = 1;
         }
         else if(e.Key == Key.Up)
         {
-            dx = -1;
+            dy = -1;
         }
         else if(e.Key == Key.Down)
         {
-            dx = 1;
+            dy = 1;
         }
 
         if(Keyboard.IsKeyDown(Key.LeftShift))
@@ -108,8 +108,8 @@ public partial class PointUserControl : UserControl, IDraggingElement
             // full mouse drag to canvas listeners.
             _canvas.RaiseDragStarted(this);
 
-            Point.X = Point.X + dy;
-            Point.Y = Point.Y + dx;
+            Point.X = Point.X + dx;
+            Point.Y = Point.Y + dy;
             // Reassigning the point to itself moves the marker on the canvas to the updated
             // coordinates.
             Point = Point;

@@ -77,16 +77,16 @@ public partial class SetupMeasurementWindow : Window
 		// Without a competition a default radial reference is used, stored nowhere.
 		cameraReferenceSettings ??= new RadialReferenceSettingsEntity { CameraIndex = cameraIndex };
 		DataContext = camera;
-		// The handler must be attached after ApplyReferenceSettings, because Measurement refers to
+		// The handler must be attached after ApplyReferenceSettings, because Reference refers to
 		// the instance that call just set up.
 		MeasurementControl.ApplyReferenceSettings(_measurementViewModel, cameraReferenceSettings);
-		MeasurementControl.Measurement.MeasurementChanged +=
-			Measurement_MeasurementChanged;
+		MeasurementControl.Reference.MeasurementChanged +=
+			Reference_MeasurementChanged;
 		InfoTextBlock.Text = $"Camera [{cameraIndex}] - " +
-			$"{MeasurementControl.Measurement.GetType().Name}";
+			$"{MeasurementControl.Reference.GetType().Name}";
 	}
 
-	private void Measurement_MeasurementChanged(object sender,
+	private void Reference_MeasurementChanged(object sender,
 		MeasurementChangedEventArgs e)
 	{
 		MeasurementTextBlock.Text = e.Measurement.InfoString ?? "";
@@ -107,7 +107,7 @@ public partial class SetupMeasurementWindow : Window
 
 	private void setupOpenCV_Click(object sender, RoutedEventArgs e)
 	{
-		var reference = MeasurementControl.Measurement;
+		var reference = MeasurementControl.Reference;
 		if (reference == null)
 		{
 			return;
@@ -216,10 +216,10 @@ public partial class SetupMeasurementWindow : Window
 			Insert(radialReference);
 		cameraReferenceSettings = radialReference;
 		MeasurementControl.ApplyReferenceSettings(_measurementViewModel, radialReference);
-		// The handler is attached again because a new measurement instance replaces the previous
+		// The handler is attached again because a new reference instance replaces the previous
 		// one.
-		MeasurementControl.Measurement.MeasurementChanged +=
-			Measurement_MeasurementChanged;
+		MeasurementControl.Reference.MeasurementChanged +=
+			Reference_MeasurementChanged;
 	}
 
 	private void menuSetupSegmented_Click(object sender, RoutedEventArgs e)
@@ -247,7 +247,7 @@ public partial class SetupMeasurementWindow : Window
 			Insert(segmentedReference);
 		cameraReferenceSettings = segmentedReference;
 		MeasurementControl.ApplyReferenceSettings(_measurementViewModel, segmentedReference);
-		MeasurementControl.Measurement.MeasurementChanged +=
-			Measurement_MeasurementChanged;
+		MeasurementControl.Reference.MeasurementChanged +=
+			Reference_MeasurementChanged;
 	}
 }

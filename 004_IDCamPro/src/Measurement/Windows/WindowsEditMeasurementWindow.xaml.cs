@@ -29,7 +29,7 @@ public partial class EditMeasurementWindow : Window
         Close();
     }
 
-    private void CancletButton_Click(object sender, RoutedEventArgs e)
+    private void CancelButton_Click(object sender, RoutedEventArgs e)
     {
         DialogResult = false;
         Close();

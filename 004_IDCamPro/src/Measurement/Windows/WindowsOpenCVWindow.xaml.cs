@@ -29,14 +29,14 @@ public partial class OpenCvWindow : Window
     /// <summary>
     /// Creates and shows the OpenCv window unless an instance is already open.
     /// </summary>
-    public static void Show(IReference measurementControlMeasurement)
+    public static void Show(IReference reference)
     {
         if (Instance != null)
         {
             return;
         }
 
-        Instance = new OpenCvWindow(measurementControlMeasurement);
+        Instance = new OpenCvWindow(reference);
 
         Instance.Show();
     }
@@ -77,7 +77,7 @@ public partial class OpenCvWindow : Window
             OpenCvTestCanvas.Children.Remove(_centerPointUc);
         }
 
-        _measurementPointUc = new PointUserControl(OpenCvTestCanvas, e.MeaurementPoint, "Biggest", new SolidColorBrush(Colors.Transparent), new SolidColorBrush(Colors.Red));
+        _measurementPointUc = new PointUserControl(OpenCvTestCanvas, e.MeasurementPoint, "Biggest", new SolidColorBrush(Colors.Transparent), new SolidColorBrush(Colors.Red));
         _centerPointUc = new PointUserControl(OpenCvTestCanvas, e.CenterPoint, "Center", new SolidColorBrush(Colors.Transparent), new SolidColorBrush(Colors.Green));
     }
 }

@@ -107,11 +107,11 @@ public partial class PerformMeasurementWindow : Window
         // The settings are applied before subscribing and before the change is raised, so the
         // first event already uses this camera's reference.
         MeasurementControl.ApplyReferenceSettings(_measurementViewModel, _cameraSettings);
-        MeasurementControl.Measurement.MeasurementChanged += MeasurementControl_MeasurementChanged;
+        MeasurementControl.Reference.MeasurementChanged += MeasurementControl_MeasurementChanged;
         // Raising the change once at load fills the text block and view model without waiting for
         // the user to click.
-        MeasurementControl.Measurement.OnMeasurementPointChanged();
+        MeasurementControl.Reference.OnMeasurementPointChanged();
 
-        InfoTextBlock.Text = $"SpeedTrap {_measurementViewModel.CameraIndex} - {MeasurementControl.Measurement.GetType().Name}";
+        InfoTextBlock.Text = $"SpeedTrap {_measurementViewModel.CameraIndex} - {MeasurementControl.Reference.GetType().Name}";
     }
 }

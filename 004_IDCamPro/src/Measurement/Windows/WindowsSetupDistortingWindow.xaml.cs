@@ -176,7 +176,7 @@ public partial class SetupDestortingWindow : Window
         }
     }
 
-    private void DoProcessImages(object? calcImage)
+    private void DoProcessImages(object? state)
     {
         while (true)
         {
@@ -198,14 +198,14 @@ public partial class SetupDestortingWindow : Window
         }
     }
 
-    private void ApplyFrame(BitmapSource arg)
+    private void ApplyFrame(BitmapSource image)
     {
         // The canvas is sized from the raw frame before undistortion, in pixel units rather than
         // device-independent units.
-        ImageCanvas.Width = arg.PixelWidth;
-        ImageCanvas.Height = arg.PixelHeight;
-        arg = _settingsVm.Undistort(arg);
-        LiveImage.Source = arg;
+        ImageCanvas.Width = image.PixelWidth;
+        ImageCanvas.Height = image.PixelHeight;
+        image = _settingsVm.Undistort(image);
+        LiveImage.Source = image;
     }
 
     private void LiveModeCheckBox_Checked(object sender, RoutedEventArgs e)
