@@ -15,8 +15,6 @@ public class DockingManager : evdaro.Wpf.Docking.DockingPanel
 
     public void Show(bool isEvaluationLayout)
     {
-        var mainWindow = Application.Current;
-
         // These are the view types the base panel may restore from the layout file.
         base.Show(GetLayoutFilename(isEvaluationLayout), typeof(LiveCameraView), typeof(NavigationView), typeof(DetailsView), typeof(MeasurementsView), typeof(evdaro.Wpf.Docking.LogView));
     }

@@ -62,12 +62,12 @@ public class KeyboardBindings : global::evdaro.Wpf.CommandBindings.KeyboardBindi
     /// Open manual recording started by key down; null when none is running. Key repeat while held
     /// does not queue a second start, because of the null check.
     /// </summary>
-    RecordMarkerViewModel sr;
+    RecordMarkerViewModel manualRecording;
     /// <summary>
     /// Open continuous recording on channel "R"; null when F7 would start one, non-null when F7
     /// would stop it.
     /// </summary>
-    RecordMarkerViewModel cr;
+    RecordMarkerViewModel continuousRecording;
 
     public override void OnProcessBinding(KeyboardBinding binding)
     {
@@ -91,9 +91,9 @@ public class KeyboardBindings : global::evdaro.Wpf.CommandBindings.KeyboardBindi
             case Commands.StartRecording:
                 // Only one held recording at a time; a start while one is open is ignored rather
                 // than replacing it, which would orphan the first.
-                if (sr is null)
+                if (manualRecording is null)
                 {
-                    sr = App.FrameRecorder.EnqueueStartRecording(new()
+                    manualRecording = App.FrameRecorder.EnqueueStartRecording(new()
                     {
                         Timestamp = Clock.DateTimeNow,
                         Channel = "",
@@ -104,13 +104,13 @@ public class KeyboardBindings : global::evdaro.Wpf.CommandBindings.KeyboardBindi
             case Commands.StopRecording:
                 // A key up without a matching key down, such as focus arriving while the key was
                 // held, is ignored.
-                if (sr is not null)
+                if (manualRecording is not null)
                 {
-                    sr.End = Clock.Now;
-                    App.FrameRecorder.EnqueueStopRecording(sr);
+                    manualRecording.End = Clock.Now;
+                    App.FrameRecorder.EnqueueStopRecording(manualRecording);
                     // Cleared after queuing the stop so the next key down starts a fresh recording
                     // instead of reusing the ended one.
-                    sr = null;
+                    manualRecording = null;
                 }
                 break;
             // Competition may be null before one is loaded, so navigation keys silently do nothing
@@ -135,9 +135,9 @@ public class KeyboardBindings : global::evdaro.Wpf.CommandBindings.KeyboardBindi
             case Commands.StartStopContinousRecording:
                 // Toggle by state rather than by key direction, because this binding fires once
                 // per press.
-                if (cr is null)
+                if (continuousRecording is null)
                 {
-                    cr = App.FrameRecorder.EnqueueStartRecording(new()
+                    continuousRecording = App.FrameRecorder.EnqueueStartRecording(new()
                     {
                         Timestamp = Clock.DateTimeNow,
                         Channel = "R",
@@ -148,9 +148,9 @@ public class KeyboardBindings : global::evdaro.Wpf.CommandBindings.KeyboardBindi
                 {
                     // End is stamped before queuing the stop so the recorder sees the final
                     // length.
-                    cr.End = Clock.Now;
-                    App.FrameRecorder.EnqueueStopRecording(cr);
-                    cr = null;
+                    continuousRecording.End = Clock.Now;
+                    App.FrameRecorder.EnqueueStopRecording(continuousRecording);
+                    continuousRecording = null;
                 }
                 break;
         }

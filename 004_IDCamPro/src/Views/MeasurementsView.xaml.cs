@@ -202,22 +202,22 @@ public partial class MeasurementsView : UserControl, IDockingView
 
         // Edits work on a mapped copy so that cancelling leaves the original untouched; the
         // changes are only mapped back on a true result.
-        var m = App.Mapper.Map<MeasurementViewModel>(measurement);
+        var mappedMeasurement = App.Mapper.Map<MeasurementViewModel>(measurement);
 
-        m.Frame = App.CompetitionDispatcher.Competition.Frames.FirstOrDefault(x => x.Id == measurement.FrameId);
+        mappedMeasurement.Frame = App.CompetitionDispatcher.Competition.Frames.FirstOrDefault(x => x.Id == measurement.FrameId);
 
         // A measurement whose frame is no longer in the competition cannot be measured, so the
         // editor is not opened.
-        if (m.Frame is null)
+        if (mappedMeasurement.Frame is null)
             return;
 
-        m.Frame.LoadImage();
+        mappedMeasurement.Frame.LoadImage();
 
-        if (new PerformMeasurementWindow(m).ShowDialog() == true)
+        if (new PerformMeasurementWindow(mappedMeasurement).ShowDialog() == true)
         {
-            App.Mapper.Map(m, measurement);
+            App.Mapper.Map(mappedMeasurement, measurement);
             // The timestamp is the measured frame's, as for a measurement made by Shift-click.
-            measurement.Timestamp = m.Frame.TimestampToUse;
+            measurement.Timestamp = mappedMeasurement.Frame.TimestampToUse;
 
             App.CompetitionDispatcher.Competition.UpdateMeasurement(measurement);
         }

@@ -26,7 +26,7 @@ namespace IDCamPro.Views
     public partial class NavigationView : UserControl, IDockingView
     {
         #region properties
-        private App ac = null!;
+        private App app = null!;
         #endregion
 
 
@@ -56,14 +56,14 @@ namespace IDCamPro.Views
         public void OnOpened()
         {
             // The app instance is captured here rather than in the constructor, so every handler
-            // that reads ac relies on OnOpened having run first; an event raised before that would
+            // that reads app relies on OnOpened having run first; an event raised before that would
             // dereference null.
-            this.ac = (Application.Current as App)!;
-            this.DataContext = this.ac;
+            this.app = (Application.Current as App)!;
+            this.DataContext = this.app;
 
             // Date and time patterns are joined with a single space, so a date pattern
             // "dd.MM.yyyy" and time pattern "HH:mm:ss.fff" give "dd.MM.yyyy HH:mm:ss.fff".
-            var pattern = this.ac.DatePattern + " " + this.ac.TimePattern;
+            var pattern = this.app.DatePattern + " " + this.app.TimePattern;
 
             // Column 0 of every listed grid is cast to GridDateTimeColumn with a null-forgiving
             // operator, so each of these grids must keep a date-time column first or this throws
@@ -80,12 +80,12 @@ namespace IDCamPro.Views
 
             }.ForEach(c => ((c.Columns[0] as GridDateTimeColumn)!).CustomPattern = pattern);
 
-            ((RecordingsDataGrid.Columns[1] as GridDateTimeColumn)!).CustomPattern = ac.TimePattern;
-            ((RecordingsDataGrid.Columns[2] as GridDateTimeColumn)!).CustomPattern = ac.TimePattern;
+            ((RecordingsDataGrid.Columns[1] as GridDateTimeColumn)!).CustomPattern = app.TimePattern;
+            ((RecordingsDataGrid.Columns[2] as GridDateTimeColumn)!).CustomPattern = app.TimePattern;
             // The measurements tab is hidden only while measurement mode is Off; the mode is read
             // once per opening, so a later config change is not reflected until the view is opened
             // again.
-            MeasurementsTabItem.Visibility = ac.Helper.Config.Value.MeasurementMode == MeasurementModes.Off ? Visibility.Collapsed : Visibility.Visible;
+            MeasurementsTabItem.Visibility = app.Helper.Config.Value.MeasurementMode == MeasurementModes.Off ? Visibility.Collapsed : Visibility.Visible;
         }
 
         public void OnClosed()
@@ -101,7 +101,7 @@ namespace IDCamPro.Views
             // type test and nothing is saved for them.
             if (SelectionHelper.GetRecordAtRowIndex(sender as SfDataGrid, e.RowColumnIndex.RowIndex) is BibMarkerViewModel bibMarker)
             {
-                ac.CompetitionDispatcher.Competition.UpdateBib(bibMarker);
+                app.CompetitionDispatcher.Competition.UpdateBib(bibMarker);
             }
         }
 
@@ -109,15 +109,15 @@ namespace IDCamPro.Views
         {
             if (SelectionHelper.GetRecordAtRowIndex(sender as SfDataGrid, e.RowColumnIndex.RowIndex) is RecordMarkerViewModel recordMarker)
             {
-                ac.CompetitionDispatcher.Competition.UpdateRecord(recordMarker);
+                app.CompetitionDispatcher.Competition.UpdateRecord(recordMarker);
             }
         }
 
-        private void OnRecordings1DataGrid_CurrentCellEndEdit(object sender, Syncfusion.UI.Xaml.Grid.CurrentCellEndEditEventArgs e)
+        private void OnRecordingsDataGrid_CurrentCellEndEdit(object sender, Syncfusion.UI.Xaml.Grid.CurrentCellEndEditEventArgs e)
         {
             if (SelectionHelper.GetRecordAtRowIndex(sender as SfDataGrid, e.RowColumnIndex.RowIndex) is RecordingViewModel recording)
             {
-                ac.CompetitionDispatcher.Competition.UpdateRecording(recording);
+                app.CompetitionDispatcher.Competition.UpdateRecording(recording);
             }
         }
 
@@ -127,13 +127,13 @@ namespace IDCamPro.Views
         /// </summary>
         internal void ToggleShowNextRecordingMode()
         {
-            if (this.ac.Helper.Config.Value.ShowNextRecordingMode == ShowNextRecordingModes.None)
+            if (this.app.Helper.Config.Value.ShowNextRecordingMode == ShowNextRecordingModes.None)
             {
-                this.ac.Helper.Config.Value.ShowNextRecordingMode = ShowNextRecordingModes.GotoNextFrameAndStop;
+                this.app.Helper.Config.Value.ShowNextRecordingMode = ShowNextRecordingModes.GotoNextFrameAndStop;
             }
             else
             {
-                this.ac.Helper.Config.Value.ShowNextRecordingMode = ShowNextRecordingModes.None;
+                this.app.Helper.Config.Value.ShowNextRecordingMode = ShowNextRecordingModes.None;
             }
         }
 
@@ -173,7 +173,7 @@ namespace IDCamPro.Views
         {
             if ((sender as SfDataGrid)!.SelectedItem is BibMarkerViewModel item)
             {
-                ac.CompetitionDispatcher.Competition.SelectedTimestamp = item.Timestamp;
+                app.CompetitionDispatcher.Competition.SelectedTimestamp = item.Timestamp;
             }
         }
 
@@ -181,7 +181,7 @@ namespace IDCamPro.Views
         {
             if ((sender as SfDataGrid)!.SelectedItem is RecordMarkerViewModel item)
             {
-                ac.CompetitionDispatcher.Competition.SelectedTimestamp = item.Timestamp;
+                app.CompetitionDispatcher.Competition.SelectedTimestamp = item.Timestamp;
             }
         }
 
@@ -189,7 +189,7 @@ namespace IDCamPro.Views
         {
             if ((sender as SfDataGrid)!.SelectedItem is BibMarkerViewModel item)
             {
-                ac.CompetitionDispatcher.Competition.SelectedTimestamp = item.Timestamp;
+                app.CompetitionDispatcher.Competition.SelectedTimestamp = item.Timestamp;
             }
         }
 
@@ -197,7 +197,7 @@ namespace IDCamPro.Views
         {
             if ((sender as SfDataGrid)!.SelectedItem is MeasurementViewModel item)
             {
-                ac.CompetitionDispatcher.Competition.SelectedTimestamp = item.Timestamp;
+                app.CompetitionDispatcher.Competition.SelectedTimestamp = item.Timestamp;
             }
         }
 
@@ -205,23 +205,23 @@ namespace IDCamPro.Views
         {
             if ((sender as SfDataGrid)!.SelectedItem is RecordingViewModel item)
             {
-                ac.CompetitionDispatcher.Competition.SelectedTimestamp = item.Timestamp;
+                app.CompetitionDispatcher.Competition.SelectedTimestamp = item.Timestamp;
             }
         }
 
-        private void BibMarkers1DataGrid_SelectionChanged(object sender, GridSelectionChangedEventArgs e)
+        private void BibMarkersInRecordingsDataGrid_SelectionChanged(object sender, GridSelectionChangedEventArgs e)
         {
             if ((sender as SfDataGrid)!.SelectedItem is BibMarkerViewModel item)
             {
-                ac.CompetitionDispatcher.Competition.SelectedTimestamp = item.Timestamp;
+                app.CompetitionDispatcher.Competition.SelectedTimestamp = item.Timestamp;
             }
         }
 
-        private void RecordMarkers1DataGrid_SelectionChanged(object sender, GridSelectionChangedEventArgs e)
+        private void RecordMarkersInRecordingsDataGrid_SelectionChanged(object sender, GridSelectionChangedEventArgs e)
         {
             if ((sender as SfDataGrid)!.SelectedItem is RecordMarkerViewModel item)
             {
-                ac.CompetitionDispatcher.Competition.SelectedTimestamp = item.Timestamp;
+                app.CompetitionDispatcher.Competition.SelectedTimestamp = item.Timestamp;
             }
         }
 
@@ -236,7 +236,7 @@ namespace IDCamPro.Views
         /// </summary>
         private async void OnRefreshWarningsButton_Click(object sender, RoutedEventArgs e)
         {
-            await this.ac.CompetitionDispatcher.Competition.RefreshWarningsAsync()
+            await this.app.CompetitionDispatcher.Competition.RefreshWarningsAsync()
                 .RunAsync(
                     beforeAction: () => this.RefreshWarningsDisable()
                 , afterAction: () => this.RefreshWarningsEnable());
@@ -311,7 +311,7 @@ namespace IDCamPro.Views
             var list = this.BibMarkersDataGrid.SelectedItems
                 .OfType<BibMarkerViewModel>()!.ToList();
 
-            this.ac.CompetitionDispatcher.Competition.DeleteBibMarkers(list);
+            this.app.CompetitionDispatcher.Competition.DeleteBibMarkers(list);
         }
 
         /// <summary>
@@ -322,7 +322,7 @@ namespace IDCamPro.Views
             var list = this.RecordMarkersDataGrid.SelectedItems
                 .OfType<RecordMarkerViewModel>()!.ToList();
 
-            this.ac.CompetitionDispatcher.Competition.DeleteRecordMarkers(list);
+            this.app.CompetitionDispatcher.Competition.DeleteRecordMarkers(list);
         }
 
         /// <summary>
@@ -333,7 +333,7 @@ namespace IDCamPro.Views
             var list = this.RecordingsDataGrid.SelectedItems
                 .OfType<RecordingViewModel>()!.ToList();
 
-            this.ac.CompetitionDispatcher.Competition.DeleteRecordings(list);
+            this.app.CompetitionDispatcher.Competition.DeleteRecordings(list);
         }
         #endregion
     }
