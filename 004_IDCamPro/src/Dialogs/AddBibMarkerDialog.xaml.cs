@@ -24,7 +24,7 @@ public partial class AddBibMarkerDialog : Window
 	private readonly App _app;
 	private readonly DateTime _evaluationTime;
 	internal string Bib;
-	private bool _loaded;
+	private bool _okHandled;
 
 
 	public AddBibMarkerDialog(DateTime evaluationTime)
@@ -105,12 +105,12 @@ public partial class AddBibMarkerDialog : Window
 	{
 		// Enter in the bib box and the OK button both reach here, and the push below awaits; this
 		// flag makes the first call the only one that adds a marker.
-		if (_loaded)
+		if (_okHandled)
 		{
 			return;
 		}
 
-		_loaded = true;
+		_okHandled = true;
 
 		// The time box is editable and gives the time of day on the evaluated frame's date; if the
 		// text no longer matches this exact format the parse fails and the marker gets

@@ -293,33 +293,33 @@ namespace IDCamPro.UserControls
 
         private void SetupMeasurementMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            var parameter = (sender as FrameworkElement).DataContext as Camera;
+            var camera = (sender as FrameworkElement).DataContext as Camera;
 
             // The setup window receives the camera's position in the dispatcher's camera list; a
             // camera not in that list gives -1.
-            new SetupMeasurementWindow((Application.Current as App).CameraDispatcher.Cameras.IndexOf(parameter)).ShowDialog();
+            new SetupMeasurementWindow((Application.Current as App).CameraDispatcher.Cameras.IndexOf(camera)).ShowDialog();
         }
 
         private void SettingsMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            var parameter = (sender as FrameworkElement).DataContext as Camera;
-            if (parameter == null) return;
+            var camera = (sender as FrameworkElement).DataContext as Camera;
+            if (camera == null) return;
 
-            if (parameter.Value is WebcamCapture webcamCapture)
+            if (camera.Value is WebcamCapture webcamCapture)
             {
                 webcamCapture.OpenSettings();
 
                 return;
             }
 
-            if (parameter.Value is MjpegCamera mjpegCamcorder)
+            if (camera.Value is MjpegCamera mjpegCamcorder)
             {
                 mjpegCamcorder.OpenBrowser();
 
                 return;
             }
 
-            if (parameter.Value is H264Camera h264Camcorder)
+            if (camera.Value is H264Camera h264Camcorder)
             {
                 h264Camcorder.OpenBrowser();
 
@@ -329,25 +329,25 @@ namespace IDCamPro.UserControls
 
         private async void StartMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            var parameter = (sender as FrameworkElement).DataContext as Camera;
-            if (parameter == null) return;
+            var camera = (sender as FrameworkElement).DataContext as Camera;
+            if (camera == null) return;
 
-            await parameter.Value.StartAsync();
+            await camera.Value.StartAsync();
         }
 
         private void SetupDistortionMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            var parameter = (sender as FrameworkElement).DataContext as Camera;
+            var camera = (sender as FrameworkElement).DataContext as Camera;
 
-            new SetupDestortingWindow((Application.Current as App).CameraDispatcher.Cameras.IndexOf(parameter)).ShowDialog();
+            new SetupDestortingWindow((Application.Current as App).CameraDispatcher.Cameras.IndexOf(camera)).ShowDialog();
         }
 
         private async void StartButton_Click(object sender, RoutedEventArgs e)
         {
-            var parameter = (sender as FrameworkElement).DataContext as Camera;
-            if (parameter == null) return;
+            var camera = (sender as FrameworkElement).DataContext as Camera;
+            if (camera == null) return;
 
-            await parameter.Value.StartAsync();
+            await camera.Value.StartAsync();
         }
 
         private async void DetectSerialNumberMenuItem_Click(object sender, RoutedEventArgs e)

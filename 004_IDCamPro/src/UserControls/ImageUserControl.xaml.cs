@@ -41,7 +41,7 @@ namespace IDCamPro.UserControls
             // Background thread, so the endless loader loop never keeps the process alive on exit.
             new Thread(GetImageAsync) { IsBackground = true }.Start();
         }
-        private void GetImageAsync(object? obj)
+        private void GetImageAsync(object? state)
         {
             while (true)
             {

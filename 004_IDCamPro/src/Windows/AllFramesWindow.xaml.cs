@@ -104,7 +104,7 @@ namespace IDCamPro.Windows
             // controls are bound to the UI thread.
             await Task.Run(() =>
             {
-                var frameToUpdateBitmap = 0;
+                var progress = 0;
 
                 foreach(var frame in frames)
                 {
@@ -119,10 +119,10 @@ namespace IDCamPro.Windows
                     File.WriteAllBytes(filename, imageData.JpegBytes);
                     framesSaved++;
 
-                    frameToUpdateBitmap++;
+                    progress++;
                     // Progress counts frames rather than files, to match Maximum set to the frame
                     // count.
-                    Dispatcher.Invoke(() => Progressbar.Value = frameToUpdateBitmap);
+                    Dispatcher.Invoke(() => Progressbar.Value = progress);
                 }
             });
 

@@ -42,7 +42,7 @@ namespace IDCamPro.Windows
             var settings = app.Helper.Settings.Value.DetailsWindowPositions.Skip(cameraIndex).First();
             this.AddWindowPersistance(settings);
 
-            app.CompetitionDispatcher.Competition.SelectedFrames.CollectionChanged += SelectedFramesChanged_DataContext;
+            app.CompetitionDispatcher.Competition.SelectedFrames.CollectionChanged += SelectedFrames_CollectionChanged;
             // Indexing throws when SelectedFrames has no slot for this camera; the change handler
             // uses FirstOrDefault and sets null instead.
             DataContext = app.CompetitionDispatcher.Competition.SelectedFrames[cameraIndex];
@@ -52,7 +52,7 @@ namespace IDCamPro.Windows
         /// Takes the frame again on every collection change, so the window keeps showing this
         /// camera's current selection.
         /// </summary>
-        private void SelectedFramesChanged_DataContext(object sender, NotifyCollectionChangedEventArgs e)
+        private void SelectedFrames_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             DataContext = app.CompetitionDispatcher.Competition.SelectedFrames.Skip(cameraIndex).FirstOrDefault();
         }
@@ -69,7 +69,7 @@ namespace IDCamPro.Windows
                 return;
             }
 
-            competition.SelectedFrames.CollectionChanged -= SelectedFramesChanged_DataContext;
+            competition.SelectedFrames.CollectionChanged -= SelectedFrames_CollectionChanged;
         }
 
         private void DetailsImageWindow_PreviewKeyDown(object sender, KeyEventArgs e)

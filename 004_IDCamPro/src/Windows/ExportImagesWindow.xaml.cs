@@ -13,22 +13,18 @@ namespace IDCamPro.Windows
 {
     public partial class ExportImagesWindow : Window
     {
-        /// <summary>
-        /// Shadows Window.Dispatcher with the running App instance; the UI-thread dispatcher must
-        /// be reached through base.Dispatcher.
-        /// </summary>
-        App Dispatcher;
+        App app;
 
         public ExportImagesWindow()
         {
-            Dispatcher = System.Windows.Application.Current as App;
+            app = System.Windows.Application.Current as App;
             this.SetTheme();
             InitializeComponent();
         }
 
         private void OnInitialized(object sender, EventArgs e)
         {
-            this.DataContext = Dispatcher.Helper.Config.Value;
+            this.DataContext = app.Helper.Config.Value;
             this.Owner = (System.Windows.Application.Current as App).MainWindow;
         }
 
@@ -39,7 +35,7 @@ namespace IDCamPro.Windows
 
         private void LoadMarkers(object sender, System.Windows.RoutedEventArgs e)
         {
-            var markers = Dispatcher.CompetitionDispatcher.Competition.BibMarkers.ToList();
+            var markers = app.CompetitionDispatcher.Competition.BibMarkers.ToList();
             EvaluationMarkersListBox.ItemsSource = markers;
         }
 
@@ -68,7 +64,7 @@ namespace IDCamPro.Windows
             // time plus the configured offset, in the order Frames is enumerated. Example: marker
             // 12:00:05 with offset -0.5 takes the first frame at or after 12:00:04.5. Returns null
             // when no frame of that camera is that late.
-            return Dispatcher.CompetitionDispatcher.Competition.Frames.FirstOrDefault(e => e.TimestampToUse >= marker.TimestampToUse + TimeSpan.FromSeconds(Dispatcher.Helper.Config.Value.ExportImagesTimeOffset) && e.CameraIndex == cameraIndex);
+            return app.CompetitionDispatcher.Competition.Frames.FirstOrDefault(e => e.TimestampToUse >= marker.TimestampToUse + TimeSpan.FromSeconds(app.Helper.Config.Value.ExportImagesTimeOffset) && e.CameraIndex == cameraIndex);
         }
 
         private async void ExportImages(object sender, RoutedEventArgs e)
@@ -77,16 +73,16 @@ namespace IDCamPro.Windows
             // With nothing selected, every marker is exported.
             if (!markers.Any())
             {
-                markers = Dispatcher.CompetitionDispatcher.Competition.BibMarkers.ToList();
+                markers = app.CompetitionDispatcher.Competition.BibMarkers.ToList();
             }
 
-            if(Dispatcher.Helper.Config.Value.ExportImagesDirectory.IsNullOrEmpty())
+            if(app.Helper.Config.Value.ExportImagesDirectory.IsNullOrEmpty())
             {
                 ChooseDirectory(null, null);
             }
 
             // Checked again because the folder dialog may have been cancelled.
-            if(Dispatcher.Helper.Config.Value.ExportImagesDirectory.IsNullOrEmpty()) return;
+            if(app.Helper.Config.Value.ExportImagesDirectory.IsNullOrEmpty()) return;
 
             Progressbar.Minimum = 0;
             Progressbar.Maximum = markers.Count;
@@ -94,7 +90,7 @@ namespace IDCamPro.Windows
             ButtonPanel.Visibility = Visibility.Collapsed;
             int exported = 0;
             // The loop runs off the UI thread, so controls may only be touched through
-            // base.Dispatcher.Invoke.
+            // Dispatcher.Invoke.
             await Task.Run(() =>
             {
                 int progress = 0;
@@ -102,7 +98,7 @@ namespace IDCamPro.Windows
                 {
                     // Camera indices run from 0 to Cameras.Count - 1 and are written into the file
                     // name one-based.
-                    for (int i = 0; i < Dispatcher.Helper.Config.Value.Cameras.Count; i++)
+                    for (int i = 0; i < app.Helper.Config.Value.Cameras.Count; i++)
                     {
                         var frame = FindFrameForMarker(marker, i);
                         if (frame != null)
@@ -111,7 +107,7 @@ namespace IDCamPro.Windows
                             // Two markers with the same second and bib produce the same name, and
                             // File.WriteAllBytes overwrites the earlier file.
                             var filename = $"{marker.TimestampToUse:yyyyMMdd-HHmmss}-BIB{marker.Bib}-{(i + 1)}.jpg";
-                            filename = Path.Combine(Dispatcher.Helper.Config.Value.ExportImagesDirectory, filename);
+                            filename = Path.Combine(app.Helper.Config.Value.ExportImagesDirectory, filename);
                             File.WriteAllBytes(filename, payload.JpegBytes);
                             // Counts files written, not markers; a marker with no matching frame
                             // on any camera adds nothing.
@@ -119,7 +115,7 @@ namespace IDCamPro.Windows
                         }
                     }
                     progress++;
-                    base.Dispatcher.Invoke(() =>
+                    Dispatcher.Invoke(() =>
                     {
                         Progressbar.Value = progress;
                     });
@@ -149,9 +145,9 @@ namespace IDCamPro.Windows
            
             if (dlg.ShowDialog() == Forms.DialogResult.OK)
             {
-                Dispatcher.Helper.Config.Value.ExportImagesDirectory = dlg.SelectedPath;
+                app.Helper.Config.Value.ExportImagesDirectory = dlg.SelectedPath;
                 // Raised by hand so the read-only path box bound to ExportImagesDirectory updates.
-                Dispatcher.Helper.Config.Value.OnPropertyChanged("ExportImagesDirectory");
+                app.Helper.Config.Value.OnPropertyChanged("ExportImagesDirectory");
             }
         }
     }

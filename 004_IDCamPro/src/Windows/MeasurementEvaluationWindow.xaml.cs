@@ -207,14 +207,14 @@ public partial class MeasurementEvaluationWindow
 
     private void SaveAsFileButton_Click(object sender, RoutedEventArgs e)
     {
-        System.Windows.Forms.FolderBrowserDialog folderBrowserDialogNew = new();
+        System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new();
 
-        if (folderBrowserDialogNew.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+        if (folderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
         {
             foreach (MeasurementViewModel measurement in _App.CompetitionDispatcher.Competition.Measurements.Where(m =>
                 m.MeasurementMeters.HasValue).ToList())
             {
-                string directory = folderBrowserDialogNew.SelectedPath;
+                string directory = folderBrowserDialog.SelectedPath;
                 // One PNG per measurement, named by its timestamp to the millisecond.
                 string filename = Path.Combine(directory, $"{measurement.GetExportImageFilename()}.png");
                 measurement.Export(filename);

@@ -149,7 +149,7 @@ public partial class TransponderMappingWindow : Window
                     totalRowsAffected += rowsAffectedTransponderMappings;
                     totalRowsNotFound += rowsNotFoundTransponderMappings;
 
-                    var duplicateKeysString = $"Aggiunte al database di mapping di IDCamPro {totalRowsAffected} mappature. Non è stato trovato un match in IDCamPro per {totalRowsNotFound} mappature.";
+                    var summary = $"Aggiunte al database di mapping di IDCamPro {totalRowsAffected} mappature. Non è stato trovato un match in IDCamPro per {totalRowsNotFound} mappature.";
                     // Keys mapped to different bibs across both sources are listed as a warning; for
                     // example, a chip present in both lists with two different bibs appears once
                     // with both values.
@@ -157,11 +157,11 @@ public partial class TransponderMappingWindow : Window
 
                     if (duplicateKeys.Any())
                     {
-                        MessageBox.Show($"{duplicateKeysString}\nAttenzione, ci sono chiavi (transponder) ripetute in RaceResult che hanno mappature differenti. Per le seguenti chiavi vale l'ultima mappatura:\n\n{string.Join("\n\n", duplicateKeys.Select(x => $"{x.Key}: {string.Join(", ", x.Select(y => y.Value))}"))}", "Avviso", MessageBoxButton.OK, MessageBoxImage.Warning);
+                        MessageBox.Show($"{summary}\nAttenzione, ci sono chiavi (transponder) ripetute in RaceResult che hanno mappature differenti. Per le seguenti chiavi vale l'ultima mappatura:\n\n{string.Join("\n\n", duplicateKeys.Select(x => $"{x.Key}: {string.Join(", ", x.Select(y => y.Value))}"))}", "Avviso", MessageBoxButton.OK, MessageBoxImage.Warning);
                     }
                     else
                     {
-                        MessageBox.Show(duplicateKeysString ?? "", "Mapping caricato", MessageBoxButton.OK, MessageBoxImage.Information);
+                        MessageBox.Show(summary ?? "", "Mapping caricato", MessageBoxButton.OK, MessageBoxImage.Information);
                     }
                 }
             }
