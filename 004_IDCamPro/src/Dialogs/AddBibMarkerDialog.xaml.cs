@@ -90,7 +90,7 @@ public partial class AddBibMarkerDialog : Window
 		PushToRaceResultCheckBox.IsChecked = _app.RaceResult.IsTimePushEnabled;
 	}
 
-	private void OnBibTextBoxGotFocus(object sender, RoutedEventArgs e)
+	private void FocusBibTextBox(object sender, RoutedEventArgs e)
 	{
 		BibTextBox.Focus();
 	}

@@ -23,12 +23,12 @@ namespace IDCamPro.UserControls
     /// </summary>
     public partial class ImageUserControl : UserControl
     {
+        App _app;
+        FrameViewModel _frame;
         /// <summary>
         /// Auto-reset event: several Set calls before the loader wakes collapse into one load of
         /// whatever _frame holds at that moment.
         /// </summary>
-        App _app;
-        FrameViewModel _frame;
         AutoResetEvent _backgroundEvent = new AutoResetEvent(false);
 
         public ImageUserControl()
@@ -192,7 +192,7 @@ namespace IDCamPro.UserControls
         {
             if (sender is FrameworkElement fe)
             {
-                if (fe.DataContext is FrameViewModel fwm)
+                if (fe.DataContext is FrameViewModel)
                 {
                     (_app.MainWindow as MainWindow)?.ShowAddBibMarkerDialog();
                 }

@@ -161,7 +161,7 @@ public partial class TransponderMappingWindow : Window
                     }
                     else
                     {
-                        MessageBox.Show(summary ?? "", "Mapping caricato", MessageBoxButton.OK, MessageBoxImage.Information);
+                        MessageBox.Show(summary, "Mapping caricato", MessageBoxButton.OK, MessageBoxImage.Information);
                     }
                 }
             }

@@ -64,7 +64,7 @@ public partial class PointUserControl : UserControl, IDraggingElement
         }
     }
 
-    private void OnMouseDown(object sender, MouseButtonEventArgs e)
+    private void UserControl_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
     {
         Focus();
         Keyboard.Focus(this);

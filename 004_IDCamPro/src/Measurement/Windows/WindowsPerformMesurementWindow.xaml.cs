@@ -88,7 +88,7 @@ public partial class PerformMeasurementWindow : Window
 
     private void Window_Loaded(object sender, RoutedEventArgs e)
     {
-        var positionHelper = new WindowPersistance(this, _app.Helper.Config.Value.ProcessMeasurementWindowPosition);
+        new WindowPersistance(this, _app.Helper.Config.Value.ProcessMeasurementWindowPosition);
         // Measuring needs the reference settings for this camera index; Competition must already
         // be set or this line throws.
         _cameraSettings = _app.CompetitionDispatcher.Competition!._cameraReferencesCollection.FindOne(r => r.CameraIndex == _measurementViewModel.CameraIndex);

@@ -49,7 +49,7 @@ public partial class SetupDestortingWindow : Window
 
     private void Window_Initialized(object sender, EventArgs e)
     {
-        var positionHelper = new WindowPersistance(this, _app.Helper.Config.Value.SetupDistortionWindowPosition);
+        new WindowPersistance(this, _app.Helper.Config.Value.SetupDistortionWindowPosition);
 
         // Frames from this camera arrive on the capture thread; the handler only stores the latest
         // frame and signals the worker.
