@@ -23,12 +23,12 @@ namespace IDCamPro.UserControls
     /// </summary>
     public partial class ImageUserControl : UserControl
     {
+        App _app;
+        FrameViewModel _frame;
         /// <summary>
         /// Auto-reset event: several Set calls before the loader wakes collapse into one load of
         /// whatever _frame holds at that moment.
         /// </summary>
-        App _app;
-        FrameViewModel _frame;
         AutoResetEvent _backgroundEvent = new AutoResetEvent(false);
 
         public ImageUserControl()
@@ -41,7 +41,7 @@ namespace IDCamPro.UserControls
             // Background thread, so the endless loader loop never keeps the process alive on exit.
             new Thread(GetImageAsync) { IsBackground = true }.Start();
         }
-        private void GetImageAsync(object? obj)
+        private void GetImageAsync(object? state)
         {
             while (true)
             {
@@ -192,7 +192,7 @@ namespace IDCamPro.UserControls
         {
             if (sender is FrameworkElement fe)
             {
-                if (fe.DataContext is FrameViewModel fwm)
+                if (fe.DataContext is FrameViewModel)
                 {
                     (_app.MainWindow as MainWindow)?.ShowAddBibMarkerDialog();
                 }
