@@ -20,9 +20,9 @@ public class RaceresultUbidium : ITiming
         set => _settings = value;
     }
 
-    private Grpc.Core.AsyncDuplexStreamingCall<global::RaceResult.Ubidium.PassingRequest, global::RaceResult.Ubidium.PassingResponse>? _passingStream;
+    private AsyncDuplexStreamingCall<PassingRequest, PassingResponse>? _passingStream;
 
-    private Grpc.Core.AsyncDuplexStreamingCall<global::RaceResult.Ubidium.StatusRequest, global::RaceResult.Ubidium.StatusResponse>? _statusStream;
+    private AsyncDuplexStreamingCall<StatusRequest, StatusResponse>? _statusStream;
 
     private CancellationTokenSource? _cancellationTokenSource;
 
@@ -120,7 +120,7 @@ public class RaceresultUbidium : ITiming
 
     public event EventHandler<UbidiumPassingEventArgs>? UbidiumPassingReceived;
 
-    private void OnUbidiumPassingReceived(global::RaceResult.Ubidium.Passing passing)
+    private void OnUbidiumPassingReceived(Passing passing)
     {
         UbidiumPassingReceived?.Invoke(this, new UbidiumPassingEventArgs { Passing = passing });
     }
@@ -153,7 +153,7 @@ public class RaceresultUbidium : ITiming
                     OnConnectionStateChanged(ConnectionState.Connected);
                 }
 
-                global::RaceResult.Ubidium.PassingResponse response = passingStream.ResponseStream.Current;
+                PassingResponse response = passingStream.ResponseStream.Current;
 
                 if(string.IsNullOrEmpty(deviceId))
                 {
@@ -165,7 +165,7 @@ public class RaceresultUbidium : ITiming
 
                 switch(response.Passing.DataCase)
                 {
-                    case global::RaceResult.Ubidium.Passing.DataOneofCase.Passive:
+                    case Passing.DataOneofCase.Passive:
                         var pe = new PassingEventArgs(response.Passing.Transponder.Id, GetTime(response.Passing.Time))
                                  {
                                      Channel = "F"
@@ -174,7 +174,7 @@ public class RaceresultUbidium : ITiming
                         OnPassingReceived(pe);
 
                         break;
-                    case global::RaceResult.Ubidium.Passing.DataOneofCase.Active:
+                    case Passing.DataOneofCase.Active:
                         var pe2 = new PassingEventArgs(response.Passing.Transponder.Id, GetTime(response.Passing.Time))
                                   {
                                       IsStoredDetection = false
@@ -185,7 +185,7 @@ public class RaceresultUbidium : ITiming
                         OnPassingReceived(pe2);
 
                         break;
-                    case global::RaceResult.Ubidium.Passing.DataOneofCase.Marker:
+                    case Passing.DataOneofCase.Marker:
                         var ie = new ImpulseEventArgs
                                  {
                                      Timestamp = GetTime(response.Passing.Time)
@@ -231,7 +231,7 @@ public class RaceresultUbidium : ITiming
                     OnConnectionStateChanged(ConnectionState.Connected);
                 }
 
-                global::RaceResult.Ubidium.StatusResponse response = statusStream.ResponseStream.Current;
+                StatusResponse response = statusStream.ResponseStream.Current;
 
                 if(string.IsNullOrEmpty(deviceId))
                 {
@@ -258,11 +258,11 @@ public class RaceresultUbidium : ITiming
                                     .AddSeconds(time.Utc.Seconds)
                                     .AddSeconds(time.Offset);
 
-        int nano = time.Utc.Nanos / 1000 / 100;
+        int tenthMilliseconds = time.Utc.Nanos / 1000 / 100;
 
-        nano = (int)(Math.Round((double)nano / 10, MidpointRounding.AwayFromZero) * 10);
+        tenthMilliseconds = (int)(Math.Round((double)tenthMilliseconds / 10, MidpointRounding.AwayFromZero) * 10);
 
-        dateTime = dateTime.AddTicks(nano * 1000);
+        dateTime = dateTime.AddTicks(tenthMilliseconds * 1000);
 
         return Competition.Time.FromDateTime(dateTime);
     }
@@ -460,7 +460,7 @@ public class RaceresultUbidium : ITiming
                             OnConnectionStateChanged(ConnectionState.Connected);
                         }
 
-                        global::RaceResult.Ubidium.PassingResponse response = passingStream.ResponseStream.Current;
+                        PassingResponse response = passingStream.ResponseStream.Current;
 
                         if(string.IsNullOrEmpty(deviceId))
                         {
@@ -472,7 +472,7 @@ public class RaceresultUbidium : ITiming
 
                         switch(response.Passing.DataCase)
                         {
-                            case global::RaceResult.Ubidium.Passing.DataOneofCase.Passive:
+                            case Passing.DataOneofCase.Passive:
                                 var pe = new PassingEventArgs(response.Passing.Transponder.Id, GetTime(response.Passing.Time))
                                          {
                                              Channel = "F",
@@ -482,7 +482,7 @@ public class RaceresultUbidium : ITiming
                                 OnPassingReceived(pe);
 
                                 break;
-                            case global::RaceResult.Ubidium.Passing.DataOneofCase.Active:
+                            case Passing.DataOneofCase.Active:
                                 var pe2 = new PassingEventArgs(response.Passing.Transponder.Id, GetTime(response.Passing.Time))
                                           {
                                               IsStoredDetection = true,
@@ -493,7 +493,7 @@ public class RaceresultUbidium : ITiming
                                 OnPassingReceived(pe2);
 
                                 break;
-                            case global::RaceResult.Ubidium.Passing.DataOneofCase.Marker:
+                            case Passing.DataOneofCase.Marker:
                                 var ie = new ImpulseEventArgs
                                          {
                                              Timestamp = GetTime(response.Passing.Time)
