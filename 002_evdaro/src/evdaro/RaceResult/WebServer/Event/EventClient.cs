@@ -273,9 +273,6 @@ public class EventClient : IEquatable<EventClient>, IDisposable
     {
         var response = await GetAsync("api/timingpoints/get");
 
-        // This first read of the body is not used. The JSON is read again from the stream below.
-        var stream = await response.Content.ReadAsStringAsync();
-
         if (response.IsSuccessStatusCode)
         {
             return await JsonSerializer.DeserializeAsync<List<TimingPointModel>>(await response.Content.ReadAsStreamAsync());
@@ -500,7 +497,6 @@ public class EventClient : IEquatable<EventClient>, IDisposable
     public async Task DeleteTimeAsync(string timingPointName, int bib, Time time)
     {
     
-        var ts = time.TotalSeconds.ToString(_ciUs);
         var rdFilter = new RdFilterDto()
         {
             TimingPoint = new string[] { timingPointName },
@@ -530,11 +526,11 @@ public class EventClient : IEquatable<EventClient>, IDisposable
         }
     }
 
-    public async Task SetTimeValidity(int rawDataId, bool isValiue)
+    public async Task SetTimeValidity(int rawDataId, bool isValid)
     {
-        // The server's flag means invalid, so the value is negated. For example, isValiue = true
+        // The server's flag means invalid, so the value is negated. For example, isValid = true
         // sends invalid=False.
-        var response = await GetAsync($"api/rawdata/setinvalid?id={rawDataId}&invalid={!isValiue}");
+        var response = await GetAsync($"api/rawdata/setinvalid?id={rawDataId}&invalid={!isValid}");
 
 
         if (!response.IsSuccessStatusCode)
@@ -630,8 +626,8 @@ public class EventClient : IEquatable<EventClient>, IDisposable
         {
             try
             {
-                var rawnData = JsonSerializer.Deserialize<List<RawDataDto>>(content);
-                foreach (var rawData in rawnData)
+                var rawDataList = JsonSerializer.Deserialize<List<RawDataDto>>(content);
+                foreach (var rawData in rawDataList)
                 {
                     // Seconds are multiplied by 10,000 before being passed to Time. For example,
                     // 12.5 s becomes 125,000.

@@ -70,8 +70,7 @@ public class FieldModel : NotifyPropertyChanged
 		// The type must match exactly: an int value asked for as double returns the default.
 		if (Fields.TryGetValue(fieldName.ToLower(), out object value) && value is T)
 		{
-			var v = (T)value;
-			return v;
+			return (T)value;
 		}
 
 		return defaultValue;

@@ -154,9 +154,9 @@ namespace evdaro.RaceResult.WebServer.Events
 			else
 			{
 				var responseMsg = await response.Content.ReadAsStringAsync();
-				var exception = $"Error logging into Race Results: {response.StatusCode} {response.ReasonPhrase} ({responseMsg})";
+				var message = $"Error logging into Race Results: {response.StatusCode} {response.ReasonPhrase} ({responseMsg})";
 				Logging.Logging.Default?.Log(LogTypes.Warning, $"Not successful logging into RR12: {response.StatusCode} {response.ReasonPhrase} ({responseMsg})");
-				throw new Exception(exception);
+				throw new Exception(message);
 			}
 		}
 
