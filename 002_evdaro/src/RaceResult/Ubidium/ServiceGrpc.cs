@@ -6,7 +6,7 @@
 // Written by hand from the serialized descriptor of service.proto that ServiceReflection.cs embeds
 // (decoded with Google.Protobuf's FileDescriptorProto parser); it describes that descriptor
 // method for method, so protoc emits the same descriptor bytes as ServiceReflection.cs holds.
-// Not generated at build time: ServiceReflection is kept as a first-commit file
+// Not generated at build time: ServiceReflection is kept as its own file
 // (ServiceReflection.cs); the gRPC client classes were generated from this file once by protoc
 // with grpc_csharp_plugin (client only) and are kept in ServiceGrpc.cs.
 #pragma warning disable 0414, 1591, 8981, 0612
