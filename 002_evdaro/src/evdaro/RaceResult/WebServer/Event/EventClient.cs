@@ -631,7 +631,7 @@ public class EventClient : IEquatable<EventClient>, IDisposable
                 {
                     // Seconds are multiplied by 10,000 before being passed to Time. For example,
                     // 12.5 s becomes 125,000.
-                    Time time = new Time((long)(rawData.Time * 10000m));
+                    Time time = new Time((long)(rawData.Time * Time.TicksPerSecond));
                     var rawDataModel = new RawDataModel()
                     {
                         Bib = rawData.Bib,
