@@ -63,10 +63,10 @@ namespace evdaro.Communication.AlgeTimyUsb.Wpf {
 		/// blocks the caller until it is done.
 		/// </summary>
 		private void AddItemToListBox(ListBox list, string text) {
-			Dispatcher.Invoke(new Action(() => {
+			Dispatcher.Invoke(() => {
 				// Newest entry goes on top. Example stamp: "14:05:09.3".
 				list.Items.Insert(0, $"{text} @ {DateTime.Now:HH:mm:ss.f}");
-			}));
+			});
 		}
 
 		private void UserControl_Unloaded(object sender, RoutedEventArgs e) {
